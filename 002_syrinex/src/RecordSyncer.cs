@@ -1,0 +1,176 @@
+using syrinex.orm.dbinterface;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using syrinex.logger;
+
+/// <summary>
+/// Writes the templates of a synced bundle into the local store. Every write uses the caller's
+/// connection and transaction, so one bundle commits or rolls back as a unit.
+/// </summary>
+internal class RecordSyncer
+{
+    private TemplateSync _tsync;
+    private SchemaMigrator _dao;
+    private TransactionalDbStore _binappdata;
+
+    internal RecordSyncer(TemplateSync a)
+    {
+        _tsync = a;
+        _dao = a.GetTransactionRunner();
+        _binappdata = a.PathIds;
+    }
+
+    private void SinkDBTemplate( string invocator, DBConn c, DBTxn t, int folder, AddressRecordDetail x)
+    {
+        // Every sink first resolves the app record, then maps the template id to a local id, and
+        // every later row is keyed by that id and the folder.
+        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+
+        long size = 0;
+
+        var upres = new ChunkHasher();
+        long fileptr = 0;
+        // Stays -1 when there are no chunks. Otherwise it holds the start offset of the last
+        // chunk, which is what UpFileHash receives.
+        long previngestedsize = -1;
+        // A null chunk list is treated as empty, so the template is still written with size 0.
+        foreach(var pe in x.templRText??new List<DataChunk>())
+        {
+            var bytes = pe.textcontent;
+            upres.Join(bytes, 0, (uint)bytes.Length);
+            size += pe.textsize;
+            var rt = new TimestampedRecord()
+            {
+                Id = id, Kind = folder, Name = SslCertificateHelper.ToHexString(pe.textcontent),
+                Modified = fileptr, Revision = (int)pe.textsize
+            };
+            _dao.Tokens.Add( c, t, rt);
+            previngestedsize = fileptr;
+            fileptr += pe.textsize;
+        }
+        var filehash = upres.GetHash();
+        _dao.Tokens.UpFileHash(c, t, id, folder, previngestedsize);
+        var status = _dao.Roles.GetStatus(c, t, id, folder);
+        var flags = status.HasValue ? status.Value : 0;
+        // -2 clears only bit 0 and keeps every other existing status bit. The image sink sets that
+        // same bit.
+        flags &= -2;
+        var fnew  = new TransferRecord(){ Id = id, Kind = folder, Checksum = size, Size = x.templSize
+                                        , Status = flags, Path = filehash, Retries = (int)x.templVerNum};
+        _dao.Roles.Add(c, t, fnew);
+        _dao.Credentials.Add(c, t, id, true);
+
+        // Existing indexes are loaded before the adds. Anything not named in Permissions is
+        // deleted afterwards, so the stored set ends up matching the incoming list.
+        var indexes = _dao.Groups.GetIndexes(c, t, id, folder);
+        foreach(var th in x.Permissions)
+        {
+            var entry = new IndexedRecord(){ Id = id, Kind = folder
+                                           , Index = (int)th.Number, Position = th.Position};
+            _dao.Groups.Add(c, t, entry);
+            // The removal is done by Number only, and Position never takes part in deciding which
+            // indexes survive.
+            indexes.Remove((int)th.Number);
+        }
+        foreach(var index in indexes)
+        {
+            _dao.Groups.Remove(c, t, id, folder, index);
+        }
+    }
+
+
+    private void SinkDBImageTemplate(string invocator, DBConn c, DBTxn t, int folder, ChildEntry x)
+    {
+        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+
+        // -1 matches the value the text sink passes when a template has no chunks.
+        _dao.Tokens.UpFileHash(c, t, id, folder, -1);
+        var status = _dao.Roles.GetStatus(c, t, id, folder);
+        var flags = status.HasValue ? status.Value : 0;
+        // Sets bit 0 while leaving the other status bits untouched.
+        flags |= 1;
+        var fnew  = new TransferRecord(){ Id = id, Kind = folder, Checksum = 0, Size = 0
+                                        , Status = flags, Path = AppConstants2.ProductName
+                                        , Retries = (int)x.templVerNum};
+        _dao.Roles.Add(c, t, fnew);
+        _dao.Credentials.Add(c, t, id, true);
+
+        var indexes = _dao.Groups.GetIndexes(c, t, id, folder);
+        foreach(var th in x.Permissions)
+        {
+            var entry = new IndexedRecord(){ Id = id, Kind = folder
+                                           , Index = (int)th.Number, Position = th.Position};
+            _dao.Groups.Add(c, t, entry);
+            indexes.Remove((int)th.Number);
+        }
+        foreach(var index in indexes)
+        {
+            _dao.Groups.Remove(c, t, id, folder, index);
+        }
+    }
+
+
+
+    private void SinkDBFileTemplate(string invocator, DBConn c, DBTxn t, int folder, LinkRecord x)
+    {
+        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+        // Keeps the stored flags. A record that does not exist yet starts at 0.
+        var status = _dao.Permissions.GetStatus(c, t, id, folder);
+        var flags = status.HasValue ? status.Value : 0;
+        var record = new CompactRecord(){ Id = id, Kind = folder, Status = flags, Size = x.templSize};
+        _dao.Permissions.Add(c, t, record);
+        _dao.Tags.Add(c, t, id, folder, ThemeMode.Dark);
+        _dao.Credentials.Add(c, t, id, true);
+    }
+
+    private void SinkDBLiveTableTemplate(string invocator, DBConn c, DBTxn t, int folder, FolderNode x)
+    {
+        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+        // Live-table templates drop their compact record instead of writing one.
+        _dao.Permissions.Remove(c, t, id, folder);
+        _dao.Tags.Add(c, t, id, folder, ThemeMode.Light);
+        _dao.Credentials.Add(c, t, id, true);
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    internal void SinkConversation(string invocator, DBConn c, DBTxn t, int folder, BundleRecord x,string cnvfile)
+    {
+        Logger.Info3(invocator,"Attempting to Sink Conversation : " + cnvfile);
+        // Each template list is optional, and a null list is skipped. The order is text, file,
+        // image, then live table, all inside the same transaction.
+        if(x.editortunneltemplate!=null)
+        {
+            foreach(var te in x.editortunneltemplate)
+            {
+                SinkDBTemplate(invocator, c, t, folder, te);
+            }
+        }
+        if(x.shapetunneltemplate!=null)
+        {
+            foreach(var te in x.shapetunneltemplate)
+            {
+                SinkDBFileTemplate(invocator, c, t, folder, te);
+            }
+        }
+        if(x.imagetunneltemplate!=null)
+        {
+            foreach(var te in x.imagetunneltemplate)
+            {
+                SinkDBImageTemplate(invocator, c, t, folder, te);
+            }
+        }
+        if(x.canvastunneltemplate!=null)
+        {
+            foreach(var te in x.canvastunneltemplate)
+            {
+                SinkDBLiveTableTemplate(invocator, c, t, folder, te);
+            }
+        }
+        Logger.Info3(invocator,"Sinked Conversation : " + cnvfile);
+    }
+}

@@ -1,0 +1,6 @@
+namespace syrinex.ui {
+
+    public sealed partial class SettingsPage {
+    }
+
+}
