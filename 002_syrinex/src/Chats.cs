@@ -106,7 +106,7 @@ internal class VfsEntry
     public string Path;
     public string Owner;
     public string Hash;
-    internal long Size;
+    internal long MutateCount;
     internal bool IsDirectory;
     internal bool IsReadOnly;
     internal long Modified;
@@ -123,7 +123,7 @@ internal class IndexedVfsEntry
     public string Path;
     public string Owner;
     public string Hash;
-    internal long Size;
+    internal long MutateCount;
     internal bool IsDirectory;
     internal bool IsReadOnly;
     internal int Index;

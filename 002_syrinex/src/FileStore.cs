@@ -1,4 +1,4 @@
-using System; using System.Collections.Generic; using System.Data.Common; using System.IO; using System.Runtime.CompilerServices; using System.Threading;using syrinex.orm.dbinterface;using syrinex.orm.auto;using syrinex.extensions;using syrinex.vfs;using syrinex.comm;using syrinex.tsr;using syrinex.platform;using syrinex.exceptions;using P3Msgs=crossplatform.define.P3Msgs; using crossplatform.define; using System.Linq;
+using System; using System.Collections.Generic; using System.Data.Common; using System.IO; using System.Runtime.CompilerServices; using System.Threading;using syrinex.orm.dbinterface;using syrinex.vfs;using syrinex.platform;using P3Msgs=crossplatform.define.P3Msgs; using crossplatform.define; using System.Linq;
 /// <summary>
 /// Stores the output-folder rows in OUTPUT_HANDLES. Every change stamps OH_MOB with a value from a
 /// shared counter, so later writes carry higher stamps.

@@ -87,7 +87,7 @@ internal class HistoryLoader {
         proofs.Clear();
         curr_glsn = item.Kind;
       }
-      proofs.Add(new AddressResult{ Index = item.Index, Position = item.Position});
+      proofs.Add(new AddressResult{ Index = item.Index, Total = item.Position});
     }
     // Flushes the last run, which the loop never closes because no later Kind change follows it.
     if (proofs.Count > 0) {

@@ -127,8 +127,8 @@ class FolderNode {
     public long End;
 }
 class AddressResult {
-    public long Begin;
-    public long Finish;
+    public long Index;
+    public long Total;
 }
 class DataChunk {
     public long Timestamp;

@@ -18,7 +18,7 @@ internal static class ValueParsers
         return bold | italic;
     }
 
-    internal static Thickness ParseMargin(string marginStr)
+    internal static Thickness ParseThickness(string marginStr)
     {
         // Only a string wrapped in parentheses with something inside takes the per-side path.
         // Anything else, including "()", must be a single integer for all four sides.
@@ -143,7 +143,7 @@ internal static class ValueParsers
     /// The string must equal one of the LayoutExpression constants exactly, or an exception is
     /// thrown.
     /// </summary>
-    internal static LayoutOptions ConvertStringToFill(string fillexpression)
+    internal static LayoutOptions ParseLayoutOptions(string fillexpression)
     {
         if (fillexpression.Equals(LayoutExpression.START, StringComparison.Ordinal))
         {

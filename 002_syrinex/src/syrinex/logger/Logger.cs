@@ -63,7 +63,7 @@ public class Logger {
         errorLogWriter.WriteLine(firstLine);
         errorLogWriter.Flush();
 
-        DatabaseMigrator.Run();
+        DatabaseMigrator.RunIfNeeded();
     }
 
     internal static string GetCurrentLogFile() {
@@ -293,7 +293,7 @@ public class Logger {
                 sb.Append("[").Append(i).Append("]/ ").Append(innerExceptionText).Append(" / ");
             }
             // Cuts the final " / " back to " /" before the closing bracket is added.
-            sb.Length -= 2;
+            sb.Length -= 1;
             sb.Append(" )");
             return sb.ToString();
         }
