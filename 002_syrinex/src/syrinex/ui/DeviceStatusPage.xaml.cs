@@ -129,8 +129,8 @@ namespace syrinex.ui
 
             ViewScaler.Instance.ApplyToFields(this);
 
-            var dataSource = AppServices.Instance.FileIndex;
-            var info = AppServices.Instance.Preferences;
+            var dataSource = AppServices.AppServices.FileIndex;
+            var info = AppServices.AppServices.Preferences;
             // A device whose id equals Preferences.Title, compared ordinally and so
             // case-sensitively, is treated as new: it gets no online/offline switch and no renewal
             // warning, and its counters use the version from Preferences.
@@ -432,7 +432,7 @@ namespace syrinex.ui
 
             string ConfigId = ((TextValueHolder)switchBtn.UserState).Text;
 
-            AppServices.Instance.Devices
+            AppServices.AppServices.Devices
                     .SwitchDevice(state, ConfigId);
         }
 

@@ -351,7 +351,7 @@ namespace syrinex.ui
         {
             string lc = Logger.GetLogPrefix();
 
-            VfsFolder fsChroot = AppServices.Instance.FolderLocator.GetRepositoryFolder(LastSelectedIndex);
+            VfsFolder fsChroot = AppServices.AppServices.FolderLocator.GetRepositoryFolder(LastSelectedIndex);
             if (fsChroot == null)
                 return;
             VfsItem otherSelectedItem;

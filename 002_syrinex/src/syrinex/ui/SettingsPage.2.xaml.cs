@@ -20,9 +20,9 @@ namespace syrinex.ui
             List<UserGroup> lm = new List<UserGroup>();
             // The query runs inside the database access callback, so lm stays empty if the
             // callback never fills it, and the grid is then just cleared.
-            AppServices.Instance.FileIndex.GetDatabase().Access(delegate (DBConn conn, DBTxn txn)
+            AppServices.AppServices.FileIndex.GetDatabase().Access(delegate (DBConn conn, DBTxn txn)
             {
-                lm = UserGroup.getinstance(conn, txn).query(conn, txn, new { SyrinexUserId = AppServices.Instance.Preferences.SyrinexUserId });
+                lm = UserGroup.getinstance(conn, txn).query(conn, txn, new { SyrinexUserId = AppServices.AppServices.Preferences.SyrinexUserId });
             });
 
             // Clearing first lets the list be rebuilt without duplicate rows. Each method fills
@@ -86,17 +86,17 @@ namespace syrinex.ui
 
         async void Logout_Clicked(object sender, System.EventArgs e)
         {
-            string deviceId = AppServices.Instance.Preferences.DeviceId;
+            string deviceId = AppServices.AppServices.Preferences.DeviceId;
 
             var response = WebHelpers.PostWithRetry("UserLogout", deviceId);
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 // Sync history is cleared and saved before the database file is deleted, and the
                 // toast is posted to the main thread afterwards.
-                AppServices.Instance.Preferences.lastSyncs.Clear();
-                await AppServices.Instance.Preferences.saveLastSyncDBAsync();
+                AppServices.AppServices.Preferences.lastSyncs.Clear();
+                await AppServices.AppServices.Preferences.saveLastSyncDBAsync();
                 Global.Instance.currentActionSyncRed.clearRedisData();
-                AppServices.Instance.FileIndex.deleteDBFile();
+                AppServices.AppServices.FileIndex.deleteDBFile();
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
@@ -113,14 +113,14 @@ namespace syrinex.ui
         {
             try
             {
-                string deviceId = AppServices.Instance.Preferences.DeviceId;
+                string deviceId = AppServices.AppServices.Preferences.DeviceId;
 
                 // Account deletion posts the same request as log-out. Only an OK response switches
                 // to online mode and shows the deleted page.
                 var webResp = WebHelpers.PostWithRetry("UserLogout", deviceId);
                 if (webResp.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    AppServices.Instance.ConnectionManager.SetMode(ConnectionMode.Online);
+                    AppServices.AppServices.ConnectionManager.SetMode(ConnectionMode.Online);
                     LocalSettingsStore.SaveSettings(LogLevel2.Verbose);
 
                     Device.BeginInvokeOnMainThread(ShowDeletedPage);
@@ -167,7 +167,7 @@ namespace syrinex.ui
             btnPendingDelete.IsEnabled = false;
             btnPendingActivate.IsEnabled = false;
 
-            var deviceId = AppServices.Instance.Preferences.DeviceId;
+            var deviceId = AppServices.AppServices.Preferences.DeviceId;
 
             // Start Activity
             aiContact.IsVisible = true;
@@ -222,7 +222,7 @@ namespace syrinex.ui
             btnPendingDelete.IsEnabled = false;
             btnPendingActivate.IsEnabled = false;
 
-            var deviceId = AppServices.Instance.Preferences.DeviceId;
+            var deviceId = AppServices.AppServices.Preferences.DeviceId;
             // This request runs on the calling thread, unlike activate and save. The buttons are
             // enabled again whether or not it succeeds.
             var webResp = WebHelpers.PostWithRetry("LoginMethodDelete", deviceId);
@@ -264,7 +264,7 @@ namespace syrinex.ui
             btnContactSave.IsEnabled = false;
             btnContactCancel.IsEnabled = false;
 
-            var deviceId = AppServices.Instance.Preferences.DeviceId;
+            var deviceId = AppServices.AppServices.Preferences.DeviceId;
             var req = new DeviceEmailRequest
             {
                 email = contact,
@@ -304,7 +304,7 @@ namespace syrinex.ui
                 return;
             }
 
-            AppServices.Instance.Preferences.ConserveMobileData = conserveMobileDataSwitch.Switched;
+            AppServices.AppServices.Preferences.ConserveMobileData = conserveMobileDataSwitch.Switched;
             lastConserveMobileData = conserveMobileDataSwitch.Switched;
         }
     }

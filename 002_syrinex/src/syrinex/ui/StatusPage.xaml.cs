@@ -46,7 +46,7 @@ namespace syrinex.ui
         {
             // The definitions are added to their collections before InitializeComponent, so the
             // collections are complete before any row can take them.
-            pageCache = AppServices.PageCache;
+            pageCache = AppServices.AppServices.PageCache;
             twoPartsCollection.Add(twoPartDefinition0);
             twoPartsCollection.Add(twoPartDefinition1);
             threePartsCollection.Add(threePartDefinition0);
@@ -324,7 +324,7 @@ namespace syrinex.ui
                 long curSeconds = UnixTime.Now();
                 // 604800 seconds is 7 days (7 × 24 × 3600). The next status message is due one
                 // week after dismissal.
-                AppServices.Preferences.StatusMessageDue = curSeconds + 604800;
+                AppServices.AppServices.Preferences.StatusMessageDue = curSeconds + 604800;
 
             }
             catch (Exception ex) { }
@@ -339,7 +339,7 @@ namespace syrinex.ui
         {
             m_busy = true;
             Logger.Info3(Logger.GetLogPrefix(), "LoadStatus");
-            SchemaMigrator database = AppServices.FileIndex.GetTransactionRunner();
+            SchemaMigrator database = AppServices.AppServices.FileIndex.GetTransactionRunner();
             var allTransfers = new List<QueryFilter>();
             var completedDownloads = new List<QueryFilter>();
             var completedUploads = new List<QueryFilter>();

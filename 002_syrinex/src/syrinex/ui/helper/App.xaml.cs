@@ -74,7 +74,7 @@ namespace syrinex.ui.helper
                 }
 
                 // Password data is cleared on every launch, before any screen is chosen.
-                AppServices.ClearPasswordData();
+                AppServices.AppServices.ClearPasswordData();
 
                 switch (appInitProcess)
                 {
@@ -89,7 +89,7 @@ namespace syrinex.ui.helper
                         break;
 
                     case LogLevel2.Error:
-                        ThreadUtils.StartBackgroundThread<Action, string>(Module.r<string>(-17451854), AppServices.BuildModules, AfterModuleBuild, networkStrNewAccnt);
+                        ThreadUtils.StartBackgroundThread<Action, string>(Module.r<string>(-17451854), AppServices.AppServices.BuildModules, AfterModuleBuild, networkStrNewAccnt);
 
                         // The build may already have finished; otherwise the splash shows and the
                         // stored continuation switches pages later.
@@ -109,7 +109,7 @@ namespace syrinex.ui.helper
                     {
                         // Modules build in the background while the device info screen is shown;
                         // no page switch is queued here.
-                        ThreadUtils.StartBackgroundThread<Action, string>(Module.aa<string>(409192821), AppServices.BuildModules, AfterModuleBuild, networkStrNewAccnt);
+                        ThreadUtils.StartBackgroundThread<Action, string>(Module.aa<string>(409192821), AppServices.AppServices.BuildModules, AfterModuleBuild, networkStrNewAccnt);
                         SyncStatusPage.Current.ShowView(new DeviceInfoPage(true), false);
                         break;
                     }
@@ -127,19 +127,19 @@ namespace syrinex.ui.helper
 
         public static bool ShowCheckboxes()
         {
-            return AppServices.Instance.Preferences != null;
+            return AppServices.AppServices.Preferences != null;
         }
 
         public static void DisableConfirmExit()
         {
             // Throws if Preferences is null; ShowCheckboxes is the check for that.
-            AppServices.Instance.Preferences.AllowsConfirmExit = false;
+            AppServices.AppServices.Preferences.AllowsConfirmExit = false;
         }
 
         public static void DisableBaloonOnIconize()
         {
             // Sets the same flag as DisableConfirmExit.
-            AppServices.Instance.Preferences.AllowsConfirmExit = false;
+            AppServices.AppServices.Preferences.AllowsConfirmExit = false;
         }
 
         public static bool OnKeyPressed(SyrinexKeyCode key)
