@@ -164,7 +164,7 @@ internal class AuthenticationFlow
 		// Unsubscribing first makes the status page show only on the first resume after the
 		// browser tab opens.
 		CrossplatformApp.AppOnResume -= new EventHandler<EventArgs>(OnAppResume);
-		SyncStatusPage.Current.Show();
+		SyncStatePage.Current.Show();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -195,7 +195,7 @@ internal class AuthenticationFlow
 	{
 		// Hides the sync status page before showing the browser layout, so the two are not visible
 		// together.
-		SyncStatusPage.Current.Hide();
+		SyncStatePage.Current.Hide();
 		Logger.Info3(Logger.GetLogPrefix(), Module.ac<string>(-1047096131) + caller + Module.ac<string>(275348420));
 		// Rotates 10800 degrees over 60000 ms, which is 30 full turns, one every 2 seconds.
 		loadingImage.RelRotateTo(10800.0, 60000u, null);

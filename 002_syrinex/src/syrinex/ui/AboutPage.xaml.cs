@@ -173,7 +173,7 @@ namespace syrinex.ui {
                     Device.BeginInvokeOnMainThread(() => {
                         // Updates the labels directly instead of calling UpdateSubscriptionState,
                         // forcing the active state.
-                        SyncStatusPage.Current.SetInteractive(true);
+                        SyncStatePage.Current.SetInteractive(true);
 
                         // 非Proボタン。無料期間中の経過日数の表示を隠す。
                         lblTrialRemain.IsVisible = false;
@@ -192,11 +192,11 @@ namespace syrinex.ui {
         }
         void License_Clicked(object sender, EventArgs e) {
             var licensePage = new LicensePage();
-            SyncStatusPage.Current.AddView(licensePage);
+            SyncStatePage.Current.AddView(licensePage);
         }
         void ThirdLicense_Clicked(object sender, EventArgs e) {
             ThirdLicensePage thirdLicensePage = new ThirdLicensePage();
-            SyncStatusPage.Current.AddView(thirdLicensePage);
+            SyncStatePage.Current.AddView(thirdLicensePage);
         }
     }
 }

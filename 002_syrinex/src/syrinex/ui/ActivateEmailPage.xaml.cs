@@ -73,8 +73,8 @@ namespace syrinex.ui
             // The email is read once, when the page is built; later changes to EmailForActivation
             // do not update this label.
             lbInfoActivation.Text = Loc.strings["InfoActiveEmail"] + EmailForActivation + Loc.strings["On"];
-            SyncStatusPage.Current.Hide();
-            SyncStatusPage.Current.ShowMessage(Loc.strings["ActiveAccount"]);
+            SyncStatePage.Current.Hide();
+            SyncStatePage.Current.ShowMessage(Loc.strings["ActiveAccount"]);
         }
         
         private void ContinueBtn_Clicked(object sender, EventArgs e)
@@ -96,7 +96,7 @@ namespace syrinex.ui
                             Device.BeginInvokeOnMainThread(() =>
                             {
                                 View av = new DeviceInfoPage(true);
-                                SyncStatusPage.Current.ShowView(av, false);
+                                SyncStatePage.Current.ShowView(av, false);
                             });
                         }
                         else
@@ -163,11 +163,11 @@ namespace syrinex.ui
         {
             LocalSettingsStore.SaveSettings(LogLevel2.Verbose);
             LocalSettingsStore.ClearSavedState();
-            SyncStatusPage.Current.Show();
+            SyncStatePage.Current.Show();
             AuthorizationPage av = new AuthorizationPage(true);
             IntroPage rp = new IntroPage();
-            SyncStatusPage.Current.ShowView(rp,false);
-            SyncStatusPage.Current.AddView(av);
+            SyncStatePage.Current.ShowView(rp,false);
+            SyncStatePage.Current.AddView(av);
         }
 
         /// <summary>
@@ -177,11 +177,11 @@ namespace syrinex.ui
         {
             LocalSettingsStore.SaveSettings(LogLevel2.Verbose);
             LocalSettingsStore.ClearSavedState();
-            SyncStatusPage.Current.Show();
+            SyncStatePage.Current.Show();
             AuthorizationPage av = new AuthorizationPage(false);
             IntroPage rp = new IntroPage();
-            SyncStatusPage.Current.ShowView(rp,false);
-            SyncStatusPage.Current.AddView(av);
+            SyncStatePage.Current.ShowView(rp,false);
+            SyncStatePage.Current.AddView(av);
         }
     }
 }

@@ -64,7 +64,7 @@ namespace syrinex.ui
             // isInteractive is false for login and true for registration; otherwise the two
             // buttons do the same thing.
             isInteractive = false;
-            SyncStatusPage.Current.ShowMessage(ImuManager.auth_scr_name);
+            SyncStatePage.Current.ShowMessage(ImuManager.auth_scr_name);
         }
         
         
@@ -75,7 +75,7 @@ namespace syrinex.ui
             ResetFormView(true);
 
             isInteractive = true;
-            SyncStatusPage.Current.ShowMessage(ImuManager.auth_scr_name);
+            SyncStatePage.Current.ShowMessage(ImuManager.auth_scr_name);
         }
 
 
@@ -217,19 +217,19 @@ namespace syrinex.ui
             if (result.IsVisible)
             {
                 DeviceInfoPage dip = new DeviceInfoPage(true);
-                SyncStatusPage.Current.ShowView(dip, false);
+                SyncStatePage.Current.ShowView(dip, false);
                 return;
             }
 
             if(result.IsLocked)
             {
                 ActivateEmailPage aep = new ActivateEmailPage();
-                SyncStatusPage.Current.AddView(aep);
+                SyncStatePage.Current.AddView(aep);
                 return;
             }
 
             // The status page is shown before ShowAuthResult, so the message appears over it.
-            SyncStatusPage.Current.Show();
+            SyncStatePage.Current.Show();
             
 
             if (result.Priority == MenuCommand.Redo)
@@ -435,7 +435,7 @@ namespace syrinex.ui
             if (PlatformSupport.CurrentPlatformKind == PlatformKind.UWP) return;
             Frame frame = (Frame)((VisualElement)sender).Parent;
             BorderFrame.SetIsCustomFocusedProperty(frame, true);
-            UIManaging.Instance.ApplyToElement(frame);
+            ThemeManager.Instance.ApplyToElement(frame);
 
         }
         void frm_Unfocused(object sender, FocusEventArgs e)
@@ -444,7 +444,7 @@ namespace syrinex.ui
             if (PlatformSupport.CurrentPlatformKind == PlatformKind.UWP) return;
             Frame frame = (Frame)((VisualElement)sender).Parent;
             BorderFrame.SetIsCustomFocusedProperty(frame, false);
-            UIManaging.Instance.ApplyToElement(frame);
+            ThemeManager.Instance.ApplyToElement(frame);
 
         }
 

@@ -76,14 +76,14 @@ namespace syrinex.ui
             {
                 View deviceInfoPage = new DeviceInfoPage(true);
 
-                SyncStatusPage.Current.ShowView(deviceInfoPage, false);
+                SyncStatePage.Current.ShowView(deviceInfoPage, false);
                 return;
             }
 
             // Every other outcome keeps the sign-in screen. Each listed Priority shows its own
             // message with dto.Label and a distinct ViewMode, and any Priority not listed falls
             // through to LoginUI.
-            SyncStatusPage.Current.Show();
+            SyncStatePage.Current.Show();
 
             switch (dto.Priority)
             {

@@ -21,10 +21,10 @@ namespace syrinex.ui
             if (state.IsVisible)
             {
                 View view = new DeviceInfoPage(true);
-                global::SyncStatusPage.Current.ShowView(view, false);
+                global::SyncStatePage.Current.ShowView(view, false);
                 return;
             }
-            global::SyncStatusPage.Current.Show();
+            global::SyncStatePage.Current.Show();
             global::MenuCommand? priority = state.Priority;
             global::MenuCommand? status = global::MenuCommand.Delete;
             // Each branch compares GetValueOrDefault and HasValue, so a null Priority matches none
@@ -194,7 +194,7 @@ namespace syrinex.ui
             SetFormVisibility(isRegister);
             if (isRegister)
             {
-                global::SyncStatusPage.Current.ShowMessage(Module.u<string>(-876720529));
+                global::SyncStatePage.Current.ShowMessage(Module.u<string>(-876720529));
                 lbInfoRegister.Text = message;
                 // isInteractive is true only while the register form shows a result, and false for
                 // login.
@@ -247,7 +247,7 @@ namespace syrinex.ui
             }
             else
             {
-                global::SyncStatusPage.Current.ShowMessage(Module.v<string>(2120281530));
+                global::SyncStatePage.Current.ShowMessage(Module.v<string>(2120281530));
                 lbInfoLogin.Text = message;
                 isInteractive = false;
                 providerPanel.IsVisible = true;

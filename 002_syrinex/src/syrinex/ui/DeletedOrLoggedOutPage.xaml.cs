@@ -18,8 +18,8 @@ namespace syrinex.ui
             // Must run before lblInfo and slForExitButton are touched; those fields stay null
             // until the XAML is loaded.
             this.InitializeComponent();
-            SyncStatusPage.Current.ShowMessage("ru");
-            SyncStatusPage.Current.Hide();
+            SyncStatePage.Current.ShowMessage("ru");
+            SyncStatePage.Current.Hide();
             lblInfo.Text = isDeleted ? "deletedMT" : "loggedOutMT";
 
             // Only desktop platforms get an exit button; on other platforms the page shows just
@@ -36,7 +36,7 @@ namespace syrinex.ui
                 btnExit.Clicked += BtnExit_Clicked;
                 slForExitButton.Children.Add(btnExit);
 
-                StyleDynamizer.Instance.ApplyToElement(btnExit);
+                ThemeManager.Instance.ApplyToElement(btnExit);
 
             }
         }

@@ -50,9 +50,9 @@ namespace syrinex.ui {
             string tempDevProfileName = deviceProfile?.Owner;
             // A new device that already has a name goes straight to the file list page
             if(isNewDevice && !String.IsNullOrEmpty(tempDevProfileName)) {
-                SyncStatusPage.Current.ShowMessage(UIConstants.FILES);
+                SyncStatePage.Current.ShowMessage(UIConstants.FILES);
                 View filePage = new FilePage();
-                SyncStatusPage.Current.ShowView(filePage, true);
+                SyncStatePage.Current.ShowView(filePage, true);
             }
 
             lbDeviceProfileInfo.Text = "";
@@ -73,7 +73,7 @@ namespace syrinex.ui {
             PlatformSupport.KeyPressed += KeyPressed_Handler;
             DeviceInfoContent.BackgroundColor = Color.FromRgb(UIConstants.APP_BACKGROUND_R, UIConstants.APP_BACKGROUND_G, UIConstants.APP_BACKGROUND_B);
             if(isNewDevice) {
-                SyncStatusPage.Current.Show();
+                SyncStatePage.Current.Show();
             }
         }
 
@@ -86,7 +86,7 @@ namespace syrinex.ui {
             // ESC goes back only for an existing device; a new device must finish the profile, and
             // the key is left unhandled for other listeners.
             if(e.KeyCode == SyrinexKeyCode.ESC && isNewDevice == false) {
-                SyncStatusPage.Current.Back();
+                SyncStatePage.Current.Back();
                 e.Handled = true;
             }
         }
@@ -171,18 +171,18 @@ namespace syrinex.ui {
                     // the file list, as InitializeProfile does for a new device that already has a
                     // name.
                     if(isNewDevice == false) {
-                        SyncStatusPage.Current.Back();
+                        SyncStatePage.Current.Back();
                     } else {
-                        SyncStatusPage.Current.ShowMessage(UIConstants.FILES);
+                        SyncStatePage.Current.ShowMessage(UIConstants.FILES);
                         View filePage = new FilePage();
-                        SyncStatusPage.Current.ShowView(filePage, true);
+                        SyncStatePage.Current.ShowView(filePage, true);
                     }                    
                 });
             }
         }
 
         private void ProfileCancelBtn_Clicked(object sender, EventArgs e) {            
-            SyncStatusPage.Current.Back();
+            SyncStatePage.Current.Back();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

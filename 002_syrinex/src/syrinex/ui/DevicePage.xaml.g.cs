@@ -39,7 +39,7 @@ namespace syrinex.ui
 			global::AppServices.AppServices.DeviceSync.AddPeerConnectionsChangedHandler (PeerConnectionsChanged_Handler);
 			global::AppServices.AppServices.DeviceList.DevicesChanged += DevicesChanged_Handler;
 
-			global::SyncStatusPage.Current.ShowMessage (Module.t<string> (-1792415709));
+			global::SyncStatePage.Current.ShowMessage (Module.t<string> (-1792415709));
 		}
 
 		public bool StopListening()
@@ -127,7 +127,7 @@ namespace syrinex.ui
 				HorizontalTextAlignment = TextAlignment.Center,
 				HorizontalOptions = LayoutOptions.CenterAndExpand
 			};
-			global::ElementStyler.Instance.ApplyToElement (lb_device_headline1);
+			global::ThemeManager.Instance.ApplyToElement (lb_device_headline1);
 			Devices.Children.Add (lb_device_headline1);
 
 			/* Local Device */
@@ -143,7 +143,7 @@ namespace syrinex.ui
 				HorizontalTextAlignment = TextAlignment.Center,
 				HorizontalOptions = LayoutOptions.CenterAndExpand
 			};
-			global::ElementStyler.Instance.ApplyToElement (lb_device_headline2);
+			global::ThemeManager.Instance.ApplyToElement (lb_device_headline2);
 			Devices.Children.Add (lb_device_headline2);
 
 			/* Other Devices */
@@ -161,7 +161,7 @@ namespace syrinex.ui
 					HorizontalTextAlignment = TextAlignment.Center,
 					HorizontalOptions = LayoutOptions.CenterAndExpand
 				};
-				global::ElementStyler.Instance.ApplyToElement (lb_device_headline3);
+				global::ThemeManager.Instance.ApplyToElement (lb_device_headline3);
 				Devices.Children.Add (lb_device_headline3);
 			}
 
@@ -233,7 +233,7 @@ namespace syrinex.ui
 					TextColor = Color.Black,
 					ClassId = Module.w<string> (-726240859)
 				};
-				global::ElementStyler.Instance.ApplyToElement (lbDeviceName);
+				global::ThemeManager.Instance.ApplyToElement (lbDeviceName);
 				spContainer.Children.Add (lbDeviceName);
 
 				var lbDeviceSubName = new Label () {
@@ -242,7 +242,7 @@ namespace syrinex.ui
 					TextColor = Color.Black,
 					ClassId = Module.ae<string> (1072423735)
 				};
-				global::ElementStyler.Instance.ApplyToElement (lbDeviceSubName);
+				global::ThemeManager.Instance.ApplyToElement (lbDeviceSubName);
 				spContainer.Children.Add (lbDeviceSubName);
 
 				var spVersionContainer = new StackLayout () {
@@ -261,7 +261,7 @@ namespace syrinex.ui
 					Text = Module.aa<string> (-414394076) + versionString,
 					ClassId = Module.ad<string> (610437710)
 				};
-				global::ElementStyler.Instance.ApplyToElement (lbDeviceVersion);
+				global::ThemeManager.Instance.ApplyToElement (lbDeviceVersion);
 				spVersionContainer.Children.Add (lbDeviceVersion);
 
 				spContainer.Children.Add (spVersionContainer);
@@ -288,7 +288,7 @@ namespace syrinex.ui
 							ClassId = Module.w<string> (1449575182),
 							FontSize = style.FontSizes.ScaledSize15,
 						};
-						global::ElementStyler.Instance.ApplyToElement (lbConnected);
+						global::ThemeManager.Instance.ApplyToElement (lbConnected);
 
 						spContainer.Children.Add (lbConnected);
 
@@ -308,7 +308,7 @@ namespace syrinex.ui
 							Text = Module.u<string> (-1868657139) + lastConnectText,
 							ClassId = Module.ab<string> (-1290890828)
 						};
-						global::ElementStyler.Instance.ApplyToElement (lbLastConnect);
+						global::ThemeManager.Instance.ApplyToElement (lbLastConnect);
 
 						spContainer.Children.Add (lbLastConnect);
 
@@ -329,7 +329,7 @@ namespace syrinex.ui
 				};
                 lbDeviceListenInfo.Children.Add(lbListenStatus);
 
-                global::ElementStyler.Instance.ApplyToElement (lbListenStatus);
+                global::ThemeManager.Instance.ApplyToElement (lbListenStatus);
 
                 var lbListenArrow = new Label () {
 					Text = Module.w<string> (-1328605336),
@@ -340,7 +340,7 @@ namespace syrinex.ui
 				};
                 lbDeviceListenInfo.Children.Add(lbListenArrow);
 
-                global::ElementStyler.Instance.ApplyToElement (lbListenArrow);
+                global::ThemeManager.Instance.ApplyToElement (lbListenArrow);
 
                 spContainer.Children.Add(lbDeviceListenInfo);
 
@@ -355,7 +355,7 @@ namespace syrinex.ui
 		{
 			var targetPage = new DeviceStatusPage (((Grid)sender).ClassId);
 
-			global::SyncStatusPage
+			global::SyncStatePage
 		  .Current
 		  .AddView(targetPage);
 		}
@@ -375,7 +375,7 @@ namespace syrinex.ui
 		{
 			var targetPage = new DeviceInfoPage (false);
 
-			global::SyncStatusPage
+			global::SyncStatePage
 		  .Current
 		  .AddView(targetPage);
 		}

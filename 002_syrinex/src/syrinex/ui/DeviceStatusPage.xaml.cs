@@ -127,7 +127,7 @@ namespace syrinex.ui
             // from stacking copies of the content.
             slDeviceStatus.Children.Clear();
 
-            ViewScaler.Instance.ApplyToFields(this);
+            ThemeManager.Instance.ApplyToFields(this);
 
             var dataSource = AppServices.AppServices.FileIndex;
             var info = AppServices.AppServices.Preferences;
@@ -178,7 +178,7 @@ namespace syrinex.ui
 
             // device is used without a null check here and below, so deviceId must match a stored
             // page.
-            SyncStatusPage.Current.ShowMessage(device.Path);
+            SyncStatePage.Current.ShowMessage(device.Path);
 
             // main and slIcon are fields reused across refreshes, so their old children are
             // cleared before the new ones are added.
@@ -197,7 +197,7 @@ namespace syrinex.ui
             };
             slIcon.Children.Add(deviceName);
 
-            ViewScaler.Instance.ApplyToElement(deviceName);
+            ThemeManager.Instance.ApplyToElement(deviceName);
 
             //Device icon
             var img = new Image()
@@ -213,7 +213,7 @@ namespace syrinex.ui
 
             slIcon.Children.Add(img);
 
-            ViewScaler.Instance.ApplyToElement(img);
+            ThemeManager.Instance.ApplyToElement(img);
 
             main.Children.Add(slIcon);
             Grid.SetColumn(slIcon, 0);
@@ -258,7 +258,7 @@ namespace syrinex.ui
                 grid.Children.Add(s);
                 Grid.SetRow(s, 0);
 
-                ViewScaler.Instance.ApplyToElement(s);
+                ThemeManager.Instance.ApplyToElement(s);
 
                 var label = new Label()
                 {
@@ -274,7 +274,7 @@ namespace syrinex.ui
                 grid.Children.Add(label);
                 Grid.SetRow(label, 1);
 
-                ViewScaler.Instance.ApplyToElement(label);
+                ThemeManager.Instance.ApplyToElement(label);
 
                 main.Children.Add(grid);
                 Grid.SetColumn(grid, 1);
@@ -318,7 +318,7 @@ namespace syrinex.ui
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
             };
-            ViewScaler.Instance.ApplyToElement(lb);
+            ThemeManager.Instance.ApplyToElement(lb);
 
 
             slkeepalive.Children.Add(fr1);
@@ -359,7 +359,7 @@ namespace syrinex.ui
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
             };
-            ViewScaler.Instance.ApplyToElement(lb2);
+            ThemeManager.Instance.ApplyToElement(lb2);
 
             slcommlost.Children.Add(fr2);
             slcommlost.Children.Add(lb2);
@@ -387,7 +387,7 @@ namespace syrinex.ui
                 Margin = 10
             };
 
-            ViewScaler.Instance.ApplyToElement(devlastSeen);
+            ThemeManager.Instance.ApplyToElement(devlastSeen);
 
             slDeviceStatus.Children.Add(devlastSeen);
 
@@ -412,7 +412,7 @@ namespace syrinex.ui
                 SupportEndDateTime.Text = "Warranty Expire: " + info.Owner +
                     " of Device " + device.Path + " was due for renewal on " + (is6monthago ? info.Owner : device.Path) +
                 ". Please contact your system administrator.";
-                ViewScaler.Instance.ApplyToElement(SupportEndDateTime);
+                ThemeManager.Instance.ApplyToElement(SupportEndDateTime);
                 slDeviceStatus.Children.Add(SupportEndDateTime);
 
             }

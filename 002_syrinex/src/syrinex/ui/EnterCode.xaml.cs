@@ -99,7 +99,7 @@ namespace syrinex.ui
 				return;
 			}
 
-			SyncStatusPage.Current.Reload ();
+			SyncStatePage.Current.Refresh ();
 		}
 
 		private void OnTextChanged(Object_Prim sender, TextChangedEventArgs e)

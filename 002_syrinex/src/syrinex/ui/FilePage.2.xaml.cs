@@ -380,13 +380,13 @@ namespace syrinex.ui
         private void Summary_Clicked(object? sender, EventArgs e)
         {
             SummaryInfo summaryInfo = new SummaryInfo();
-            SyncStatusPage.Current.AddView(summaryInfo);
+            SyncStatePage.Current.AddView(summaryInfo);
         }
 
         private void SetGoUpEnabled(bool v)
         {
             imgGoOneLevelUp.InputTransparent = !v;
-            TintHelper.Instance.ApplyToElement(imgGoOneLevelUp);
+            ThemeManager.Instance.ApplyToElement(imgGoOneLevelUp);
         }
 
         private void KeyPressed_Handler(object? sender, SyrinexKeyEventArgs e)

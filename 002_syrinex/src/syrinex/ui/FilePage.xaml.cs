@@ -96,7 +96,7 @@ namespace syrinex.ui
             var repoName = global::AppServices.AppServices.FolderLocator.
                 GetRepoName(LastSelectedIndex);
 
-            SyncStatusPage.Current.ShowMessage(repoName);
+            SyncStatePage.Current.ShowMessage(repoName);
         }
 
         void RebuildRepoSelector()

@@ -39,9 +39,9 @@ namespace syrinex.ui
                 Xamarin.Forms.FlexLayout.SetBasis(slrVolume, new Xamarin.Forms.FlexBasis(0.41f, true));
             }
 
-            ElementAutomation.Instance.ApplyToElement(lbCurrentPosition);
-            ElementAutomation.Instance.ApplyToElement(lbAllTime);
-            ElementAutomation.Instance.ApplyToElement(lblAudioNoLoaded);
+            ThemeManager.Instance.ApplyToElement(lbCurrentPosition);
+            ThemeManager.Instance.ApplyToElement(lbAllTime);
+            ThemeManager.Instance.ApplyToElement(lblAudioNoLoaded);
         }
 
         void IItemSelectionListener.NotifyItemSelected(long repoId, FileExplorerObject currentItem)

@@ -161,11 +161,11 @@ namespace syrinex.ui
         {
             if (enableFullscreen)
             {
-                global::SyncStatusPage.Current.ForceFullscreenOn();
+                global::SyncStatePage.Current.ForceFullscreenOn();
             }
             else
             {
-                global::SyncStatusPage.Current.ForceFullscreenOff();
+                global::SyncStatePage.Current.ForceFullscreenOff();
             }
 
             AdjustSizeCustom();

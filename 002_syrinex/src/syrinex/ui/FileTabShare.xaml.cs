@@ -31,12 +31,12 @@ namespace syrinex.ui
 		internal FileTabShare()
 		{
 			this.InitializeComponent();
-			global::AutomationHelper.Instance.ApplyToElement(this.lbTitleShareFile);
-			global::AutomationHelper.Instance.ApplyToElement(this.lbRefreshingInfo);
-			global::AutomationHelper.Instance.ApplyToElement(this.lbShareInfo);
-			global::AutomationHelper.Instance.ApplyToElement(this.lbShareError);
-			global::AutomationHelper.Instance.ApplyToElement(this.edtLink);
-			global::AutomationHelper.Instance.ApplyToElement(this.lbShareCopied);
+			global::ThemeManager.Instance.ApplyToElement(this.lbTitleShareFile);
+			global::ThemeManager.Instance.ApplyToElement(this.lbRefreshingInfo);
+			global::ThemeManager.Instance.ApplyToElement(this.lbShareInfo);
+			global::ThemeManager.Instance.ApplyToElement(this.lbShareError);
+			global::ThemeManager.Instance.ApplyToElement(this.edtLink);
+			global::ThemeManager.Instance.ApplyToElement(this.lbShareCopied);
 		}
 		/// <summary>
 		/// Called whenever a new item is selected. It hides every result control left over from the

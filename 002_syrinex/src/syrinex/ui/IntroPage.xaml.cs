@@ -25,12 +25,12 @@ namespace syrinex.ui
         {
             // true opens the account page in registration mode; the sign-in button passes false.
             View view = new AuthorizationPage(true);
-            SyncStatusPage.Current.AddView(view);
+            SyncStatePage.Current.AddView(view);
         }
         private void GoToAuthorization_Clicked(object sender, EventArgs e)
         {
             View view = new AuthorizationPage(false);
-            SyncStatusPage.Current.AddView(view);
+            SyncStatePage.Current.AddView(view);
         }
 
         private void frm_Focused(object sender, FocusEventArgs e)
@@ -44,7 +44,7 @@ namespace syrinex.ui
             // Frame.
             Frame frameParent = (Frame)((VisualElement)sender).Parent;
             BorderFrame.SetIsCustomFocusedProperty(frameParent, true);
-            Theme.Instance.ApplyToElement(frameParent);
+            ThemeManager.Instance.ApplyToElement(frameParent);
         }
 
 
@@ -55,7 +55,7 @@ namespace syrinex.ui
 
             Frame frameParent = (Frame)((VisualElement)sender).Parent;
             BorderFrame.SetIsCustomFocusedProperty(frameParent, false);
-            Theme.Instance.ApplyToElement(frameParent);
+            ThemeManager.Instance.ApplyToElement(frameParent);
         }
 
 

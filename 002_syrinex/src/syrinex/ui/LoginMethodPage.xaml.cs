@@ -39,7 +39,7 @@ namespace syrinex.ui
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void OnAppearing()
         {
-            SyncStatusPage.Current.ShowMessage("70e5aaaef1f74ae793daba2d57510b8b");
+            SyncStatePage.Current.ShowMessage("70e5aaaef1f74ae793daba2d57510b8b");
             Task2();
         }
 
@@ -172,13 +172,13 @@ namespace syrinex.ui
                         ClassId = "lbMethod", Margin = 2, Padding = 5, FontSize = FontSizes.ScaledSize14, FontAttributes = FontAttributes.Bold, VerticalOptions = LayoutOptions.CenterAndExpand
                     };
                 slMethodsMain.Children.Add(lbMethod, 0, row);
-                AutomationIdProvider.Instance.ApplyToElement(lbMethod);
+                ThemeManager.Instance.ApplyToElement(lbMethod);
                 Label lbEmail = new Label
                     {
                         ClassId = "lbEmail", Text = el.Token, Margin = 2, Padding = 5, FontSize = FontSizes.ScaledSize14, VerticalOptions = LayoutOptions.CenterAndExpand
                     };
                 slMethodsMain.Children.Add(lbEmail, 1, row);
-                AutomationIdProvider.Instance.ApplyToElement(lbEmail);
+                ThemeManager.Instance.ApplyToElement(lbEmail);
                 StackLayout slHolder = new StackLayout {Orientation = StackOrientation.Horizontal};
                 // The delete button appears only for method code 1 rows that are not active.
                 if (el.ExpiresAt == 1 && !el.IsActive)
@@ -193,7 +193,7 @@ namespace syrinex.ui
                     btnDelete.HorizontalOptions = LayoutOptions.Start;
                     deleteButtons.Add(btnDelete);
                     slHolder.Children.Add(btnDelete);
-                    AutomationIdProvider.Instance.ApplyToElement(btnDelete);
+                    ThemeManager.Instance.ApplyToElement(btnDelete);
                 }
                 Frame frDetails = new Frame
                 {
@@ -215,7 +215,7 @@ namespace syrinex.ui
                 tapRecognizers.Add(tapRecognizer);
                 slHolder.Children.Add(frDetails);
                 slMethodsMain.Children.Add(slHolder, 2, row);
-                AutomationIdProvider.Instance.ApplyToElement(frDetails);
+                ThemeManager.Instance.ApplyToElement(frDetails);
                 row++;
             }
         }
@@ -696,7 +696,7 @@ namespace syrinex.ui
                 {
                     LoaderImage.CancelAnimations();
                     LoaderLayout.IsVisible = false;
-                    SyncStatusPage.Current.Show();
+                    SyncStatePage.Current.Show();
                 }
             }
 

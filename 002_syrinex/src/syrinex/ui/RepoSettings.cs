@@ -559,7 +559,7 @@ namespace syrinex.ui
 				l1.FontAttributes = FontAttributes.Bold;
 				l1.FontSize = syrinex.ui.style.FontSizes.ScaledSize16;
 				l1.Margin = new Thickness (0, 5, 0, 5);
-				AutomationRegistry.Instance.ApplyToElement (l1);
+				ThemeManager.Instance.ApplyToElement (l1);
 				slRepoDevices.Children.Add (l1);
 
 				StackLayout sl1 = new StackLayout ();
@@ -567,27 +567,27 @@ namespace syrinex.ui
 				Label l2 = new Label (); l2.ClassId = "subtitle"; l2.Text = style.resources.please_provide_username;
 				l2.FontAttributes = FontAttributes.Bold;
 				l2.FontSize = syrinex.ui.style.FontSizes.ScaledSize14;
-				AutomationRegistry.Instance.ApplyToElement (l2);
+				ThemeManager.Instance.ApplyToElement (l2);
 				sl1.Children.Add (l2);
 				Label l3 = new Label (); l3.ClassId = "info"; l3.Text = r.Hash;
 				l3.FontSize = syrinex.ui.style.FontSizes.ScaledSize14;
-				AutomationRegistry.Instance.ApplyToElement (l3);
+				ThemeManager.Instance.ApplyToElement (l3);
 				sl1.Children.Add (l3);
 				slRepoDevices.Children.Add (sl1);
 
 				Label l4 = new Label (); l4.ClassId = "folder"; l4.Text = r.Path;
 				l4.FontSize = syrinex.ui.style.FontSizes.ScaledSize12;
-				AutomationRegistry.Instance.ApplyToElement (l4);
+				ThemeManager.Instance.ApplyToElement (l4);
 				slRepoDevices.Children.Add (l4);
 
 				Label l5 = new Label (); l5.ClassId = "enabled"; l5.Text = r.IsDirectory ? style.resources.enabled : style.resources.disabled;
 				l5.FontSize = syrinex.ui.style.FontSizes.ScaledSize12;
-				AutomationRegistry.Instance.ApplyToElement (l5);
+				ThemeManager.Instance.ApplyToElement (l5);
 				slRepoDevices.Children.Add (l5);
 
 				Label l12 = new Label (); l12.ClassId = "paging"; l12.Text = r.IsReadOnly ? "(limited)" : "";
 				l12.FontSize = syrinex.ui.style.FontSizes.ScaledSize12;
-				AutomationRegistry.Instance.ApplyToElement (l12);
+				ThemeManager.Instance.ApplyToElement (l12);
 				slRepoDevices.Children.Add (l12);
 			}
 			lbRepoDeviceTitle.IsVisible = true;
@@ -610,7 +610,7 @@ namespace syrinex.ui
 			_bOldConserveMobileData = kgConserveMobileData.Switched;
 			_sOldFolder = lbFolderPath.Text;
 
-			SyncStatusPage.Current.Dismiss ();
+			SyncStatePage.Current.Back ();
 		}
 	}
 }

@@ -43,7 +43,7 @@ namespace syrinex.ui
                 };
 
                 slMethods.Children.Add(methodType, 0, i);
-                VarColor.Instance.ApplyToElement(methodType);
+                ThemeManager.Instance.ApplyToElement(methodType);
 
                 Label method = new Label
                 {
@@ -57,7 +57,7 @@ namespace syrinex.ui
                 };
 
                 slMethods.Children.Add(method, 1, i);
-                VarColor.Instance.ApplyToElement(method);
+                ThemeManager.Instance.ApplyToElement(method);
 
                 i++;
             }
@@ -67,7 +67,7 @@ namespace syrinex.ui
         {
             LoginMethodPage loginMethodPage = new LoginMethodPage();
 
-            SyncStatusPage.Current.AddView(loginMethodPage);
+            SyncStatePage.Current.AddView(loginMethodPage);
         }
 
         void btnShowDelete_Clicked(object sender, System.EventArgs e)
@@ -106,7 +106,7 @@ namespace syrinex.ui
 
             // The modal is popped even when log-out fails, so a non-OK response leaves local data
             // in place with no message.
-            await SyncStatusPage.Current.Navigation.PopModalAsync();
+            await SyncStatePage.Current.Navigation.PopModalAsync();
         }
 
         void btnDeleteConfirm_Clicked(object sender, System.EventArgs e)

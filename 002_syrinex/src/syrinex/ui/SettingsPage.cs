@@ -132,13 +132,13 @@ namespace syrinex.ui
                 // The argument is false for the logged-out view and true for the deleted-account
                 // view.
                 View view = new DeletedOrLoggedOutPage(false);
-                SyncStatusPage.Current.ShowView(view, false);
+                SyncStatePage.Current.ShowView(view, false);
             }
 
             internal void ShowDeletedPage()
             {
                 View view = new DeletedOrLoggedOutPage(true);
-                SyncStatusPage.Current.ShowView(view, false);
+                SyncStatePage.Current.ShowView(view, false);
             }
         }
 

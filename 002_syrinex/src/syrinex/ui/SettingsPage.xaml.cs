@@ -88,13 +88,13 @@ namespace syrinex.ui
 			long repoId = ((RepoButton)sender).RepoId;
 			RepoSettings repoSettings = new RepoSettings(isEdit: true, repoId);
 
-			SyncStatusPage.Current.AddView(repoSettings);
+			SyncStatePage.Current.AddView(repoSettings);
 		}
 
 		void OpenRepoAdd_Clicked(object sender, EventArgs e)
 		{
 			var repoSettings = new RepoSettings(isEdit: false, 0);
-			SyncStatusPage.Current.AddView(repoSettings);
+			SyncStatePage.Current.AddView(repoSettings);
 		}
 
 		/// <summary>
@@ -214,10 +214,10 @@ namespace syrinex.ui
 			bool boIsInResPath = ThemeLoader.defaultLookupKeys.Contains(newDeviceThemeName, StringComparer.Ordinal);
 			ThemeLoader alModel = new ThemeLoader(newDeviceThemeName, boIsInResPath);
 
-			AutomationRegistry.Instance.SetSettings(alModel);
+			ThemeManager.Instance.SetSettings(alModel);
 
 			SettingsPage newSettingsPage = new SettingsPage();
-			SyncStatusPage.Current.ShowView(newSettingsPage, true);
+			SyncStatePage.Current.ShowView(newSettingsPage, true);
 		}
 
 		void ThemeShowRemoveBtn_Clicked(object sender, EventArgs e)
@@ -232,7 +232,7 @@ namespace syrinex.ui
 			foreach (var dir in dirs)
 			{
 				// Themes still in use by the registry are not offered for removal.
-				if (!AutomationRegistry.Instance.HasFileName(dir))
+				if (!ThemeManager.Instance.HasFileName(dir))
 				{
 					pckSelectRemoveTheme.Items.Add(dir);
 				}
@@ -248,7 +248,7 @@ namespace syrinex.ui
 				btnThemeRemove.InputTransparent = true;
 			}
 
-			AutomationRegistry.Instance.ApplyToElement(btnThemeRemove);
+			ThemeManager.Instance.ApplyToElement(btnThemeRemove);
 			slRemoveTheme.IsVisible = true;
 		}
 
@@ -275,7 +275,7 @@ namespace syrinex.ui
 		void DeviceProfileOpen_Clicked(object sender, EventArgs e)
 		{
 			DeviceInfoPage desiredDeviceInfoPage = new DeviceInfoPage(false);
-			SyncStatusPage.Current.AddView(desiredDeviceInfoPage);
+			SyncStatePage.Current.AddView(desiredDeviceInfoPage);
 		}
 
 		string LocalizeKey(string info)

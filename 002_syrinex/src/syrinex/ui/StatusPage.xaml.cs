@@ -61,7 +61,7 @@ namespace syrinex.ui
 
         public void StartMonitoring()
         {
-            SyncStatusPage.Current.ShowMessage("StatusPage");
+            SyncStatePage.Current.ShowMessage("StatusPage");
             ThreadUtils.StartBackgroundThread( "OnStatusPageAppearing", OnStatsThread);
             UpdateForm();
         }
@@ -670,31 +670,31 @@ namespace syrinex.ui
         private void ShowMoreDownloads_Tapped(object sender, EventArgs e)
         {
             var addedStatusPage = new ShowMoreFilesPage(TypeOfStatusFile.completeDownload);
-            SyncStatusPage.Current.AddView(addedStatusPage);
+            SyncStatePage.Current.AddView(addedStatusPage);
         }
 
         private void ShowMoreUploads_Tapped(object sender, EventArgs e)
         {
             var addedStatusPage = new ShowMoreFilesPage(TypeOfStatusFile.completeUpload);
-            SyncStatusPage.Current.AddView(addedStatusPage);
+            SyncStatePage.Current.AddView(addedStatusPage);
         }
 
         private void ShowMoreFuture_Tapped(object sender, EventArgs e)
         {
             var addedStatusPage = new ShowMoreFilesPage(TypeOfStatusFile.futureDownload);
-            SyncStatusPage.Current.AddView(addedStatusPage);
+            SyncStatePage.Current.AddView(addedStatusPage);
         }
 
         private void ShowMorePausedDownloads_Tapped(object sender, EventArgs e)
         {
             var addedStatusPage = new ShowMoreFilesPage(TypeOfStatusFile.pausedDownload);
-            SyncStatusPage.Current.AddView(addedStatusPage);
+            SyncStatePage.Current.AddView(addedStatusPage);
         }
 
         private void ShowMorePausedUploads_Tapped(object sender, EventArgs e)
         {
             var addedStatusPage = new ShowMoreFilesPage(TypeOfStatusFile.pausedUpload);
-            SyncStatusPage.Current.AddView(addedStatusPage);
+            SyncStatePage.Current.AddView(addedStatusPage);
         }
 
         /// <summary>

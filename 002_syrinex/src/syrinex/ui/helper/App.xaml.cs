@@ -45,7 +45,7 @@ namespace syrinex.ui.helper
 
             // Startup work runs inside the status page delegate so the root page exists before any
             // view is shown.
-            var mainPage = new SyncStatusPage(delegate {
+            var mainPage = new SyncStatePage(delegate {
                 var (appInitProcess, hddEncrKey, networkStrNewAccnt) = LocalSettingsStore.LoadSettings();
 
                 ThemeLoader repoInfo;
@@ -81,11 +81,11 @@ namespace syrinex.ui.helper
                     case LogLevel2.Verbose:
                     // Unknown states fall back to the intro screen.
                     default:
-                        SyncStatusPage.Current.ShowView(new IntroPage(), false);
+                        SyncStatePage.Current.ShowView(new IntroPage(), false);
                         break;
 
                     case LogLevel2.Warning:
-                        SyncStatusPage.Current.ShowView(new ActivateEmailPage(), false);
+                        SyncStatePage.Current.ShowView(new ActivateEmailPage(), false);
                         break;
 
                     case LogLevel2.Error:
@@ -100,7 +100,7 @@ namespace syrinex.ui.helper
                         else
                         {
                             s_ActionKeys = SwitchToMainPage;
-                            SyncStatusPage.Current.ShowView(new SplashPage(), false);
+                            SyncStatePage.Current.ShowView(new SplashPage(), false);
                         }
 
                         break;
@@ -110,7 +110,7 @@ namespace syrinex.ui.helper
                         // Modules build in the background while the device info screen is shown;
                         // no page switch is queued here.
                         ThreadUtils.StartBackgroundThread<Action, string>(Module.aa<string>(409192821), AppServices.AppServices.BuildModules, AfterModuleBuild, networkStrNewAccnt);
-                        SyncStatusPage.Current.ShowView(new DeviceInfoPage(true), false);
+                        SyncStatePage.Current.ShowView(new DeviceInfoPage(true), false);
                         break;
                     }
                 }
@@ -166,7 +166,7 @@ namespace syrinex.ui.helper
         {
             // Handle when your app starts
             LogSender.Info(Module.w<string>(1121596809));
-            SyncStatusPage.Current.ShowMessage(Module.ae<string>(374185832));
+            SyncStatePage.Current.ShowMessage(Module.ae<string>(374185832));
 
             base.OnStart();
         }
@@ -191,15 +191,15 @@ namespace syrinex.ui.helper
         {
             // Errors may arrive on any thread, so the error page is shown from the main thread.
             Device.BeginInvokeOnMainThread(() => {
-                SyncStatusPage.ShowViewOnce(new ErrorPage(message, requestId, date));
+                SyncStatePage.ShowViewOnce(new ErrorPage(message, requestId, date));
             });
         }
 
         private void SwitchToMainPage()
         {
-            SyncStatusPage.Current.ShowMessage(Module.v<string>(-1244473992));
+            SyncStatePage.Current.ShowMessage(Module.v<string>(-1244473992));
             var page = new FilePage();
-            SyncStatusPage.Current.ShowView(page, true);
+            SyncStatePage.Current.ShowView(page, true);
         }
     }
 }
