@@ -46,34 +46,34 @@ internal class AnimatedBarView : AbsoluteLayout
             HasShadow = false
         };
 
-        UiAutomation.Instance.ApplyToElement(_bar1);
+        ThemeManager.Instance.ApplyToElement(_bar1);
         _bar2 = new Frame()
         {
             ClassId = "loader2",
             BackgroundColor = Color.FromRgb(223, 240, 254),
             HasShadow = false
         };
-        UiAutomation.Instance.ApplyToElement(_bar2);
+        ThemeManager.Instance.ApplyToElement(_bar2);
         _bar3 = new Frame()
         {
             ClassId = "loader2",
             BackgroundColor = Color.FromRgb(223, 240, 254),
             HasShadow = false
         };
-        UiAutomation.Instance.ApplyToElement(_bar3);
+        ThemeManager.Instance.ApplyToElement(_bar3);
         _bar4 = new Frame()
         {
             ClassId = "loader4",
             BackgroundColor = Color.FromRgb(223, 240, 254),
             HasShadow = false
         };
-        UiAutomation.Instance.ApplyToElement(_bar4);
+        ThemeManager.Instance.ApplyToElement(_bar4);
         _baseLine = new BoxView()
         {
             ClassId ="loaderbox",
             BackgroundColor = Color.FromRgb(71, 136, 199)
         };
-        UiAutomation.Instance.ApplyToElement(_baseLine);
+        ThemeManager.Instance.ApplyToElement(_baseLine);
         BackgroundColor = Color.Transparent;
         _badge = new Frame
         {
@@ -85,7 +85,7 @@ internal class AnimatedBarView : AbsoluteLayout
             IsVisible = false
         };
 
-        UiAutomation.Instance.ApplyToElement(_badge);
+        ThemeManager.Instance.ApplyToElement(_badge);
 
         _badgeLabel = new Label()
         {
@@ -101,7 +101,7 @@ internal class AnimatedBarView : AbsoluteLayout
             Margin = 0,
         };
 
-        UiAutomation.Instance.ApplyToElement(_badgeLabel);
+        ThemeManager.Instance.ApplyToElement(_badgeLabel);
         _badge.Content = _badgeLabel;
         // Keep this add order. AnimateBars uses indexes 0 to 3 to reach the bars, and the badge is
         // added last so it draws over them.
@@ -122,13 +122,13 @@ internal class AnimatedBarView : AbsoluteLayout
     /// </summary>
     public void RefreshAutomation()
     {
-        UiAutomation.Instance.ApplyToElement(_bar1);
-        UiAutomation.Instance.ApplyToElement(_bar2);
-        UiAutomation.Instance.ApplyToElement(_bar3);
-        UiAutomation.Instance.ApplyToElement(_bar4);  
-        UiAutomation.Instance.ApplyToElement(_badge);
-        UiAutomation.Instance.ApplyToElement(_badgeLabel);
-        UiAutomation.Instance.ApplyToElement(_baseLine);
+        ThemeManager.Instance.ApplyToElement(_bar1);
+        ThemeManager.Instance.ApplyToElement(_bar2);
+        ThemeManager.Instance.ApplyToElement(_bar3);
+        ThemeManager.Instance.ApplyToElement(_bar4);  
+        ThemeManager.Instance.ApplyToElement(_badge);
+        ThemeManager.Instance.ApplyToElement(_badgeLabel);
+        ThemeManager.Instance.ApplyToElement(_baseLine);
     }
     #endregion
     #region Overrides

@@ -52,13 +52,14 @@ internal class CardStackLayout : Layout<View>
         var h5 = sr5.Request.Height;
 
         double th = h1 + h2 + h3 + h4 + h5;
+        double x1;
         // When everything fits, the spare height is spread as weighted gaps above, between and
         // below the children.
         if (height >= th)
         {
             var rh = height - th;
             var gs = GetGaps(rh);
-            double x1 = _LeftRigthGap;
+            x1 = _LeftRigthGap;
 
 
             double y1 = gs[0];
@@ -181,8 +182,8 @@ internal class CardStackLayout : Layout<View>
     /// </summary>
     protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)
     {
-        if (Double.IsInfinity(widthConstraint)) { widthConstraint = SyncStatusPage.Current.GetViewWidth(); }
-        if (Double.IsInfinity(heightConstraint)) { heightConstraint = SyncStatusPage.Current.GetViewHeight() - 50; }
+        if (Double.IsInfinity(widthConstraint)) { widthConstraint = SyncStatePage.Current.GetViewWidth(); }
+        if (Double.IsInfinity(heightConstraint)) { heightConstraint = SyncStatePage.Current.GetViewHeight() - 50; }
         Size minimum = new Size(widthConstraint, heightConstraint);
         Size request = new Size(widthConstraint, heightConstraint);
         return new SizeRequest(minimum, request);

@@ -60,7 +60,7 @@ internal class ImageTextFrame : Frame
                 ClassId = classid
             };
             _Tp = tp;
-            AutomationHelper.Instance.ApplyToElement(_Tp);
+            ThemeManager.Instance.ApplyToElement(_Tp);
             flex = new FlexLayout
             {
                 Direction = FlexDirection.Row,
@@ -128,8 +128,8 @@ internal class ImageTextFrame : Frame
     {
         var imsource = _OriginalPath.MakeImageSource();
         _Im.Source = imsource;
-        AutomationHelper.Instance.ApplyToElement(_Im);
-        if (_Tp != null) { AutomationHelper.Instance.ApplyToElement(_Tp); }
+        ThemeManager.Instance.ApplyToElement(_Im);
+        if (_Tp != null) { ThemeManager.Instance.ApplyToElement(_Tp); }
     }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint)

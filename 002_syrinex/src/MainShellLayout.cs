@@ -305,7 +305,7 @@ class MainShellLayout : Layout<View>
         doMenuChange();
         (v as IInitializable)?.Initialize();
 
-        AutomationRegistry.Instance.ApplyToFields(v);
+        ThemeManager.Instance.ApplyToFields(v);
     } // doPageNav()
 
     public void PopPage()
@@ -400,7 +400,7 @@ class MainShellLayout : Layout<View>
 
     public void SetMenuToggleSpacing(int i)
     {
-        btnSummaryInfo.SetSpacing(i);
+        btnSummaryInfo.SetBadgeCount(i);
     }
 
     // menu
@@ -605,7 +605,7 @@ class MainShellLayout : Layout<View>
         c.Add(stuff);
 
         // UpdateMenuMode finds this item later by its doAbout handler.
-        tuie = new ImageTextFrame(doAbout, AppResources.StringToolTipStatus, modeIcon, AppResources.StringAppName + Resource.VersionBlank + AppVersion.APP_VERSION, leftToRight);
+        tuie = new ImageTextFrame(doAbout, AppResources.StringToolTipStatus, modeIcon, AppResources.StringAppName + Resource.VersionBlank + syrinex.util.Ver.VER_DECORATED_STRING, leftToRight);
         tuie.BackgroundColor = bgColor;
         c.Add(tuie);
     }
@@ -679,7 +679,7 @@ class MainShellLayout : Layout<View>
     #region theme and mode
     public void ApplyTheme()
     {
-        btnSummaryInfo.ApplyTheme();
+        btnSummaryInfo.RefreshAutomation();
         var barBgColor = Color.FromRgb(UIConstants.APP_BACKGROUND_R, UIConstants.APP_BACKGROUND_G, UIConstants.APP_BACKGROUND_B);
         absPanel.BackgroundColor = barBgColor;
 
@@ -694,7 +694,7 @@ class MainShellLayout : Layout<View>
         {
             foreach (View side in sidePanel.Children)
             {
-                (side as ImageTextFrame)?.ApplyTheme();
+                (side as ImageTextFrame)?.ReplaceByOriginal();
             }
         }
 
@@ -702,11 +702,11 @@ class MainShellLayout : Layout<View>
         {
             foreach (View host in hostPanel.Children)
             {
-                (host as ImageTextFrame)?.ApplyTheme();
+                (host as ImageTextFrame)?.ReplaceByOriginal();
             }
         }
 
-        AutomationRegistry.Instance.ApplyToFields(absPanel);
+        ThemeManager.Instance.ApplyToFields(absPanel);
     }
 
     public void UpdateMenuMode(bool developerMode)

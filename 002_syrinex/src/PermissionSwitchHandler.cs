@@ -1,8 +1,6 @@
 using System;
-using syrinex.mng;
-using syrinex.repo;
 using syrinex.platform;
-using d;
+using syrinex.resources.all;
 using EfficientControls;
 using Xamarin.Forms;
 
@@ -19,7 +17,7 @@ internal class PermissionSwitchHandler
     {
         RepoID = repolocal;
         upload_enable = uploadEnable;
-        fromPage = SyncStatusPage.Current;
+        fromPage = SyncStatePage.Current;
     }
 
     /// <summary>
@@ -50,12 +48,12 @@ internal class PermissionSwitchHandler
             
             case PermissionStatus.CAN_ASK_IN_APP:
             {
-                var answer = await fromPage.DisplayAlert(Lng.repo_permissionReq, Lng.repo_permissionReqReasonFS, Lng.repo_permissionReqOkBtn, Lng.dlgCancel);
+                var answer = await fromPage.DisplayAlert(Language.repo_permissionReq, Language.repo_permissionReqReasonFS, Language.repo_permissionReqOkBtn, Language.dlgCancel);
                 if (answer == true)
                 {
                     // Runs the callback after the platform request, which re-checks the status
                     // rather than trusting the request result.
-                    PlatformSupport.RequestPermission(new Action(UpdateSwitchFromPermission));
+                    PlatformSupport.ObtainPhotoPermission(new Action(UpdateSwitchFromPermission));
                     return;
                 }
                 break;
@@ -65,7 +63,7 @@ internal class PermissionSwitchHandler
             // way.
             default:
             {
-                var answer = await fromPage.DisplayAlert(Lng.err, Lng.repo_permPermanentFS, Lng.repo_permissionReqOkBtn, Lng.dlgCancel);
+                var answer = await fromPage.DisplayAlert(Language.err, Language.repo_permPermanentFS, Language.repo_permissionReqOkBtn, Language.dlgCancel);
                 if (answer == true)
                 {
                     PlatformSupport.OpenAppPermissionSettings();

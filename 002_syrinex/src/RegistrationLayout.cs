@@ -6,7 +6,8 @@ using syrinex.platform;
 internal class RegistrationLayout : Layout<View>
 {
     public static readonly BindableProperty IsRegistrationProperty =
-        BindableProperty.Create(nameof(IsRegistration), typeof(bool), typeof(RegistrationLayout), null, BindingMode.OneWay);
+        BindableProperty.Create(nameof(IsRegistration), typeof(bool), typeof(RegistrationLayout), null, BindingMode.OneWay,
+            propertyChanged: (b, o, n) => ((RegistrationLayout)b).isRegistering = (bool)n);
 
     public static readonly BindableProperty TypeScreenProperty =
         BindableProperty.Create(nameof(TypeScreen), typeof(int), typeof(RegistrationLayout), null, BindingMode.OneWay);
@@ -137,7 +138,7 @@ internal class RegistrationLayout : Layout<View>
         // The side margin defaults to 30% of the width, so width 1000 leaves a 400-wide column. On
         // Android it is a flat 10.
         double margin = width / 100d * 30d;
-        if (PlatformSupport.CurrentPlatform == PlatformKind.ANDROID)
+        if (PlatformSupport.CurrentPlatformKind == PlatformKind.ANDROID)
         {
             margin = 10d;
         }
@@ -425,7 +426,7 @@ internal class RegistrationLayout : Layout<View>
         View firstChoice, View secondChoice, View thirdChoice,
         double firstChoiceHeight, double secondChoiceHeight, double thirdChoiceHeight)
     {
-        bool isUwp = PlatformSupport.CurrentPlatform == PlatformKind.UWP;
+        bool isUwp = PlatformSupport.CurrentPlatformKind == PlatformKind.UWP;
 
         double cellWidth = innerWidth / 3d;
         double startX = margin;

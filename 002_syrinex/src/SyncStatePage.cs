@@ -67,7 +67,7 @@ internal class SyncStatePage : Xamarin.Forms.ContentPage {
         this.layout.PushPage(view);
     }
     
-    internal void GoBack() {
+    internal void Back() {
         if ((System.Threading.Interlocked.CompareExchange(ref blockingViewCount, 0, 0) != 0)) {
             return;
         }
@@ -88,18 +88,18 @@ internal class SyncStatePage : Xamarin.Forms.ContentPage {
         this.layout.EnableMenuIcon();
     }
     
-    internal void ShowMenu() {
+    internal void ForceFullscreenOn() {
         if ((System.Threading.Interlocked.CompareExchange(ref blockingViewCount, 0, 0) != 0)) {
             return;
         }
-        this.layout.ShowMenu();
+        this.layout.ShowOverlay();
     }
     
-    internal void HideMenu() {
+    internal void ForceFullscreenOff() {
         if ((System.Threading.Interlocked.CompareExchange(ref blockingViewCount, 0, 0) != 0)) {
             return;
         }
-        this.layout.HideMenu();
+        this.layout.HideOverlay();
     }
     
     internal bool IsSyncing() {
@@ -160,7 +160,7 @@ internal class SyncStatePage : Xamarin.Forms.ContentPage {
     }
     
     internal void Refresh() {
-        this.layout.Refresh();
+        this.layout.ApplyTheme();
     }
     
     internal void SetInteractive(bool interactive) {

@@ -23,7 +23,7 @@ internal class ThemeManager {
     internal void SetSettings(ThemeLoader a) {
         _settings = a;
         UpdateUIConstants();
-        SyncStatusPage.Current?.RefreshTheme();
+        SyncStatePage.Current?.Refresh();
     }
 
     /// <summary>

@@ -50,6 +50,25 @@ internal class ThemeLoader
     private readonly Dictionary<string, Color> errorAccentColors = new();
     private readonly Dictionary<string, int> headerMargins = new();
     private readonly Dictionary<string, int> supportButtonMargins = new();
+    // The entries ThemeManager styles controls and UIConstants with (see the tables below ParseEntry).
+    private readonly Dictionary<string, Color> backgroundColors = new();
+    private readonly Dictionary<string, Color> borderColors = new();
+    private readonly Dictionary<string, Color> disabledTextColors = new();
+    private readonly Dictionary<string, Color> disabledBackgroundColors = new();
+    private readonly Dictionary<string, Color> disabledBorderColors = new();
+    private readonly Dictionary<string, Color> placeholderColors = new();
+    private readonly Dictionary<string, Color> titleColors = new();
+    private readonly Dictionary<string, Color> boxColors = new();
+    private readonly Dictionary<string, Color> switchOnColors = new();
+    private readonly Dictionary<string, Color> switchOffColors = new();
+    private readonly Dictionary<string, int> minWidths = new();
+    private readonly Dictionary<string, int> minHeights = new();
+    private readonly Dictionary<string, int> cornerRadii = new();
+    private readonly Dictionary<string, double> opacities = new();
+    private readonly Dictionary<string, double> characterSpacings = new();
+    private readonly Dictionary<string, double> lineHeights = new();
+    private readonly Dictionary<string, double> borderWidths = new();
+    private readonly Dictionary<string, string> fontFamilies = new();
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     internal ThemeLoader(
@@ -178,6 +197,30 @@ internal class ThemeLoader
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ParseEntry(string key, string type, string val)
     {
+        if (ColorTable(type) is { } colorTable)
+        {
+            colorTable[key] = Color.FromHex(val);
+            return;
+        }
+
+        if (IntegerTable(type) is { } integerTable)
+        {
+            integerTable[key] = int.Parse(val, CultureInfo.InvariantCulture);
+            return;
+        }
+
+        if (DoubleTable(type) is { } doubleTable)
+        {
+            doubleTable[key] = double.Parse(val, CultureInfo.InvariantCulture);
+            return;
+        }
+
+        if (type.Equals("string.font.family", StringComparison.Ordinal))
+        {
+            fontFamilies[key] = val;
+            return;
+        }
+
         if (type.Equals("color.primary", StringComparison.Ordinal))
         {
             Color clr = Color.FromHex(val);
@@ -391,6 +434,38 @@ internal class ThemeLoader
             return;
         }
     }
+
+    private Dictionary<string, Color>? ColorTable(string type) => type switch
+    {
+        "color.background" => backgroundColors,
+        "color.border" => borderColors,
+        "color.text.disabled" => disabledTextColors,
+        "color.background.disabled" => disabledBackgroundColors,
+        "color.border.disabled" => disabledBorderColors,
+        "color.placeholder" => placeholderColors,
+        "color.title" => titleColors,
+        "color.box" => boxColors,
+        "color.switch.on" => switchOnColors,
+        "color.switch.off" => switchOffColors,
+        _ => null,
+    };
+
+    private Dictionary<string, int>? IntegerTable(string type) => type switch
+    {
+        "integer.min.width" => minWidths,
+        "integer.min.height" => minHeights,
+        "integer.corner.radius" => cornerRadii,
+        _ => null,
+    };
+
+    private Dictionary<string, double>? DoubleTable(string type) => type switch
+    {
+        "double.opacity" => opacities,
+        "double.character.spacing" => characterSpacings,
+        "double.line.height" => lineHeights,
+        "double.border.width" => borderWidths,
+        _ => null,
+    };
 
     /// <summary>
     /// The lookup methods below all follow the same rule. Keys are tried in array order and the
@@ -646,7 +721,7 @@ internal class ThemeLoader
         return null;
     }
 
-    internal LayoutOptions? GetHorizontalLayoutOptions(string[] keys)
+    internal LayoutOptions? GetHorizontalOptions(string[] keys)
     {
         foreach (string key in keys)
         {
@@ -659,7 +734,7 @@ internal class ThemeLoader
         return null;
     }
 
-    internal LayoutOptions? GetVerticalLayoutOptions(string[] keys)
+    internal LayoutOptions? GetVerticalOptions(string[] keys)
     {
         foreach (string key in keys)
         {
@@ -820,6 +895,50 @@ internal class ThemeLoader
         foreach (string key in keys)
         {
             if (supportButtonMargins.TryGetValue(key, out int found))
+            {
+                return found;
+            }
+        }
+
+        return null;
+    }
+
+    internal Color? GetBackgroundColor(string[] keys) => Find(backgroundColors, keys);
+    internal Color? GetBorderColor(string[] keys) => Find(borderColors, keys);
+    internal Color? GetDisabledTextColor(string[] keys) => Find(disabledTextColors, keys);
+    internal Color? GetDisabledBackgroundColor(string[] keys) => Find(disabledBackgroundColors, keys);
+    internal Color? GetDisabledBorderColor(string[] keys) => Find(disabledBorderColors, keys);
+    internal Color? GetPlaceholderColor(string[] keys) => Find(placeholderColors, keys);
+    internal Color? GetTitleColor(string[] keys) => Find(titleColors, keys);
+    internal Color? GetBoxColor(string[] keys) => Find(boxColors, keys);
+    internal Color? GetSwitchOnColor(string[] keys) => Find(switchOnColors, keys);
+    internal Color? GetSwitchOffColor(string[] keys) => Find(switchOffColors, keys);
+    internal int? GetMinWidth(string[] keys) => Find(minWidths, keys);
+    internal int? GetMinHeight(string[] keys) => Find(minHeights, keys);
+    internal int? GetCornerRadius(string[] keys) => Find(cornerRadii, keys);
+    internal double? GetOpacity(string[] keys) => Find(opacities, keys);
+    internal double? GetCharacterSpacing(string[] keys) => Find(characterSpacings, keys);
+    internal double? GetLineHeight(string[] keys) => Find(lineHeights, keys);
+    internal double? GetBorderWidth(string[] keys) => Find(borderWidths, keys);
+
+    internal string? GetFontFamily(string[] keys)
+    {
+        foreach (string key in keys)
+        {
+            if (fontFamilies.TryGetValue(key, out string found))
+            {
+                return found;
+            }
+        }
+
+        return null;
+    }
+
+    private static T? Find<T>(Dictionary<string, T> table, string[] keys) where T : struct
+    {
+        foreach (string key in keys)
+        {
+            if (table.TryGetValue(key, out T found))
             {
                 return found;
             }

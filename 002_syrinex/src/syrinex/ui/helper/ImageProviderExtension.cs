@@ -19,10 +19,10 @@ namespace syrinex.ui.helper
         /// </summary>
         public static Stream ResolveImageStream(string relativePath)
         {
-            ThemeLoader resourcesProvider = ThemeResources.Instance.GetSettings();
+            ThemeLoader resourcesProvider = ThemeManager.Instance.GetSettings();
             if (resourcesProvider != null)
             {
-                Stream resourceStream = resourcesProvider.GetResourceStream(relativePath);
+                Stream resourceStream = resourcesProvider.OpenResource(relativePath);
                 if (resourceStream != null)
                 {
                     return resourceStream;
@@ -54,6 +54,17 @@ namespace syrinex.ui.helper
         public object ProvideValue(IServiceProvider serviceProvider)
         {
             return MakeImageSource(this.XamlValue);
+        }
+    }
+
+    /// <summary>
+    /// The form the views call MakeImageSource in: "name.png".MakeImageSource().
+    /// </summary>
+    internal static class ImageNameExtensions
+    {
+        internal static ImageSource MakeImageSource(this string relativePath)
+        {
+            return ImageProviderExtension.MakeImageSource(relativePath);
         }
     }
 }

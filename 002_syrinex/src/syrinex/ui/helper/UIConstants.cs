@@ -133,5 +133,14 @@ namespace syrinex.ui.helper
         public static int MESSAGE_ADDITIONAL_TEXTCOLOR_R = 255;
         public static int MESSAGE_ADDITIONAL_TEXTCOLOR_B = 255;
         public static int MESSAGE_ADDITIONAL_TEXTCOLOR_G = 255;
+
+        /// <summary>
+        /// Texts of the file list's sync column and the file page's title; PAUSED_SHORT and FILES are not in the
+        /// tree, so they are placeholder keys.
+        /// </summary>
+        public const String DOTDOTDOT = "...";
+        public const String PERCENT = "%";
+        public const String PAUSED_SHORT = "PAUSED_SHORT";
+        public const String FILES = "FILES";
     }
 }
