@@ -1,5 +1,5 @@
 using System; using System.Collections.Generic; using System.Data.Common;
-using syrinex.extensions;using syrinex.orm.auto;using syrinex.orm.dbinterface;using syrinex.vfs;
+using syrinex.orm.dbinterface;using syrinex.vfs;
 /// <summary>
 /// Clears the USER_MESSAGE table by running its command within the caller's transaction.
 /// </summary>

@@ -74,15 +74,15 @@ internal partial class DataPathResolver {
 	internal long[] ListDirectoryIds() {
 
 		var versions = new DirectoryInfo(fn);
-		// Only names that begin with "version-" are matched; Substring(5) then skips five
-		// characters, so the parsed text includes the remainder after those five.
+		// Only names that begin with "version-" are matched; the number after that prefix is the
+		// segment id without its sign, e.g. "version-3" is segment -3.
 		var entries = versions.GetDirectories("version-*", SearchOption.TopDirectoryOnly);
 		var vncoll = new List<long>(entries.Length);
 		foreach (var dir in entries) {
 
 			var bn = dir.Name;
 			if (bn.Length >= 6) {
-				bn = bn.Substring(5);
+				bn = bn.Substring(8);
 
 				if (long.TryParse(
 						bn, NumberStyles.None, CultureInfo.InvariantCulture, out                         
@@ -107,11 +107,11 @@ internal partial class DataPathResolver {
 		var vncoll = new List<long>(entries.Length);
 		foreach (var fi in entries) {
 			var bn = fi.Name;
-			// The minimum length of 9 covers the five-character prefix, at least one digit and a
-			// three-character extension; for "entry-12.dat" the 12 is isolated after the prefix
+			// The minimum length of 9 covers the six-character prefix, at least one digit and a
+			// three-character extension; for "entry-12.db" the 12 is isolated after the prefix
 			// and extension are stripped. Names that fail to parse are skipped.
 			if (bn.Length >= 9) {
-				bn = bn.Substring(5);
+				bn = bn.Substring(6);
 				bn = bn.Substring(0, bn.Length - 3);  // chop off the extension
 
 				if (long.TryParse(

@@ -1,3 +1,4 @@
+using syrinex.database.dbinternaldb;
 using syrinex.orm.dbinterface;
 using syrinex.vfs;
 using System;
@@ -28,49 +29,49 @@ internal class FileStoreRepository : IVfsStore
 	{
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			_pathService.InsertFile(x, y, a, b, e, s);
+			_pathService.MakeDirectories(x, y, a, b, e, s);
 		});
 	}
 	public void CopyFile(long a, string[] b, string[] e, long s)
 	{
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			_pathService.CopyEntry(x, y, a, b, e, s);
+			_pathService.MoveDirectory(x, y, a, b, e, s);
 		});
 	}
 	public void DeleteFile(long a, string[] b)
 	{
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			_pathService.DeleteEntry(x, y, a, b);
+			_pathService.DeleteDirectory(x, y, a, b);
 		});
 	}
 	public void WriteFile(long a, string[] b, long e, VfsKind s, string x)
 	{
 		_database.RunInTransaction(delegate(DBConn y, DBTxn z)
 		{
-			_pathService.WriteEntry(y, z, a, b, e, s, x);
+			_pathService.SetFile(y, z, a, b, e, s, x);
 		});
 	}
 	public void MoveFile(long a, string[] b, string[] e, long s)
 	{
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			_pathService.MoveEntry(x, y, a, b, e, s);
+			_pathService.MoveFile(x, y, a, b, e, s);
 		});
 	}
 	public void DeleteFolder(long a, string[] b)
 	{
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			_pathService.DeleteFolderEntries(x, y, a, b);
+			_pathService.DeleteFile(x, y, a, b);
 		});
 	}
 	public void UploadChunks(long a, string[] b, CachedRecord[] e, string s, long x)
 	{
 		_database.RunInTransaction(delegate(DBConn y, DBTxn z)
 		{
-			_pathService.StoreChunks(y, z, e, s, a, b, x);
+			_pathService.SetFileData(y, z, e, s, a, b, x);
 		});
 	}		
 	
@@ -82,7 +83,7 @@ internal class FileStoreRepository : IVfsStore
 		
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			fslist = _pathService.GetFileRecords(x, y, a, b);
+			fslist = _pathService.ListFiles(x, y, a, b);
 		});
 		return fslist;
 	}
@@ -92,7 +93,7 @@ internal class FileStoreRepository : IVfsStore
 		
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			fslist = _pathService.GetDirectoryRecords(x, y, a, b);
+			fslist = _pathService.ListDirectories(x, y, a, b);
 		});
 		return fslist;
 	}
@@ -102,7 +103,7 @@ internal class FileStoreRepository : IVfsStore
 		
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			fslist = _pathService.GetChunkRecords(x, y, a, b);
+			fslist = _pathService.GetFileIndexes(x, y, a, b);
 		});
 
 		return fslist;
@@ -114,7 +115,7 @@ internal class FileStoreRepository : IVfsStore
 		{
 			// The argument order differs from this method's own order: the long s comes before the
 			// flag e.
-			_pathService.SetReadOnlyFlag(x, y, a, b, s, e);
+			_pathService.SetMode(x, y, a, b, s, e);
 		});
 	}
 	public EmptyRecord GetDirectory(long a, string[] b)
@@ -125,7 +126,7 @@ internal class FileStoreRepository : IVfsStore
 		
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			kind = _pathService.GetDirectoryRecord(x, y, a, b);
+			kind = _pathService.GetDirectory(x, y, a, b);
 		});
 		return kind;
 	}
@@ -135,7 +136,7 @@ internal class FileStoreRepository : IVfsStore
 		
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			kind = _pathService.GetFileRecord(x, y, a, b);
+			kind = _pathService.GetFile(x, y, a, b);
 		});
 		return kind;
 	}
@@ -143,7 +144,7 @@ internal class FileStoreRepository : IVfsStore
 	{
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			_pathService.UpdateRevision(x, y, a, b, e);
+			_pathService.RemoveAttribute(x, y, a, b, e);
 		});
 	}
 	public EntryRecord GetRootDirectory(long a)
@@ -153,7 +154,7 @@ internal class FileStoreRepository : IVfsStore
 		EntryRecord kind = null;
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			kind = _pathService.GetRootRecord(x, y, a);
+			kind = _pathService.GetFirstFile(x, y, a);
 		});
 		return kind;
 	}
@@ -161,7 +162,7 @@ internal class FileStoreRepository : IVfsStore
 	{
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			_pathService.StoreAttributes(x, y, a, b, e);
+			_pathService.SetBlobs(x, y, a, b, e);
 		});
 	}
 	public MetricsSnapshot[] GetFolderInfos(long a, string[] b)
@@ -169,7 +170,7 @@ internal class FileStoreRepository : IVfsStore
 		MetricsSnapshot[] fslist = Array.Empty<MetricsSnapshot>();
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			fslist = _pathService.GetAttributes(x, y, a, b);
+			fslist = _pathService.GetBlobs(x, y, a, b);
 		});
 		return fslist;
 	}
@@ -184,7 +185,7 @@ internal class FileStoreRepository : IVfsStore
 		{
 			// The cast throws InvalidCastException if the other store is any IVfsStore other than
 			// a FileStoreRepository.
-			fslist = _pathService.ListChanges(x, y, (FileStoreRepository) a);
+			fslist = _pathService.GetAllEntries(x, y, (FileStoreRepository) a);
 		});
 		return fslist;
 	}
@@ -194,7 +195,7 @@ internal class FileStoreRepository : IVfsStore
 
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			fslist = _pathService.GetPendingUploads(x, y);
+			fslist = _pathService.GetLinks(x, y);
 		});
 		return fslist;
 	}
@@ -203,7 +204,7 @@ internal class FileStoreRepository : IVfsStore
 		List<FolderNode> fslist = null;
 		_database.RunInTransaction(delegate(DBConn x, DBTxn y)
 		{
-			fslist = _pathService.GetPendingDownloads(x, y);
+			fslist = _pathService.GetFolders(x, y);
 		});
 		return fslist;
 	}

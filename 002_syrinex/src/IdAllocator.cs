@@ -63,7 +63,7 @@ class IdAllocator
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
             cmd.AddLongParam(Module.r<string>(1195622497), nodeId);
-            cmd.AddLongParam(Module.u<string>(-1652327496), node.ParentId);
+            cmd.AddLongParam(Module.u<string>(-1652327496), node.Due);
             cmd.AddStringParam(Module.w<string>(-1258778106), node.Note);
             cmd.AddLongParam(Module.v<string>(-89344171), node.Priority);
             cmd.AddLongParam(Module.w<string>(698269320), node.Attempts);
@@ -137,7 +137,7 @@ class IdAllocator
         long ret = -2;
         // The hash of the whole path is passed along with the segment names. EnsurePath stores
         // this same hash as Priority on each node it creates.
-        int hash = HashUtil.ComputeHash(path);
+        int hash = StringHash.ComputeHash(path);
         List<long> ids = new List<long>();
         string query = _MakeNodePathQuery(path.Length);
         using (var cmd = _dbInterface.MakeDBCmd(query))
@@ -229,9 +229,9 @@ class IdAllocator
             {
                 var node = new ScheduledRecord
                 {
-                    ParentId = prevParentId,
+                    Due = prevParentId,
                     Note = path[i],
-                    Priority = HashUtil.ComputeHash(subpath),
+                    Priority = StringHash.ComputeHash(subpath),
                     Attempts = 0,
                 };
                 ret = InsertNode(conn, txn, node);
@@ -327,7 +327,7 @@ class IdAllocator
     [MethodImpl(MethodImplOptions.NoInlining)]
     public long EnsurePath(syrinex.orm.dbinterface.DBConn conn, syrinex.orm.dbinterface.DBTxn txn, long parentId, int subIndex, string name)
     {
-        var iStep = HashUtil.ComputeHash(subIndex, name);
+        var iStep = StringHash.ComputeHash(subIndex, name);
         using (var cmd = _dbInterface.MakeDBCmd(Module.z<string>(-873103237)))
         {
             cmd.SetConnection(conn);

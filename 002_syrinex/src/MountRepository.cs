@@ -20,9 +20,9 @@ internal class MountRepository
         using (DBCmd cmd = _db.MakeDBCmd("CREATE TABLE IF NOT EXISTS edsharegrants(edentryid INTEGER NOT NULL, sharegroup INTEGER NOT NULL, entrytype INTEGER NOT NULL)")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.ExecuteNonQuery(); }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public List<MountEntry> ListMounts(DBConn conn, DBTxn txn, long entryId)
+    public List<PageSequence> ListMounts(DBConn conn, DBTxn txn, long entryId)
     {
-        List<MountEntry> result = new List<MountEntry>(); using (DBCmd cmd = _db.MakeDBCmd("SELECT sharegroup, entrytype FROM edsharegrants WHERE edentryid = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddLongParam("edentryid", entryId); using (var reader = cmd.ExecuteReader()) { while (reader.Read()) { var mount = new MountEntry(); mount.PageId = entryId; mount.Index = reader.GetInt32(0); mount.Sequence = reader.GetInt64(1); result.Add(mount); } } return result; }
+        List<PageSequence> result = new List<PageSequence>(); using (DBCmd cmd = _db.MakeDBCmd("SELECT sharegroup, entrytype FROM edsharegrants WHERE edentryid = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddLongParam("edentryid", entryId); using (var reader = cmd.ExecuteReader()) { while (reader.Read()) { var mount = new PageSequence(); mount.PageId = entryId; mount.Index = reader.GetInt32(0); mount.Sequence = reader.GetInt64(1); result.Add(mount); } } return result; }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
     public List<int> ListSlots(DBConn conn, DBTxn txn, long entryId)
@@ -41,9 +41,9 @@ internal class MountRepository
         using (DBCmd cmd = _db.MakeDBCmd("DELETE FROM edsharegrants WHERE edentryid = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddLongParam("edentryid", entryId); cmd.ExecuteNonQuery(); }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public MountEntry GetMount(DBConn conn, DBTxn txn, long entryId, int slot)
+    public PageSequence GetMount(DBConn conn, DBTxn txn, long entryId, int slot)
     {
-        var mount = new MountEntry();
+        var mount = new PageSequence();
         using (DBCmd cmd = _db.MakeDBCmd("SELECT entrytype FROM edsharegrants WHERE edentryid = ? AND sharegroup = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddLongParam("edentryid", entryId); cmd.AddLongParam("sharegroup", slot); using (var reader = cmd.ExecuteReader()) { if (reader.Read()) { mount.PageId = entryId; mount.Index = slot; mount.Sequence = reader.GetInt64(0); } return mount; } }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -52,7 +52,7 @@ internal class MountRepository
         bool updated = false;
         // ExecuteNonQuery returns the number of rows changed. Zero means no grant exists yet for
         // this entry and group.
-        using (DBCmd cmd = _db.MakeDBCmd("UPDATE edsharegrants SET entrytype = ? WHERE edentryid = ? AND sharegroup = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddLongParam("edentryid", entryId); cmd.AddLongParam("sharegroup", slot); cmd.AddLongParam("entrytype", value); updated = cmd.ExecuteNonQuery() != 0; }
+        using (DBCmd cmd = _db.MakeDBCmd("UPDATE edsharegrants SET entrytype = ? WHERE edentryid = ? AND sharegroup = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddLongParam("entrytype", value); cmd.AddLongParam("edentryid", entryId); cmd.AddLongParam("sharegroup", slot); updated = cmd.ExecuteNonQuery() != 0; }
         if (!updated)
         {
             // Runs only when the update found no row. The VALUES list is positional, so it depends

@@ -26,10 +26,10 @@ internal class NodeRepository
         using (DBCmd cmd = _db.MakeDBCmd("INSERT INTO edentries (ednodeid, name, childnodeid, createdays, modifiedays, kind) VALUES (?, ?, ?, ?, ?, ?)")) {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
-            cmd.AddLongParam("createdays", node.Id);
             cmd.AddLongParam("pid", node.ParentId);
             cmd.AddStringParam("name", node.Name);
             cmd.AddLongParam("childid", node.ModifiedAt);
+            cmd.AddLongParam("createdays", node.Id);
             cmd.AddLongParam("mdays", node.Revision);
             cmd.AddLongParam("kind", (int)node.Kind);
             cmd.ExecuteNonQuery();
@@ -45,8 +45,8 @@ internal class NodeRepository
         {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
-            cmd.AddStringParam("name", name);
             cmd.AddLongParam("pid", parentId);
+            cmd.AddStringParam("name", name);
             var value = cmd.ExecuteScalar();
             // ExecuteScalar gives null when the query returns no row, so the -2 default is kept in
             // that case.
@@ -199,8 +199,8 @@ internal class NodeRepository
     {
         List<long> result = new List<long>();
         // The kind filter is built from the enum's integer value at run time, so it follows any
-        // change to VfsKind.Hard.
-        using (DBCmd cmd = _db.MakeDBCmd("SELECT childnodeid FROM edentries WHERE kind = " + (int)VfsKind.Hard))
+        // change to LinkKind.Hard.
+        using (DBCmd cmd = _db.MakeDBCmd("SELECT childnodeid FROM edentries WHERE kind = " + (int)LinkKind.Hard))
         {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
@@ -220,8 +220,8 @@ internal class NodeRepository
     public List<long> ListOrphanIds(DBConn conn, DBTxn txn)
     {
         List<long> result = new List<long>();
-        // The same pattern as ListAllIds, but for VfsKind.Soft entries.
-        using (DBCmd cmd = _db.MakeDBCmd("SELECT childnodeid FROM edentries WHERE kind = " + (int)VfsKind.Soft))
+        // The same pattern as ListAllIds, but for LinkKind.Soft entries.
+        using (DBCmd cmd = _db.MakeDBCmd("SELECT childnodeid FROM edentries WHERE kind = " + (int)LinkKind.Soft))
         {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);

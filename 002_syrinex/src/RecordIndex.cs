@@ -1,5 +1,5 @@
 using System; using System.Collections.Generic; using System.Data.Common; using System.Text; using System.Runtime.CompilerServices;
-using syrinex.extensions;using syrinex.orm.auto;using syrinex.orm.dbinterface;using syrinex.vfs;using syrinex.exceptions;using crossplatform.define;
+using syrinex.orm.dbinterface;using syrinex.vfs;using crossplatform.define;
 /// <summary>
 /// Stores pending file-translation rows in ORI_WAITERS, keyed by root, id and translatable file.
 /// </summary>

@@ -15,7 +15,7 @@ class SchemaMigrator:DbStoreBase
     public RecordDataAccess Tokens{get;private set;}
     public CredentialStore Credentials{get;private set;}
     public ItemRepository Quotas{get;private set;}
-    public NameStore Audits{get;private set;}
+    public RevisionStore Audits{get;private set;}
     public KeyValueStore Messages{get;private set;}
     public JournalStore Counters{get;private set;}
     public SettingStore Links{get;private set;}
@@ -24,7 +24,7 @@ class SchemaMigrator:DbStoreBase
     public ProfileStore Labels{get;private set;}
     public SchemaManager Folders{get;private set;}
     public SlotRepository Slots{get;private set;}
-    public BlobStore Blobs{get;private set;}
+    public CounterDataAccess Blobs{get;private set;}
     public RecordStore2 Pages{get;private set;}
     public SequenceRepository Bookmarks{get;private set;}
     public FileStore Histories{get;private set;}
@@ -59,8 +59,8 @@ class SchemaMigrator:DbStoreBase
         Credentials.DeleteAll(a,b);
         Quotas=new ItemRepository(base.DbInterface,0L);
         Quotas.ClearAll(a,b);
-        Audits=new NameStore(base.DbInterface,0L);
-        Audits.DeleteAll(a,b);
+        Audits=new RevisionStore(base.DbInterface,0L);
+        Audits.Clear(a,b);
         Messages=new KeyValueStore(base.DbInterface,0L);
         Messages.CreateSchema(a,b);
         Counters=new JournalStore(base.DbInterface,0L);
@@ -77,7 +77,7 @@ class SchemaMigrator:DbStoreBase
         Folders.ResetSchema(a,b);
         Slots=new SlotRepository(base.DbInterface);
         Slots.ClearAll(a,b);
-        Blobs=new BlobStore(base.DbInterface);
+        Blobs=new CounterDataAccess(base.DbInterface);
         Blobs.ExecuteStatement(a,b);
         Pages=new RecordStore2(base.DbInterface,0L);
         Pages.CreateTable(a,b);
@@ -112,7 +112,7 @@ class SchemaMigrator:DbStoreBase
         s=base.ReadNextIdWithPrefix(a,b,Module.ad<string>(-631392919));
         Quotas=new ItemRepository(base.DbInterface,s);
         s=base.ReadNextIdWithPrefix(a,b,Module.ae<string>(-1820715911));
-        Audits=new NameStore(base.DbInterface,s);
+        Audits=new RevisionStore(base.DbInterface,s);
         long x=base.ReadNextIdFromCounter(a,b);
         Messages=new KeyValueStore(base.DbInterface,x);
         s=base.ReadNextIdWithPrefix(a,b,Module.u<string>(1399361686));
@@ -122,7 +122,7 @@ class SchemaMigrator:DbStoreBase
         Labels=new ProfileStore(base.DbInterface);
         Folders=new SchemaManager(base.DbInterface);
         Slots=new SlotRepository(base.DbInterface);
-        Blobs=new BlobStore(base.DbInterface);
+        Blobs=new CounterDataAccess(base.DbInterface);
         s=base.ReadNextIdWithPrefix(a,b,Module.r<string>(-601559607));
         Pages=new RecordStore2(base.DbInterface,s);
         s=base.ReadNextIdWithPrefix(a,b,Module.ae<string>(860193065));

@@ -29,7 +29,7 @@ internal class SequenceRepository
         // The id is taken before the insert runs. When the insert fails, that id is skipped and
         // never handed out again.
         var id = NextId();
-        using (DBCmd cmd = _db.MakeDBCmd("INSERT INTO edsharegroups VALUES (?, ?, 0, ?, ?)"))
+        using (DBCmd cmd = _db.MakeDBCmd("INSERT INTO edsharegroups (id, name, createdays, defaultgroup) VALUES (?, ?, ?, ?)"))
         {
             cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddLongParam("sharegroup", id); cmd.AddStringParam("name", group.Token); cmd.AddLongParam("createdays", group.ExpiresAt); cmd.AddLongParam("default", group.IsActive ? 1 : 0); cmd.ExecuteNonQuery();
         }

@@ -1,4 +1,5 @@
 using syrinex.orm;
+using syrinex.database.dbinternaldb;
 using syrinex.orm.dbinterface;
 
 internal class TransactionRunner
@@ -18,7 +19,7 @@ internal class TransactionRunner
     _store.RunInTransaction((conn, txn) =>
     {
       result = _store.
-        Records.Upsert(conn, txn);
+        Records.GetMaxNodeId(conn, txn);
     });
 
     return result;
@@ -31,7 +32,7 @@ internal class TransactionRunner
     _store.RunInTransaction((conn, txn) =>
     {
       result = _store.
-        Pages.Save(conn, txn);
+        Pages.GetMaxId(conn, txn);
     });
 
     return result;
@@ -44,7 +45,7 @@ internal class TransactionRunner
     _store.RunInTransaction((conn, txn) =>
     {
       result = _store.
-        Sequences.Insert(conn, txn);
+        Sequences.CountRecords(conn, txn);
     });
 
     return result;

@@ -290,8 +290,8 @@ public void ReparentNode(DBConn conn, DBTxn txn, long nodeId, long newParentId)
                     var e = new FileEntry
                     {
                         Id = rdr.GetInt64(0),
-                        Name = rdr.GetString(1),
-                        RowVersion = rdr.GetInt64(2),
+                        Name = rdr.GetString(2),
+                        RowVersion = rdr.GetInt64(1),
                         ModifiedAt = rdr.GetInt64(3),
                         Revision = rdr.GetInt32(4),
                         Code = rdr.GetString(5),
@@ -323,8 +323,8 @@ public void ReparentNode(DBConn conn, DBTxn txn, long nodeId, long newParentId)
                     var e = new FileEntry
                     {
                         Id = rdr.GetInt64(0),
-                        Name = rdr.GetString(1),
-                        RowVersion = rdr.GetInt64(2),
+                        Name = rdr.GetString(2),
+                        RowVersion = rdr.GetInt64(1),
                         ModifiedAt = rdr.GetInt64(3),
                         Revision = rdr.GetInt32(4),
                         Code = rdr.GetString(5),
@@ -369,8 +369,8 @@ public void ReparentNode(DBConn conn, DBTxn txn, long nodeId, long newParentId)
                     var e = new FileEntry
                     {
                         Id = rdr.GetInt64(0),
-                        Name = rdr.GetString(1),
-                        RowVersion = rdr.GetInt64(2),
+                        Name = rdr.GetString(2),
+                        RowVersion = rdr.GetInt64(1),
                         ModifiedAt = rdr.GetInt64(3),
                         Revision = rdr.GetInt32(4),
                         Code = rdr.GetString(5),
@@ -400,8 +400,8 @@ public void ReparentNode(DBConn conn, DBTxn txn, long nodeId, long newParentId)
                     var e = new FileEntry
                     {
                         Id = rdr.GetInt64(0),
-                        Name = rdr.GetString(1),
-                        RowVersion = rdr.GetInt64(2),
+                        Name = rdr.GetString(2),
+                        RowVersion = rdr.GetInt64(1),
                         ModifiedAt = rdr.GetInt64(3),
                         Revision = rdr.GetInt32(4),
                         Code = rdr.GetString(5),

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using syrinex.orm;
+using syrinex.database.dbinternaldb;
 using syrinex.orm.dbinterface;
 using syrinex.vfs;
 
@@ -47,7 +48,7 @@ class VfsPathService
             depth++;
             // Segments that already exist are reused and only missing ones are inserted, so
             // calling this again on the same path adds nothing.
-            long existingId = _database.Records.FindId(conn, txn, name, parentId);
+            long existingId = _database.Records.FindNodeId(conn, txn, name, parentId);
             if (existingId != -2L)
             {
                 parentId = existingId;
@@ -56,7 +57,7 @@ class VfsPathService
             // The id is derived from the prefix up to and including this segment. For a/b/c at
             // depth 2 the prefix is [a, b].
             string[] partialPath = path.Take(depth).ToArray();
-            PathHasher.ComputeHash(partialPath);
+            StringHash.ComputeHash(partialPath);
             long nodeId = _store.AllocateSequenceValue(volumeId, partialPath);
             FileNode node = new FileNode
             {
@@ -67,7 +68,7 @@ class VfsPathService
                 Revision = 0,
                 Kind = kind
             };
-            _database.Records.Insert(conn, txn, node);
+            _database.Records.InsertNode(conn, txn, node);
             // The new node becomes the parent of the next segment, so the chain is built strictly
             // from the top down.
             parentId = nodeId;
@@ -92,8 +93,8 @@ class VfsPathService
         {
             return; // Being moved to same location
         }
-        FileNode sourceNode = _database.Records.Get(conn, txn, sourceId);
-        FileNode targetNode = _database.Records.Get(conn, txn, targetId);
+        FileNode sourceNode = _database.Records.GetNode(conn, txn, sourceId);
+        FileNode targetNode = _database.Records.GetNode(conn, txn, targetId);
         if (sourceNode == null)
         {
             throw new Exception("Node cannot be null");
@@ -129,11 +130,11 @@ class VfsPathService
             ModifiedAt = sourceNode.ModifiedAt,
             Kind = kind
         };
-        _database.Records.Insert(conn, txn, targetNode);
+        _database.Records.InsertNode(conn, txn, targetNode);
         // Children are read from the source id before any of them move, so the lists reflect the
         // tree as it was before the move.
-        List<FileEntry> files = _database.Pages.GetChildren(conn, txn, sourceId);
-        List<FileNode> directories = _database.Records.GetChildren(conn, txn, sourceId);
+        List<FileEntry> files = _database.Pages.FindChildNodes(conn, txn, sourceId);
+        List<FileNode> directories = _database.Records.ListByChild(conn, txn, sourceId);
         // These buffers are reused for every child, with only the last slot overwritten. The
         // callees must therefore not keep a reference to the array they receive.
         string[] childSourcePath = new string[sourcePath.Length + 1]; // Save a bit of memory by only extending once.
@@ -156,7 +157,7 @@ class VfsPathService
         }
         // The source node is removed only after all of its contents have been moved under the
         // target id.
-        _database.Records.Delete(conn, txn, sourceId);
+        _database.Records.DeleteNode(conn, txn, sourceId);
     }
 
     /**
@@ -169,7 +170,7 @@ class VfsPathService
         {
             throw new Exception("The path cannot be empty");
         }
-        PathHasher.ComputeHash(path);
+        StringHash.ComputeHash(path);
         string fileName = path[path.Length - 1];
         string[] directoryPath = path.Take(path.Count() - 1).ToArray();
         if (directoryPath.Length != 0)
@@ -199,7 +200,7 @@ class VfsPathService
                 Position = 0,
                 Kind = kind
             };
-            _database.Pages.Insert(conn, txn, entry);
+            _database.Pages.InsertNode(conn, txn, entry);
         }
     }
 
@@ -220,8 +221,8 @@ class VfsPathService
         {
             return; // Being moved to same location
         }
-        FileEntry sourceEntry = _database.Pages.Get(conn, txn, sourceId);
-        FileEntry targetEntry = _database.Pages.Get(conn, txn, targetId);
+        FileEntry sourceEntry = _database.Pages.FindNodeById(conn, txn, sourceId);
+        FileEntry targetEntry = _database.Pages.FindNodeById(conn, txn, targetId);
         // A source id of -2 means there is nothing at the source path, so the move silently does
         // nothing.
         if (sourceId == -2L)
@@ -260,9 +261,9 @@ class VfsPathService
         // The row is addressed by the old id and rewritten with the new id. The block and index
         // records are then re-pointed from the old id to the new one, so all three stay keyed to
         // the same file.
-        _database.Pages.Update(conn, txn, sourceId, movedEntry);
-        _database.Blobs.Reassign(conn, txn, sourceId, targetId);
-        _database.Sequences.Reassign(conn, txn, sourceId, targetId);
+        _database.Pages.UpdateNode(conn, txn, sourceId, movedEntry);
+        _database.Blobs.SetMountOffset(conn, txn, targetId, sourceId);
+        _database.Sequences.UpdateLink(conn, txn, sourceId, targetId);
     }
 
     /**
@@ -279,7 +280,7 @@ class VfsPathService
         // Deleting a missing file is a no-op rather than an error.
         if (fileId != -2L)
         {
-            _database.Pages.Delete(conn, txn, fileId);
+            _database.Pages.DeleteNode(conn, txn, fileId);
         }
     }
 
@@ -294,7 +295,7 @@ class VfsPathService
             return volumeId;
         }
         long nodeId = _store.AllocateSequenceValue(volumeId, path);
-        FileNode node = _database.Records.Get(conn, txn, nodeId);
+        FileNode node = _database.Records.GetNode(conn, txn, nodeId);
         if (node == null) // Doesn't exist
         {
             return -2L;
@@ -334,7 +335,7 @@ class VfsPathService
                 }
             }
             // The parent is deleted last, after all of its descendants.
-            _database.Records.Delete(conn, txn, directoryId);
+            _database.Records.DeleteNode(conn, txn, directoryId);
         }
     }
 
@@ -345,8 +346,8 @@ class VfsPathService
     {
         // The repair step runs before listing, so the listing sees the node only after any repair
         // has been applied.
-        _database.Pages.Repair(conn, txn, directoryId); // Hook to allow custom or initial node repair before anything is allowed to query the (possibly destroyed) node.
-        return _database.Records.ListChildren(conn, txn, directoryId, path);
+        _database.Pages.DeleteChildNodes(conn, txn, directoryId); // Hook to allow custom or initial node repair before anything is allowed to query the (possibly destroyed) node.
+        return _database.Records.ListPaths(conn, txn, directoryId, path);
     }
 
     /**
@@ -359,7 +360,7 @@ class VfsPathService
             return -2L; // It refers to the volume root itself
         }
         long nodeId = _store.AllocateSequenceValue(volumeId, path);
-        FileEntry entry = _database.Pages.Get(conn, txn, nodeId);
+        FileEntry entry = _database.Pages.FindNodeById(conn, txn, nodeId);
         if (entry == null) // Doesn't exist
         {
             return -2L;
@@ -377,7 +378,7 @@ class VfsPathService
         long directoryId = GetDirectoryId(conn, txn, volumeId, path);
         if (directoryId != -2L)
         {
-            directories = _database.Records.ListChildren(conn, txn, directoryId, path);
+            directories = _database.Records.ListPaths(conn, txn, directoryId, path);
         }
         return directories;
     }
@@ -392,7 +393,7 @@ class VfsPathService
         long directoryId = GetDirectoryId(conn, txn, volumeId, path);
         if (directoryId != -2L)
         {
-            files = _database.Pages.ListEntries(conn, txn, directoryId, path);
+            files = _database.Pages.ListDirectoryEntries(conn, txn, directoryId, path);
         }
         return files;
     }
@@ -430,8 +431,8 @@ class VfsPathService
                 }
                 // Indexes are matched by Expiry within the file. A match is updated in place, and
                 // a missing one (-2) is inserted.
-                long recordId = _database.Sequences.FindId(conn, txn, fileId, index.Expiry);
-                FileIndexRecord record = new FileIndexRecord
+                long recordId = _database.Sequences.FindRecordId(conn, txn, fileId, index.Expiry);
+                SummaryRecord record = new SummaryRecord
                 {
                     Stamp = recordId,
                     Total = fileId,
@@ -441,18 +442,18 @@ class VfsPathService
                 };
                 if (recordId == -2L)
                 {
-                    _database.Sequences.Insert(conn, txn, record);
+                    _database.Sequences.InsertRecord(conn, txn, record);
                 }
                 else
                 {
-                    _database.Sequences.Update(conn, txn, record);
+                    _database.Sequences.InsertLink(conn, txn, record);
                 }
                 // An active index cuts off all indexes after its Expiry, so it must be the last
                 // element. For example, with 3 indexes and the active one second, count is 2,
                 // which is not 3, and the call throws.
                 if (index.IsActive)
                 {
-                    _database.Sequences.TrimAfter(conn, txn, fileId, index.Expiry);
+                    _database.Sequences.RemoveLinks(conn, txn, fileId, index.Expiry);
                     if (count != indexes.Length)
                     {
                         throw new Exception("Unexpected file index during key replacement");
@@ -463,12 +464,12 @@ class VfsPathService
             // untouched.
             if (indexes.Length == 0)
             {
-                _database.Sequences.TrimAfter(conn, txn, fileId, 0L);
+                _database.Sequences.RemoveLinks(conn, txn, fileId, 0L);
             }
         }
         // The code and position fields use null and -1 as "keep the current value". The entry is
         // written back even when both are kept.
-        FileEntry entry = _database.Pages.Get(conn, txn, fileId);
+        FileEntry entry = _database.Pages.FindNodeById(conn, txn, fileId);
         if (code != null)
         {
             entry.Code = code;
@@ -477,7 +478,7 @@ class VfsPathService
         {
             entry.Position = position;
         }
-        _database.Pages.Update(conn, txn, fileId, entry);
+        _database.Pages.UpdateNode(conn, txn, fileId, entry);
     }
 
     /**
@@ -495,7 +496,7 @@ class VfsPathService
         {
             throw new Exception("Failed to find attribute to get files for.");
         }
-        return _database.Sequences.GetAll(conn, txn, fileId);
+        return _database.Sequences.LoadRecords(conn, txn, fileId);
     }
 
     /**
@@ -517,7 +518,7 @@ class VfsPathService
             // error.
             if (directoryId >= 0)
             {
-                _database.Records.SetMode(conn, txn, mode, directoryId);
+                _database.Records.MoveNode(conn, txn, directoryId, mode);
             }
         }
         else
@@ -525,7 +526,7 @@ class VfsPathService
             long fileId = GetFileId(conn, txn, volumeId, path);
             if (fileId != -2L)
             {
-                _database.Pages.SetMode(conn, txn, mode, fileId);
+                _database.Pages.ReparentNode(conn, txn, fileId, mode);
             }
         }
     }
@@ -536,7 +537,7 @@ class VfsPathService
     public EmptyRecord GetDirectory(DBConn conn, DBTxn txn, long volumeId, string[] path)
     {
         long nodeId = _store.AllocateSequenceValue(volumeId, path);
-        FileNode node = _database.Records.Get(conn, txn, nodeId);
+        FileNode node = _database.Records.GetNode(conn, txn, nodeId);
         if (node == null)
         {
             return null;
@@ -556,7 +557,7 @@ class VfsPathService
     public EntryRecord GetFile(DBConn conn, DBTxn txn, long volumeId, string[] path)
     {
         long nodeId = _store.AllocateSequenceValue(volumeId, path);
-        FileEntry entry = _database.Pages.Get(conn, txn, nodeId);
+        FileEntry entry = _database.Pages.FindNodeById(conn, txn, nodeId);
         if (entry == null)
         {
             return null;
@@ -580,7 +581,7 @@ class VfsPathService
     public void RemoveAttribute(DBConn conn, DBTxn txn, long volumeId, string[] path, long attribute)
     {
         long fileId = GetFileId(conn, txn, volumeId, path);
-        _database.Pages.RemoveAttribute(conn, txn, fileId, attribute);
+        _database.Pages.UpdateNodeLink(conn, txn, fileId, attribute);
     }
 
     /**
@@ -590,10 +591,10 @@ class VfsPathService
     {
         // The volume-specific query is used only when the unscoped one returns nothing. Null is
         // returned only when both are empty.
-        List<FileEntry> entries = _database.Pages.GetFirst(conn, txn, 1);
+        List<FileEntry> entries = _database.Pages.FindNodesByKind(conn, txn, 1);
         if (entries.Count == 0)
         {
-            entries = _database.Pages.GetFirstInVolume(conn, txn, 1, volumeId);
+            entries = _database.Pages.FindNodesByKindAndParent(conn, txn, 1, volumeId);
         }
         if (entries.Count == 0)
         {
@@ -619,7 +620,7 @@ class VfsPathService
         // in a this collects [c, b, a] and returns [a, b, c].
         while (parentId >= 0)
         {
-            FileNode node = _database.Records.Get(conn, txn, parentId);
+            FileNode node = _database.Records.GetNode(conn, txn, parentId);
             // A parent id with no record means the ancestor chain is broken, so the walk fails
             // rather than returning a partial path.
             if (node == null)
@@ -648,7 +649,7 @@ class VfsPathService
         // Each block is written by its own index for this file. An empty array changes nothing.
         foreach (MetricsSnapshot blob in blobs)
         {
-            _database.Blobs.Set(conn, txn, fileId, blob.Index, blob.Total);
+            _database.Blobs.SaveMount(conn, txn, fileId, blob.Index, blob.Total);
         }
     }
 
@@ -664,7 +665,7 @@ class VfsPathService
         {
             throw new Exception("Expected non empty path");
         }
-        List<BlobIndexEntry> entries = _database.Blobs.GetAll(conn, txn, fileId);
+        List<PageSequence> entries = _database.Blobs.ListMounts(conn, txn, fileId);
         // The result keeps the order in which the block records are returned, with Sequence
         // exposed as Total.
         MetricsSnapshot[] blobs = new MetricsSnapshot[entries.Count];
@@ -682,8 +683,8 @@ class VfsPathService
 
     public List<FileEntry> GetAllEntries(DBConn conn, DBTxn txn, FileStoreRepository repository)
     {
-        List<FileEntry> entries = _database.Pages.GetEntries(conn, txn);
-        List<FileEntry> remaining = _database.Pages.GetRemainingEntries(conn, txn);
+        List<FileEntry> entries = _database.Pages.FindAllNodes(conn, txn);
+        List<FileEntry> remaining = _database.Pages.LoadEveryNode(conn, txn);
         // The remaining entries are appended after the first set, in the same list that was
         // returned by the first query.
         entries.AddRange(remaining);
@@ -692,7 +693,7 @@ class VfsPathService
 
     public List<LinkRecord> GetLinks(DBConn conn, DBTxn txn)
     {
-        List<long> ids = _database.Records.GetLinkIds(conn, txn);
+        List<long> ids = _database.Records.ListAllIds(conn, txn);
         // An empty result returns null rather than an empty list, so callers must check for null.
         if (ids.Count == 0)
         {
@@ -702,13 +703,13 @@ class VfsPathService
         foreach (long id in ids)
         {
             (long volume, string[] path) = _store.GetSequenceNamesWithId(id);
-            FileNode node = _database.Records.Get(conn, txn, id);
-            string volumeName = _buffer.ToText(volume);
+            FileNode node = _database.Records.GetNode(conn, txn, id);
+            string volumeName = _buffer.GetRepositoryUrl(volume);
             LinkRecord link = new LinkRecord
             {
-                VolumeName = volumeName,
-                Path = path.ToList(),
-                ModifiedAt = node.ModifiedAt
+                Name = volumeName,
+                Tags = path.ToList(),
+                End = node.ModifiedAt
             };
             links.Add(link);
         }
@@ -717,7 +718,7 @@ class VfsPathService
 
     public List<FolderNode> GetFolders(DBConn conn, DBTxn txn)
     {
-        List<long> ids = _database.Records.GetFolderIds(conn, txn);
+        List<long> ids = _database.Records.ListOrphanIds(conn, txn);
         // As with the links, no folders gives null rather than an empty list.
         if (ids.Count == 0)
         {
@@ -727,11 +728,11 @@ class VfsPathService
         foreach (long id in ids)
         {
             (long volume, string[] path) = _store.GetSequenceNamesWithId(id);
-            string volumeName = _buffer.ToText(volume);
+            string volumeName = _buffer.GetRepositoryUrl(volume);
             FolderNode folder = new FolderNode
             {
-                VolumeName = volumeName,
-                Path = path.ToList()
+                Name = volumeName,
+                Tags = path.ToList()
             };
             folders.Add(folder);
         }

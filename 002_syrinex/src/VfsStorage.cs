@@ -6,6 +6,7 @@ using System.Collections;
 using System.Globalization;
 using System.Collections.Generic;
 using syrinex.orm;
+using syrinex.database.dbinternaldb;
 using syrinex.orm.dbinterface;
 using syrinex.vfs;
 
@@ -51,7 +52,7 @@ internal class VfsStorage {
 		}
 		int storedVersion = -1;
 		_migrator.RunInTransaction(delegate(DBConn dbConn, DBTxn dbTxn) {
-			storedVersion = _migrator.Folders._T8fhYpCki3CAdsh81AcgPNi5QAr(dbConn, dbTxn);
+			storedVersion = _migrator.Folders.ReadVersion(dbConn, dbTxn);
 		});
 		foreach (long segmentId in _pathResolver.ListDirectoryIds()) {
 			if (storedVersion < 5) {
@@ -90,7 +91,7 @@ internal class VfsStorage {
 				// back to 1; it is cached after the first lookup.
 				int pageWidth = GetStoreVersion();
 				foreach (long fileId in _pathResolver.ListFileIds(segmentId)) {
-					using (DatabaseStore store = DatabaseStore._I7oicID1v309c6nDQAmskBcUQHH(segmentId, fileId, _pathResolver, _pathIdStore, a)) {
+					using (DatabaseStore store = DatabaseStore.OpenReadWrite(segmentId, fileId, _pathResolver, _pathIdStore, a)) {
 						store.UpgradeSchema(pageWidth);
 					}
 				}
@@ -148,7 +149,7 @@ internal class VfsStorage {
 		}
 		string text = null;
 		_migrator.RunInTransaction(delegate(DBConn dbConn, DBTxn dbTxn) {
-			text = _migrator.Sessions._c5mZldYzfRAnP9LsNLkA5ME5y3M(dbConn, dbTxn, Module.ae<string>(-1534797174));
+			text = _migrator.Sessions.GetValue(dbConn, dbTxn, Module.ae<string>(-1534797174));
 		});
 		// NumberStyles.None rejects signs, whitespace and separators, so only plain digits are
 		// accepted.
@@ -163,7 +164,7 @@ internal class VfsStorage {
 	internal long InsertEntry(string a, string b, string e, long s, VfsKind x, bool y, bool z) {
 		long newId = 0L;
 		_migrator.RunInTransaction(delegate(DBConn dbConn, DBTxn dbTxn) {
-			newId = _migrator.Histories._FBBIcreY8bqC51kRzz7bmh2bRZB(dbConn, dbTxn, a, b, e, s, x, y, z);
+			newId = _migrator.Histories.InsertEntry(dbConn, dbTxn, a, b, e, s, x, y, z);
 			// The segment is created inside the same transaction as the new entry, so a failure
 			// while creating it rolls the entry back.
 			EnsureSegment(newId);
@@ -363,8 +364,8 @@ internal class VfsStorage {
 			target.ExecuteScriptFile(text);
 			try {
 				target.RunInTransaction(delegate(DBConn dbConn, DBTxn dbTxn) {
-					start = target.Blobs._ftHjt4qiSye9GGsXljiUelgvBwA(dbConn, dbTxn);
-					end = target.Pages._pAUE9NvSOEcKcVxDn6IbBFMC4Fq(dbConn, dbTxn);
+					start = target.Blobs.ClearAll(dbConn, dbTxn);
+					end = target.Pages.ExecuteRawCommand(dbConn, dbTxn);
 				});
 			} finally {
 				target.CreateTables();
@@ -392,6 +393,6 @@ internal class VfsStorage {
 	}
 
 	private void StoreSchemaVersion(DBConn a, DBTxn b) {
-		_migrator.Folders._ONeiunEy1I0hxwgWtMyCmF0Ub0F(a, b, DatabaseStore.SchemaVersion);
+		_migrator.Folders.SetVersion(a, b, DatabaseStore.SchemaVersion);
 	}
 }

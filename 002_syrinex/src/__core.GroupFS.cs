@@ -18,6 +18,7 @@ using System.Data;
 using System.Data.SqlTypes;
 using System.Data.Common;
 using syrinex;
+using syrinex.database.dbinternaldb;
 using syrinex.orm.dbinterface;
 using syrinex.vfs;
 
@@ -55,7 +56,7 @@ internal class SequencedLinkStore {
   }
 
   [MethodImpl(MethodImplOptions.NoInlining)]
-  public long InsertRecord(DBConn connection, DBTxn transaction, LinkEntry entry)
+  public long InsertRecord(DBConn connection, DBTxn transaction, SummaryRecord entry)
   {
     // The id is taken before the command runs, so a failed insert still consumes it and leaves a
     // gap in the sequence.
@@ -98,7 +99,7 @@ internal class SequencedLinkStore {
   }
 
   [MethodImpl(MethodImplOptions.NoInlining)]
-  public void InsertLink(DBConn connection, DBTxn transaction, LinkEntry entry)
+  public void InsertLink(DBConn connection, DBTxn transaction, SummaryRecord entry)
   {
     using (DBCmd cmd = _db.MakeDBCmd(Module.ab<string>(570340137))){
       cmd.SetConnection(connection);
@@ -434,6 +435,7 @@ internal class ExportRecord {
 
 internal class FileEntry {
   public long Id;
+  public long RowVersion;
   public long ParentId;
   public string Name;
   public long ModifiedAt;

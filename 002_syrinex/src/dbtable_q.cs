@@ -1141,11 +1141,11 @@ internal class CounterDataAccess
         {
             dbcmd.SetConnection(dbconn);
             dbcmd.SetTransaction(dbtxn);
-            dbcmd.AddLongParam("question_id",
-                id
-            );
             dbcmd.AddLongParam("count",
                 value
+            );
+            dbcmd.AddLongParam("question_id",
+                id
             );
             updated = dbcmd.ExecuteNonQuery() != 0;
         }

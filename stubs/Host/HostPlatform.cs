@@ -1,6 +1,7 @@
 // Stand-in for the WPF head's platform implementation (IPlatformSupportMethods), for the headless host: folders
 // under one data directory, and plain stand-ins for the clipboard, file dialog, browser tab and audio device that
-// record what the program asks of them. The folder monitor is a real FileSystemWatcher.
+// record what the program asks of them. The folder monitor is a real FileSystemWatcher; the database is the WPF
+// head's own SQLite implementation.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,6 +17,7 @@ namespace Syrinex.Host
     {
         private readonly string dataDirectory;
         private readonly List<FileSystemWatcher> watchers = new List<FileSystemWatcher>();
+        private readonly DBInterface database = new SQLiteDBInterface();
 
         /// <summary>What the user picks in the file or folder dialogs, in order; an empty queue is a cancelled dialog.</summary>
         public readonly ConcurrentQueue<string> DialogAnswers = new ConcurrentQueue<string>();
@@ -33,7 +35,7 @@ namespace Syrinex.Host
         }
 
         public PlatformKind GetPlatformKind() => PlatformKind.WPF;
-        public DBInterface GetDBInterface() => null;
+        public DBInterface GetDBInterface() => database;
         public string GetLocalAppDataFolder() => Path.Combine(dataDirectory, "LocalAppData");
         public string GetRepoParentFolder() => Path.Combine(dataDirectory, "Repositories");
         public bool GetUsesRelativeRepoPaths() => false;

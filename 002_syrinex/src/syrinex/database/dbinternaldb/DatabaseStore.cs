@@ -4,26 +4,8 @@ using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using syrinex;
-using syrinex.aws;
-using syrinex.bind;
-using syrinex.category;
-using syrinex.data;
-using syrinex.database.index;
-using syrinex.database.mutable;
-using syrinex.database.small;
-using syrinex.file;
-using syrinex.file.trash;
-using syrinex.io;
-using syrinex.log;
 using syrinex.orm;
 using syrinex.orm.dbinterface;
-using syrinex.orm.sqldblib;
-using syrinex.platform.net;
-using syrinex.search;
-using syrinex.security.ssl;
-using syrinex.user;
-using syrinex.vault.backup;
-using DALTAVO;
 
 namespace syrinex.database.dbinternaldb
 {
@@ -407,7 +389,7 @@ namespace syrinex.database.dbinternaldb
             // The canonical path is used, except on iOS with raw file paths, where the path is
             // passed exactly as given.
             string text = PathNormalizer.ToCanonicalPath(scriptPath);
-            if (syrinex.platform.PlatformSupport.CurrentPlatformKind == syrinex.platform.PlatformKind.IOS && syrinex.platform.PlatformSupport.UsesRawFilePaths())
+            if (syrinex.platform.PlatformSupport.CurrentPlatformKind == syrinex.platform.PlatformKind.IOS && syrinex.platform.PlatformSupport.UsesRelativeRepoPaths)
             {
                 text = scriptPath;
             }
