@@ -62,7 +62,7 @@ internal class FolderLoader
         List<PageSettings> storageItems = null;
         session.RunInTransaction((conn, txn) =>
         {
-            storageItems = session.Labels._qdXz4s0SQiGw9jsWe3OQJjuHIWf(conn, txn);
+            storageItems = session.Labels.GetAll(conn, txn);
         });
         var excludedNames = storageItems.Where(item => item.IsPublished).Select(item => item.Title).ToList();
 

@@ -22,7 +22,7 @@ internal class FolderWatcher : System.IDisposable
         var folderPaths = new System.Collections.Generic.List<string>();
         foreach (long item in this.buffer.GetRepoIds())
         {
-            var folder = this.buffer.GetFolder(item);
+            var folder = this.buffer.GetRepositoryFolder(item);
             var folderPath = default(string);
             if (folder != null && folder.TryGetPathForBrowsing(out folderPath) &&
                 syrinex.platform.PlatformSupport.CanWatchFolder(folderPath))

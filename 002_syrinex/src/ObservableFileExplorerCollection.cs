@@ -66,7 +66,7 @@ internal class ObservableFileExplorerCollection : ObservableCollection<FileExplo
         var syncManager = AppServices.AppServices.SyncManager;
         var syncScheduler = AppServices.AppServices.SyncScheduler;
         var folderLoader = new FolderLoader(fileIndex, preferences.Version, syncManager, syncScheduler);
-        var folder = folderLocator.GetFolderAtPathIdWithContent(pathId);
+        var folder = folderLocator.GetRepositoryFolder(pathId);
         var result = folderLoader.BuildFolderListing(folder, pathId, nameAndPath);
         
         if (result.VfsFiles != null)

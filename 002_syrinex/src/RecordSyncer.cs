@@ -39,7 +39,7 @@ internal class RecordSyncer
         foreach(var pe in x.templRText??new List<DataChunk>())
         {
             var bytes = pe.textcontent;
-            upres.Join(bytes, 0, (uint)bytes.Length);
+            upres.Update(bytes, 0, (uint)bytes.Length);
             size += pe.textsize;
             var rt = new TimestampedRecord()
             {
@@ -50,7 +50,7 @@ internal class RecordSyncer
             previngestedsize = fileptr;
             fileptr += pe.textsize;
         }
-        var filehash = upres.GetHash();
+        var filehash = upres.GetHexDigest();
         _dao.Tokens.UpFileHash(c, t, id, folder, previngestedsize);
         var status = _dao.Roles.GetStatus(c, t, id, folder);
         var flags = status.HasValue ? status.Value : 0;

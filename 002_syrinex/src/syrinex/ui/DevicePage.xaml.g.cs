@@ -78,7 +78,7 @@ namespace syrinex.ui
 			var database = fileIndex.GetTransactionRunner ();
 			var dev_self = new List<global::PageSettings> ();
 
-			database.RunInTransaction ((conn, dbTxn) => { dev_self = database.Labels.QueryAll (conn, dbTxn); });
+			database.RunInTransaction ((conn, dbTxn) => { dev_self = database.Labels.GetAll (conn, dbTxn); });
 
 			OwnDevice = dev_self.Where (d => d.Title.Equals(localDeviceName, StringComparison.Ordinal)).FirstOrDefault();
 

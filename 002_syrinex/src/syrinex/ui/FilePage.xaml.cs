@@ -94,7 +94,7 @@ namespace syrinex.ui
         void AnnounceRepoName()
         {
             var repoName = global::AppServices.AppServices.FolderLocator.
-                GetRepoName(LastSelectedIndex);
+                GetDisplayName(LastSelectedIndex);
 
             SyncStatusPage.Current.ShowMessage(repoName);
         }
@@ -130,7 +130,7 @@ namespace syrinex.ui
             foreach (var repoId in repoIds)
             {
                 var button = new RepoButton(repoId);
-                button.Text = events.GetRepoName(repoId);
+                button.Text = events.GetDisplayName(repoId);
                 button.ClassId = ClassIds.RepoButton;
                 button.HorizontalOptions = LayoutOptions.Start;
                 button.Padding = 10;
@@ -213,7 +213,7 @@ namespace syrinex.ui
             displayedPath = "";
 
             var events = global::AppServices.AppServices.FolderLocator;
-            var fLog = events.GetRootFolder(LastSelectedIndex);
+            var fLog = events.GetRepositoryFolder(LastSelectedIndex);
 
             if (fLog == null || !fLog.TryGetPathForBrowsing(out string topFullPath)) return;
 
@@ -237,7 +237,7 @@ namespace syrinex.ui
             if (!dirPath.StartsWith(topFullPath, StringComparison.Ordinal)) return;
 
             currentPath = dirPath;
-            var topDisplayPath = events.GetRepoName(LastSelectedIndex);
+            var topDisplayPath = events.GetDisplayName(LastSelectedIndex);
             // Example: root "/data/repo", dir "/data/repo/docs/a" and repo name "Work" give the
             // displayed text "Work/docs/a".
             var dirDisplayPath = dirPath.Substring(topFullPath.Length);

@@ -253,7 +253,7 @@ namespace syrinex.ui
 
         private byte[] GetFileContent(long repoId, String[] path)
         {
-            var repo = AppServices.AppServices.FolderLocator.GetFolder(repoId);
+            var repo = AppServices.AppServices.FolderLocator.GetRepositoryFolder(repoId);
             if (repo == null)
             {
                 return null;

@@ -56,7 +56,7 @@ namespace syrinex.ui {
         /// memory.
         /// </summary>
         private byte[] loadFileAsBytes(long repoId, string[] nameAndPath) {
-            var repo = AppServices.AppServices.FolderLocator.GetRepo(repoId);
+            var repo = AppServices.AppServices.FolderLocator.GetRepositoryFolder(repoId);
             if (repo == null) {
                 return null;
             }

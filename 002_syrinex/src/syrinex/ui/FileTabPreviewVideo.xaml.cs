@@ -110,7 +110,7 @@ namespace syrinex.ui
                 string fileNameSnippet = null;
 
                 syrinex.vfs.VfsFolder folder =
-                    vfs.GetFolderForRepository(repoId);
+                    vfs.GetRepositoryFolder(repoId);
 
                 fileNameSnippet = folder.GetRelativeFile(currentItem.NameAndPath).FullName;
 

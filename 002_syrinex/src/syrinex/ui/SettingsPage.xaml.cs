@@ -80,7 +80,7 @@ namespace syrinex.ui
 			}
 
 			// A single scan is started after all new entries are inserted.
-			folderLocator.executeScanner();
+			folderLocator.Refresh();
 		}
 
 		void OpenRepoSettings_Clicked(object sender, EventArgs e)

@@ -172,7 +172,7 @@ namespace syrinex.ui
                 {
                                         
                     // update folder name
-                    this.lbFolderTitleText.Text = (folderNameAndPath.Count() > 0) ? folderNameAndPath.Last() : folderNameResolver.GetParentFolderName(lastSelectedIndex);
+                    this.lbFolderTitleText.Text = (folderNameAndPath.Count() > 0) ? folderNameAndPath.Last() : folderNameResolver.GetDisplayName(lastSelectedIndex);
                     
                     this.lbFileInSyncCount.Text = fileInSyncCount.ToString();
 
@@ -196,7 +196,7 @@ namespace syrinex.ui
                         this.slSummaryFolderInfo.IsVisible = true;
                         this.slFolderSubTitle.IsVisible = true;
 
-                        this.lbFolderSubTitleText.Text = (folderNameAndPath.Count() > 0) ? folderNameAndPath.Last() : folderNameResolver.GetParentFolderName(lastSelectedIndex);
+                        this.lbFolderSubTitleText.Text = (folderNameAndPath.Count() > 0) ? folderNameAndPath.Last() : folderNameResolver.GetDisplayName(lastSelectedIndex);
 
                         this.lbFolderInSyncCount.Text = folderInSyncCount.ToString();
 
