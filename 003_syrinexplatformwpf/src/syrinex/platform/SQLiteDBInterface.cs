@@ -9,7 +9,8 @@ namespace syrinex.platform
 {
     /// <summary>
     /// The shared code's database factory on Microsoft.Data.Sqlite. Connections are not pooled, so a database file
-    /// can be moved or deleted as soon as its connection is closed.
+    /// can be moved or deleted as soon as its connection is closed; foreign keys are not enforced (the entry tables
+    /// declare references to tables that are never created).
     /// </summary>
     public class SQLiteDBInterface : DBInterface
     {
@@ -20,6 +21,8 @@ namespace syrinex.platform
                 DataSource = dbFileName,
                 Mode = dbOpenMode == DBOpenMode.ReadOnly ? SqliteOpenMode.ReadOnly : SqliteOpenMode.ReadWriteCreate,
                 Pooling = false,
+                // SQLite's own default, which this build of it does not keep.
+                ForeignKeys = false,
             };
             return new SQLiteDBConn(new SqliteConnection(builder.ToString()));
         }

@@ -1,0 +1,105 @@
+using System.Linq;
+using syrinex.vfs;
+using Xunit;
+
+namespace Syrinex.Tests.Storage
+{
+    public class StoreTests
+    {
+        [Fact]
+        public void A_store_with_named_parameters_creates_inserts_finds_updates_and_deletes()
+        {
+            var db = StorageDb.Db;
+            var path = StorageDb.NewFile();
+            var files = new VfsNodeStore(db);
+            var links = new KeyValueStore(db, 40);
+
+            StorageDb.Run(path, (conn, txn) =>
+            {
+                files.CreateSchema(conn, txn);
+                links.CreateSchema(conn, txn);
+                files.InsertNode(conn, txn, new FileEntry { Id = 1, RowVersion = 3, Name = "a.txt", ModifiedAt = 10, Revision = 2, Code = "h1", Position = 5, Kind = VfsKind.DEFAULT });
+                files.InsertNode(conn, txn, new FileEntry { Id = 10, RowVersion = 1, Name = "docs", ModifiedAt = -1, Revision = 0, Code = "", Position = 0, Kind = VfsKind.DEFAULT });
+                links.SetValue(conn, txn, "/mnt", "h-1");
+                links.SetValue(conn, txn, "/mnt", "h-2");
+            });
+
+            StorageDb.Run(path, (conn, txn) =>
+            {
+                var found = files.FindNodeById(conn, txn, 1);
+                Assert.Equal(("a.txt", 3L, 10L, 2, "h1", 5L, VfsKind.DEFAULT),
+                    (found.Name, found.RowVersion, found.ModifiedAt, found.Revision, found.Code, found.Position, found.Kind));
+                Assert.Equal(new[] { "a.txt" }, files.FindChildNodes(conn, txn, 10).Select(e => e.Name));
+                Assert.Equal(new[] { "a.txt" }, files.FindNodesByKind(conn, txn, 2).Select(e => e.Name));
+                var listed = files.ListDirectoryEntries(conn, txn, 10, new[] { "top" }).Single();
+                Assert.Equal(new[] { "top", "docs" }, listed.Tags);
+                Assert.Equal(("a.txt", 1L), (listed.Label, listed.Timestamp));
+
+                found.Id = 2;
+                found.Name = "b.txt";
+                files.UpdateNode(conn, txn, 1, found);
+                Assert.Null(files.FindNodeById(conn, txn, 1));
+                Assert.Equal("b.txt", files.FindNodeById(conn, txn, 2).Name);
+                files.DeleteNode(conn, txn, 2);
+                Assert.Null(files.FindNodeById(conn, txn, 2));
+                Assert.Equal(0, files.CountChildNodes(conn, txn, 10));
+
+                // The update-then-insert keeps one row per key; each write takes the next row version.
+                var link = links.FindByKey(conn, txn, "/mnt");
+                Assert.Equal(("h-2", 41L), (link.Value, link.Amount));
+                Assert.Single(links.FindAll(conn, txn));
+                Assert.Null(links.FindByKey(conn, txn, "/other"));
+            });
+        }
+
+        [Fact]
+        public void Question_mark_placeholders_bind_in_the_order_of_the_Add_calls()
+        {
+            var db = StorageDb.Db;
+            var path = StorageDb.NewFile();
+            var nodes = new NodeRepository(db);
+            var mounts = new MountRepository(db);
+            var groups = new SequenceRepository(db, 1);
+            var counts = new CounterDataAccess(db);
+
+            StorageDb.Run(path, (conn, txn) =>
+            {
+                nodes.Purge(conn, txn);
+                mounts.Purge(conn, txn);
+                groups.Purge(conn, txn);
+                counts.ExecuteStatement(conn, txn);
+
+                nodes.InsertNode(conn, txn, new FileNode { Id = 100, ParentId = -3, Name = "docs", ModifiedAt = 555, Revision = 7, Kind = VfsKind.DEFAULT });
+                long rowId = nodes.FindNodeId(conn, txn, "docs", -3);
+                var node = nodes.GetNode(conn, txn, rowId);
+                Assert.Equal(("docs", -3L, 555L, 7), (node.Name, node.ParentId, node.ModifiedAt, node.Revision));
+                var child = nodes.ListPaths(conn, txn, -3, new[] { "root" }).Single();
+                Assert.Equal(new[] { "root", "docs" }, child.Tags);
+                Assert.Equal(555L, child.Id);
+                nodes.DeleteNode(conn, txn, rowId);
+                Assert.Equal(-2L, nodes.FindNodeId(conn, txn, "docs", -3));
+
+                // A second save of the same entry and slot updates the row instead of adding one.
+                mounts.SaveMount(conn, txn, 5, 2, 10);
+                mounts.SaveMount(conn, txn, 5, 2, 11);
+                var mount = mounts.ListMounts(conn, txn, 5).Single();
+                Assert.Equal((2, 11L), (mount.Index, mount.Sequence));
+                mounts.SetMountOffset(conn, txn, 6, 5);
+                Assert.Empty(mounts.ListMounts(conn, txn, 5));
+                Assert.Equal(11L, mounts.GetMount(conn, txn, 6, 2).Sequence);
+
+                groups.InsertAccount(conn, txn, new UserGroup { Token = "me@example.org", ExpiresAt = 3, IsActive = true });
+                var group = groups.ListAccounts(conn, txn).Single();
+                Assert.Equal((1L, "me@example.org", 3L, true), (group.Id, group.Token, group.ExpiresAt, group.IsActive));
+                groups.SetEnabled(conn, txn, false, 1);
+                Assert.False(groups.ListAccounts(conn, txn).Single().IsActive);
+                groups.DeleteAccount(conn, txn, 1);
+                Assert.Empty(groups.ListAccounts(conn, txn));
+
+                counts.SaveLinkCode(conn, txn, 7, 3);
+                counts.SaveLinkCode(conn, txn, 7, 4);
+                Assert.Equal((4L, 0L), (counts.FindLinkCode(conn, txn, 7), counts.FindLinkCode(conn, txn, 8)));
+            });
+        }
+    }
+}
