@@ -53,6 +53,29 @@ namespace Syrinex.Tests.Storage
         }
 
         [Fact]
+        public void A_parameter_the_statement_does_not_name_is_ignored()
+        {
+            var db = StorageDb.Db;
+            var items = new ItemStore(db);
+            StorageDb.Run(StorageDb.NewFile(), (conn, txn) =>
+            {
+                // The user table as GetItem reads it (SELECT *): key, password, salt, algorithm.
+                using (var cmd = db.MakeDBCmd("CREATE TABLE user (user_key INTEGER, user_password TEXT, user_password_salt INTEGER, user_password_algorithm TEXT DEFAULT '')"))
+                {
+                    cmd.SetConnection(conn);
+                    cmd.SetTransaction(txn);
+                    cmd.ExecuteNonQuery();
+                }
+                // Upsert also adds @user_password_algorithm, which neither of its statements names.
+                items.Upsert(conn, txn, new ValueBag { Flags = 3, Label = "pw-1", Value = 9, Tag = "a" });
+                items.Upsert(conn, txn, new ValueBag { Flags = 3, Label = "pw-2", Value = 10, Tag = "a" });
+                var item = items.GetItem(conn, txn, (ChangeKind)3);
+                Assert.Equal((3, "pw-2", 10L), (item.Flags, item.Label, item.Value));
+                Assert.Null(items.GetItem(conn, txn, (ChangeKind)4));
+            });
+        }
+
+        [Fact]
         public void Question_mark_placeholders_bind_in_the_order_of_the_Add_calls()
         {
             var db = StorageDb.Db;
