@@ -30,7 +30,7 @@ namespace syrinex.ui.helper {
         /// </summary>
         private Task<Stream> OpenStream(CancellationToken cancellationToken)
         {
-            return AppServices.AppServices.FileSystem.ReadFileAsync(Path, UseCache, AllowFallback);
+            return AppServices.AppServices.FileSystem.GetIconStreamAsync(Path, UseCache, AllowFallback);
         }
     }
 }
