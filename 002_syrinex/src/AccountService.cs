@@ -48,7 +48,7 @@ internal class AccountService
                 }
             );
 
-            var response = WebHelpers.DeserializeJson<RegistrationResponse>(
+            var response = WebHelpers.DeserializeJson<RegistrationOperationResult>(
                 WebHelpers.PostWithRetry("auth/passwordRecover2FA", requestContent)
                        .ReadContent()
             );
@@ -375,7 +375,7 @@ internal class AccountService
                 }
             );
 
-            var response = WebHelpers.DeserializeJson<ResponseLogin>(
+            var response = WebHelpers.DeserializeJson<AuthorizeResponseByEmailOrCode>(
                 WebHelpers.PostWithRetry("auth/login", requestContent)
                        .ReadContent()
             );
@@ -390,8 +390,8 @@ internal class AccountService
 
             LocalSettingsStore.SaveSettings(LogLevel2.Information);
 
-            var processor = new LoginExecutionResultProcessor();
-            ThreadUtils.StartBackgroundThread<ResponseLogin, ViewMode, bool>(
+            var processor = new SessionSetup();
+            ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode, ViewMode, bool>(
                 "LoginSessionSetup",
                 processor.ConfigureSession,
                 response,
@@ -503,7 +503,7 @@ internal class AccountService
                 }
             );
 
-            var response = WebHelpers.DeserializeJson<ResponseLogin>(
+            var response = WebHelpers.DeserializeJson<AuthorizeResponseByEmailOrCode>(
                    WebHelpers.PostWithRetry("auth/activateRecoveredAccount", requestContent)
                           .ReadContent());
 
@@ -517,8 +517,8 @@ internal class AccountService
 
             LocalSettingsStore.SaveSettings(LogLevel2.Information);
 
-            var processor = new LoginExecutionResultProcessor();
-            ThreadUtils.StartBackgroundThread<ResponseLogin, ViewMode, bool>(
+            var processor = new SessionSetup();
+            ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode, ViewMode, bool>(
                 "RecoveredSessionSetup",
                 processor.ConfigureSession,
                 response,

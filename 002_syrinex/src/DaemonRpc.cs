@@ -7,10 +7,10 @@ using syrinex.util.common;
 
 internal class ResponseEnvelope
 {
-    private LoginResult _response;
+    private AuthorizeResponseByEmailOrCode _response;
     private int _statusCode;
     private string _detail;
-    public LoginResult Response
+    public AuthorizeResponseByEmailOrCode Response
     {
         get
         {
@@ -133,8 +133,8 @@ internal class AuthService
                             minimumApiVersion = PackageParser.DefaultItemCount
                         });
 
-            LoginResult loginResultFromResponse = WebHelpers.
-                    DeserializeJson<LoginResult>(
+            AuthorizeResponseByEmailOrCode loginResultFromResponse = WebHelpers.
+                    DeserializeJson<AuthorizeResponseByEmailOrCode>(
                         WebHelpers.PostWithRetry("<sign-in-interactive-endpoint>", requestJson).ReadContent()
                     );
 
@@ -178,9 +178,9 @@ internal class AuthService
             // The session is set up on a background thread, so a successful return means only that
             // the credentials were accepted and saved, not that the session is up. The last
             // argument is false only on this interactive path.
-            ThreadUtils.StartBackgroundThread<LoginResult, ViewMode, bool>(
+            ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode, ViewMode, bool>(
                     "<sign-in-interactive-thread>",
-                    new Action<LoginResult, ViewMode, bool>(sessionSetup.ConfigureSession),
+                    new Action<AuthorizeResponseByEmailOrCode, ViewMode, bool>(sessionSetup.ConfigureSession),
                     loginResultFromResponse,
                     ViewMode.Details,
                     false);
@@ -305,8 +305,8 @@ internal class AuthService
                             minimumApiVersion = PackageParser.DefaultItemCount
                         });
 
-            LoginResult loginResultFromResponse = WebHelpers.
-                    DeserializeJson<LoginResult>(
+            AuthorizeResponseByEmailOrCode loginResultFromResponse = WebHelpers.
+                    DeserializeJson<AuthorizeResponseByEmailOrCode>(
                         WebHelpers.PostWithRetry("<sign-in-background-endpoint>", requestJson).ReadContent()
                     );
 
@@ -337,9 +337,9 @@ internal class AuthService
 
             var sessionSetup = new SessionSetup();
 
-            ThreadUtils.StartBackgroundThread<LoginResult, ViewMode, bool>(
+            ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode, ViewMode, bool>(
                     "<sign-in-background-thread>",
-                    new Action<LoginResult, ViewMode, bool>(sessionSetup.ConfigureSession),
+                    new Action<AuthorizeResponseByEmailOrCode, ViewMode, bool>(sessionSetup.ConfigureSession),
                     loginResultFromResponse,
                     ViewMode.Details,
                     true);
@@ -441,8 +441,8 @@ internal class AuthService
                             minimumApiVersion = PackageParser.DefaultItemCount
                         });
 
-            LoginResult loginResultFromResponse = WebHelpers.
-                    DeserializeJson<LoginResult>(
+            AuthorizeResponseByEmailOrCode loginResultFromResponse = WebHelpers.
+                    DeserializeJson<AuthorizeResponseByEmailOrCode>(
                         WebHelpers.PostWithRetry("<sign-in-temp-guid-endpoint>", requestJson).ReadContent()
                     );
 
@@ -470,9 +470,9 @@ internal class AuthService
 
             var sessionSetup = new SessionSetup();
 
-            ThreadUtils.StartBackgroundThread<LoginResult, ViewMode, bool>(
+            ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode, ViewMode, bool>(
                     "<sign-in-temp-guid-thread>",
-                    new Action<LoginResult, ViewMode, bool>(sessionSetup.ConfigureSession),
+                    new Action<AuthorizeResponseByEmailOrCode, ViewMode, bool>(sessionSetup.ConfigureSession),
                     loginResultFromResponse,
                     ViewMode.Details,
                     true);

@@ -31,7 +31,7 @@ internal class DeviceAuthService {
 			string requestJson = WebHelpers.SerializeJson (new RegistrationRequest () {
 				code = code,tcpListeners = WebHelpers.JoinLocalAddresses (port),guids = LocalSettingsStore.ListProfiles (),isRegistration = true,platform = (int)PlatformSupport.CurrentPlatformKind,softwareVersion = Module.ac<string> (- 2018403326),currentApiVersion = PackageParser.MaxItemCount,minimumApiVersion = PackageParser.DefaultItemCount
 			});
-			RegistrationResponse response = WebHelpers.DeserializeJson<RegistrationResponse> (WebHelpers.PostWithRetry (Module.ae<string> (- 1524410003),requestJson).ReadBody ());
+			AuthorizeResponseByEmailOrCode response = WebHelpers.DeserializeJson<AuthorizeResponseByEmailOrCode> (WebHelpers.PostWithRetry (Module.ae<string> (- 1524410003),requestJson).ReadBody ());
 			int? errorCode = response.errorCode;
 			if (errorCode.HasValue) {
 				Record target = result;
@@ -51,10 +51,10 @@ internal class DeviceAuthService {
 			// so a throw here reaches the catch without starting a session.
 			LocalSettingsStore.SaveConfig (response.nodeId,response.listOfDns.ToArray (),response.connectorUrl,response.startDate.HasValue);
 			LocalSettingsStore.SaveSettings (LogLevel2.Information);
-			SessionConfigurator configurator = new SessionConfigurator ();
+			SessionSetup configurator = new SessionSetup ();
 			// The final argument is false only for a fresh registration; both login paths pass
 			// true, and the configurator receives the whole response.
-			ThreadUtils.StartBackgroundThread<RegistrationResponse,ViewMode,bool> (Module.z<string> (-618083803),new Action<RegistrationResponse,ViewMode,bool> (configurator.ConfigureSession),response,ViewMode.Tiles,false);
+			ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode,ViewMode,bool> (Module.z<string> (-618083803),new Action<AuthorizeResponseByEmailOrCode,ViewMode,bool> (configurator.ConfigureSession),response,ViewMode.Tiles,false);
 			// IsEnabled stays true for every outcome of this method and false for every outcome of
 			// the other two, so callers can tell registration results from login results by it
 			// alone.
@@ -129,7 +129,7 @@ internal class DeviceAuthService {
 			string requestJson = WebHelpers.SerializeJson (new RegistrationRequest () {
 				code = code,tcpListeners = WebHelpers.JoinLocalAddresses (port),guids = LocalSettingsStore.ListProfiles (),isRegistration = false,platform = (int)PlatformSupport.CurrentPlatformKind,softwareVersion = Module.aa<string> (1442352479),currentApiVersion = PackageParser.MaxItemCount,minimumApiVersion = PackageParser.DefaultItemCount
 			});
-			RegistrationResponse response = WebHelpers.DeserializeJson<RegistrationResponse> (WebHelpers.PostWithRetry (Module.w<string> (- 421759152),requestJson).ReadBody ());
+			AuthorizeResponseByEmailOrCode response = WebHelpers.DeserializeJson<AuthorizeResponseByEmailOrCode> (WebHelpers.PostWithRetry (Module.w<string> (- 421759152),requestJson).ReadBody ());
 			int? errorCode = response.errorCode;
 			if (errorCode.HasValue) {
 				// Only the login path hands back the temporary user id with an error, so a caller
@@ -148,8 +148,8 @@ internal class DeviceAuthService {
 			// failure.
 			LocalSettingsStore.SaveConfig (response.nodeId,response.listOfDns.ToArray (),response.connectorUrl,response.startDate.HasValue);
 			LocalSettingsStore.SaveSettings (LogLevel2.Information);
-			SessionConfigurator configurator = new SessionConfigurator ();
-			ThreadUtils.StartBackgroundThread<RegistrationResponse,ViewMode,bool> (Module.v<string> (- 1161170100),new Action<RegistrationResponse,ViewMode,bool> (configurator.ConfigureSession),response,ViewMode.Tiles,true);
+			SessionSetup configurator = new SessionSetup ();
+			ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode,ViewMode,bool> (Module.v<string> (- 1161170100),new Action<AuthorizeResponseByEmailOrCode,ViewMode,bool> (configurator.ConfigureSession),response,ViewMode.Tiles,true);
 			// Unlike registration, a successful login also returns the account email in Label.
 			result.Label = response.email;
 			result.IsVisible = true;
@@ -212,7 +212,7 @@ internal class DeviceAuthService {
 			string requestJson = WebHelpers.SerializeJson (new TempGuidRegistrationRequest () {
 				tempGuid = tempGuid,tcpListeners = WebHelpers.JoinLocalAddresses (port),platform = (int)PlatformSupport.CurrentPlatformKind,softwareVersion = Module.z<string> (834689658),currentApiVersion = PackageParser.MaxItemCount,minimumApiVersion = PackageParser.DefaultItemCount
 			});
-			RegistrationResponse response = WebHelpers.DeserializeJson<RegistrationResponse> (WebHelpers.PostWithRetry (Module.aa<string> (- 386651209),requestJson).ReadBody ());
+			AuthorizeResponseByEmailOrCode response = WebHelpers.DeserializeJson<AuthorizeResponseByEmailOrCode> (WebHelpers.PostWithRetry (Module.aa<string> (- 386651209),requestJson).ReadBody ());
 			int? errorCode = response.errorCode;
 			if (errorCode.HasValue) {
 				Record target = result;
@@ -226,8 +226,8 @@ internal class DeviceAuthService {
 			LocalSettingsStore.SaveNote (response.guid);
 			LocalSettingsStore.SaveConfig (response.nodeId,response.listOfDns.ToArray (),response.connectorUrl,response.startDate.HasValue);
 			LocalSettingsStore.SaveSettings (LogLevel2.Information);
-			SessionConfigurator configurator = new SessionConfigurator ();
-			ThreadUtils.StartBackgroundThread<RegistrationResponse,ViewMode,bool> (Module.ad<string> (1594580940),new Action<RegistrationResponse,ViewMode,bool> (configurator.ConfigureSession),response,ViewMode.Tiles,true);
+			SessionSetup configurator = new SessionSetup ();
+			ThreadUtils.StartBackgroundThread<AuthorizeResponseByEmailOrCode,ViewMode,bool> (Module.ad<string> (1594580940),new Action<AuthorizeResponseByEmailOrCode,ViewMode,bool> (configurator.ConfigureSession),response,ViewMode.Tiles,true);
 			result.Label = response.email;
 			result.IsVisible = true;
 			result.IsEnabled = false;

@@ -12,4 +12,7 @@ internal static class ServiceConstants
 
     /// <summary>A token that goes with the error: the temporary user guid or the activation token (Record.ThirdNote).</summary>
     internal const string PortFileName = "X-Error-Token";
+
+    /// <summary>A message on the error (Record.SecondNote; Consts.InternalMessageHeader).</summary>
+    internal const string MessageHeaderName = "X-Error-Message";
 }

@@ -88,7 +88,7 @@ namespace syrinex.ui
                         ResponseEnvelope result = stc.ActivateEmail();
                         if (result.StatusCode == 1)
                         {
-                            SessionManager sm = new SessionManager();
+                            SessionSetup sm = new SessionSetup();
                             // ConfigureSession runs on its own background thread, so
                             // DeviceInfoPage is shown without waiting for the session to be
                             // configured.

@@ -111,7 +111,7 @@ namespace syrinex.ui
             pendingEmail = emailAddress.ToLower();
             providerPanel.IsVisible = false;
 
-            GoogleAuthResponse gAuth = new GoogleAuthResponse();
+            AuthenticationFlow gAuth = new AuthenticationFlow();
             gAuth.RevealContent(System.Reflection.MethodBase.GetCurrentMethod().Name, LoaderLayout, LoaderImage, lbGoogleAuthInfo);
              
             // The e-mail is lowercased before the worker starts, so the service, the worker and
@@ -151,7 +151,7 @@ namespace syrinex.ui
                 return;
             }
            
-            GoogleAuthResponse gAuth = new GoogleAuthResponse();
+            AuthenticationFlow gAuth = new AuthenticationFlow();
             // A temporary user GUID left by an earlier Properties result means the account already
             // exists. In that case the stored GUID and pendingEmail finish the sign-in, and the
             // form fields are ignored.
@@ -458,7 +458,7 @@ namespace syrinex.ui
             
                 return;
             }
-            GoogleAuthResponse gAuth = new GoogleAuthResponse();
+            AuthenticationFlow gAuth = new AuthenticationFlow();
             if (!String.IsNullOrEmpty(lbTempUserGuid.Text))
             {
                 registerPanel.IsVisible = false;
@@ -516,7 +516,7 @@ namespace syrinex.ui
         private void FinishAuthentication(String ticket)
         {
             DeviceAuthService deviceAuthService = new DeviceAuthService();
-            var result = deviceAuthService.FinishAuthentication(ticket);
+            var result = deviceAuthService.RegisterWithTempGuid(ticket);
             Device.BeginInvokeOnMainThread(() => this.HandleVerifyWebserviceResults(result));
         }        
     }

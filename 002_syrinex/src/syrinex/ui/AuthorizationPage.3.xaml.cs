@@ -27,7 +27,7 @@ namespace syrinex.ui
             WebBrowserModule.IsVisible = false;
             isAuthInProgress = true;
 
-            ProviderSelf provider = new ProviderSelf();
+            AuthenticationFlow provider = new AuthenticationFlow();
             provider.RevealContent(MethodBase.GetCurrentMethod().Name, LoaderLayout, LoaderImage, lbGoogleAuthInfo);
 
             // The check runs on a background thread because HandleAuthResult calls
@@ -50,7 +50,7 @@ namespace syrinex.ui
             Logger.Info3(logPrefix, Module.v<string>(723272232) + MethodBase.GetCurrentMethod()
                 .Name + Module.ab<string>(-114265189));
 
-            Record dto = service.Authorize(email, status);
+            Record dto = service.Connect(email, status);
 
             Logger.Info3(logPrefix, String.Format(global::Module.aa<string>(1563259213),
                 MethodBase.GetCurrentMethod().Name, dto));
@@ -162,7 +162,7 @@ namespace syrinex.ui
                 webView.Effects.Add(effect);
             }
 
-            (string, string) login = new ProviderSelf().BeginFallbackLogin(webView, WebBrowserModule, LoaderLayout, LoaderImage);
+            (string, string) login = new AuthenticationFlow().BeginFallbackLogin(webView, WebBrowserModule, LoaderLayout, LoaderImage);
 
             // Both values come from BeginFallbackLogin and are kept for later steps of this login.
             tempUserGuid = login.Item1;

@@ -298,7 +298,7 @@ namespace syrinex.ui
                 lbInfoRegister.Text = Module.v<string>(1897390986);
                 return;
             }
-            global::AuthFlowHelper authHelper = new global::AuthFlowHelper();
+            global::AuthenticationFlow authHelper = new global::AuthenticationFlow();
             // When a temp guid from an earlier outcome exists, the registration is resumed in the
             // background with that guid, and the browser flow is skipped.
             if (!string.IsNullOrEmpty(lbTempUserGuid.Text))
@@ -356,7 +356,7 @@ namespace syrinex.ui
                 WebBrowserModule.HorizontalOptions = LayoutOptions.FillAndExpand;
                 WebBrowserModule.Children.Add(webView);
             }
-            global::AuthFlowHelper authHelper = new global::AuthFlowHelper();
+            global::AuthenticationFlow authHelper = new global::AuthenticationFlow();
             (string Item1, string Item2) tuple = authHelper.BeginLoginFlow(webView, WebBrowserModule, LoaderLayout, LoaderImage);
             tempUserGuid = tuple.Item1;
             resourceKey = tuple.Item2;
@@ -372,8 +372,8 @@ namespace syrinex.ui
             {
                 page = this
             };
-            global::AuthenticationClient client = new global::AuthenticationClient();
-            callback.outcome = client.LoginWithTempGuid(tempGuid);
+            global::DeviceAuthService client = new global::DeviceAuthService();
+            callback.outcome = client.RegisterWithTempGuid(tempGuid);
             Device.BeginInvokeOnMainThread(callback.ShowOutcome);
         }
 
@@ -386,7 +386,7 @@ namespace syrinex.ui
                 lbInfoRegister.Text = Module.ae<string>(1541339676);
                 return;
             }
-            global::AuthFlowHelper authHelper = new global::AuthFlowHelper();
+            global::AuthenticationFlow authHelper = new global::AuthenticationFlow();
             if (!string.IsNullOrEmpty(lbTempUserGuid.Text))
             {
                 registerPanel.IsVisible = false;
@@ -449,7 +449,7 @@ namespace syrinex.ui
                 WebBrowserModule.HorizontalOptions = LayoutOptions.FillAndExpand;
                 WebBrowserModule.Children.Add(webView);
             }
-            global::AuthFlowHelper authHelper = new global::AuthFlowHelper();
+            global::AuthenticationFlow authHelper = new global::AuthenticationFlow();
             (string Item1, string Item2, string Item3, string Item4) tuple = authHelper.StartAuthentication(OnGoogleCodeReceived, OnGoogleAuthFailed, webView, WebBrowserModule, LoaderLayout, LoaderImage, lbGoogleAuthInfo);
             codeVerifier = tuple.Item1;
             authState = tuple.Item2;

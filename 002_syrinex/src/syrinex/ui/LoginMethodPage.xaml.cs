@@ -476,7 +476,7 @@ namespace syrinex.ui
                 WebBrowserModule.Children.Add(webView);
             }
 
-            WebLoginFlow webLoginFlow = new WebLoginFlow();
+            AuthenticationFlow webLoginFlow = new AuthenticationFlow();
             (authNonce, authState, pendingWebUrl, returnUrlPrefix) = webLoginFlow.StartAuthentication(
                 OnGoogleTokenReceived, HandleNavigation, webView, WebBrowserModule, LoaderLayout, LoaderImage, null);
         }
@@ -487,7 +487,7 @@ namespace syrinex.ui
             // This is set before anything else so Wb_Navigate_End doesn't show the browser again.
             isWebFlowCompleted = true;
 
-            WebLoginFlow webLoginFlow = new WebLoginFlow();
+            AuthenticationFlow webLoginFlow = new AuthenticationFlow();
             webLoginFlow.RevealContent(System.Reflection.MethodBase.GetCurrentMethod().Name, LoaderLayout, LoaderImage, null);
 
             AuthService authService = new AuthService();
@@ -533,7 +533,7 @@ namespace syrinex.ui
                 WebBrowserModule.Children.Add(webView);
             }
 
-            WebLoginFlow webLoginFlow = new WebLoginFlow();
+            AuthenticationFlow webLoginFlow = new AuthenticationFlow();
             (pendingWebUrl, returnUrlPrefix) = webLoginFlow.BeginLoginFlow(
                 webView, WebBrowserModule, LoaderLayout, LoaderImage);
         }
@@ -543,7 +543,7 @@ namespace syrinex.ui
             WebBrowserModule.IsVisible = false;
             isWebFlowCompleted = true;
 
-            AuthenticationClient authenticationClient = new AuthenticationClient();
+            DeviceAuthService authenticationClient = new DeviceAuthService();
             (bool success, string message) = authenticationClient.VerifySocialToken(idToken);
             if (success)
             {
@@ -591,7 +591,7 @@ namespace syrinex.ui
                 webView.Effects.Add(effectRoute);
             }
 
-            WebLoginFlow webLoginFlow = new WebLoginFlow();
+            AuthenticationFlow webLoginFlow = new AuthenticationFlow();
             (pendingWebUrl, returnUrlPrefix) = webLoginFlow.BeginFallbackLogin(
                 webView, WebBrowserModule, LoaderLayout, LoaderImage);
         }
@@ -602,7 +602,7 @@ namespace syrinex.ui
             isWebFlowCompleted = true;
 
             DeviceAuthService deviceAuthService = new DeviceAuthService();
-            (bool success, string message) = deviceAuthService.VerifyToken(idToken);
+            (bool success, string message) = deviceAuthService.VerifySocialToken(idToken);
             if (success)
             {
                 Task1();
