@@ -50,8 +50,8 @@ internal static class WebHelpers
     internal static T DeserializeJson<T>(string json) => JsonConvert.DeserializeObject<T>(json);
 
     /// <summary>
-    /// Posts the body (JSON when it looks like JSON, else plain text). A request that got no answer is sent again, up to
-    /// three times; an answer outside 2xx throws WebException with its HttpWebResponse, as HttpWebRequest does.
+    /// Posts the body (JSON when it looks like JSON, else plain text). A request that got no answer, or one cut short, is
+    /// sent again, up to three times; an answer outside 2xx throws WebException with its HttpWebResponse, as HttpWebRequest does.
     /// </summary>
     internal static HttpResult PostWithRetry(string endpoint, string body)
     {
@@ -78,7 +78,7 @@ internal static class WebHelpers
                     return new HttpResult(response.StatusCode, reader.ReadToEnd());
                 }
             }
-            catch (WebException e) when (e.Response == null && e.Status != WebExceptionStatus.NameResolutionFailure && attempt < Attempts)
+            catch (Exception e) when ((e is WebException w ? w.Response == null && w.Status != WebExceptionStatus.NameResolutionFailure : e is IOException) && attempt < Attempts)
             {
                 Thread.Sleep(200 * attempt);
             }

@@ -128,15 +128,15 @@ namespace Syrinex.AccountServer
                 ["auth/resendActivateToken"] = b => RequestReset(b.Trim()),
                 ["auth/activate2FA"] = b => Json(Activate(Read<TokenEmailRequest>(b))),
                 ["auth/login"] = b => Json(LogIn(Read<AccountLoginRequest>(b))),
-                ["auth/activateRecoveredAccount"] = b => Json(ResumeTempGuid(Read<TempGuidRegistrationRequest>(b))),
+                ["auth/activateRecoveredAccount"] = b => Json(ResumeTempGuid(Read<TempGuidRegistrationRequest>(b), true)),
                 ["auth/confirmOTP"] = b => ConfirmReset(Read<PasswordResetRequest>(b)),
                 [Module.ae<string>(-1524410003)] = b => Json(SignInWithCode(b, CodeUse.DeviceRegister)),
                 [Module.w<string>(-421759152)] = b => Json(SignInWithCode(b, CodeUse.DeviceLogin)),
-                [Module.aa<string>(-386651209)] = b => Json(ResumeTempGuid(Read<TempGuidRegistrationRequest>(b))),
+                [Module.aa<string>(-386651209)] = b => Json(ResumeTempGuid(Read<TempGuidRegistrationRequest>(b), false)),
                 [Module.ae<string>(1648577293)] = b => AddSocialMethod(Read<SocialVerificationRequest>(b)),
                 ["<sign-in-interactive-endpoint>"] = b => Json(SignInWithCode(b, CodeUse.Interactive)),
                 ["<sign-in-background-endpoint>"] = b => Json(SignInWithCode(b, CodeUse.Background)),
-                ["<sign-in-temp-guid-endpoint>"] = b => Json(ResumeTempGuid(Read<TempGuidRegistrationRequest>(b))),
+                ["<sign-in-temp-guid-endpoint>"] = b => Json(ResumeTempGuid(Read<TempGuidRegistrationRequest>(b), false)),
                 ["<exchange-token-endpoint>"] = b => Json(ExchangeState(Read<TokenOnlyRequest>(b).token)),
                 ["<social-verification-endpoint>"] = b => AddSocialMethod(Read<SocialVerificationRequest>(b)),
                 ["v2/user/"] = b => Json(Profile(DeviceOf(b.Trim()).Account)),
@@ -164,7 +164,7 @@ namespace Syrinex.AccountServer
         /// <summary>What would have been e-mailed, in order.</summary>
         public IReadOnlyList<Mail> Mails { get { lock (gate) return mails.ToList(); } }
 
-        /// <summary>The answers to the next <paramref name="count"/> requests to the route are lost (the connection is cut after the work is done).</summary>
+        /// <summary>The answers to the next <paramref name="count"/> requests to the route are lost: the work is done, the connection is cut before the body.</summary>
         public void DropAnswers(string route, int count)
         {
             lock (gate) answersToDrop[route] = count;
@@ -227,6 +227,7 @@ namespace Syrinex.AccountServer
                     if (answersToDrop.TryGetValue(route, out int drops) && drops > 0)
                     {
                         answersToDrop[route] = drops - 1;
+                        response.ContentLength64 = 1;
                         response.Abort();
                         return;
                     }
@@ -306,15 +307,18 @@ namespace Syrinex.AccountServer
             return guid != null && devices.TryGetValue(guid, out Device device) ? device : throw new Refusal(MenuCommand.Open, "unknown-device");
         }
 
-        /// <summary>Signs the device in: the account's device named in guids, or with the same listeners, or a new one.</summary>
-        private AuthorizeResponseByEmailOrCode Session(Account account, string tcpListeners, string[] guids, long platform, string softwareVersion, int currentApiVersion, int minimumApiVersion)
+        /// <summary>
+        /// Signs the device in: the account's device named in guids, or with the same listeners, or a new one. The e-mail
+        /// routes call a full account NewFolder, the code routes Open (each client's table).
+        /// </summary>
+        private AuthorizeResponseByEmailOrCode Session(Account account, string tcpListeners, string[] guids, long platform, string softwareVersion, int currentApiVersion, int minimumApiVersion, MenuCommand tooManyDevices)
         {
             List<Device> owned = devices.Values.Where(d => d.Account == account).ToList();
             Device device = owned.FirstOrDefault(d => guids != null && guids.Contains(d.Guid))
                 ?? owned.FirstOrDefault(d => d.TcpListeners == tcpListeners && d.Platform == platform);
             if (device == null)
             {
-                if (owned.Count >= MaxDevicesPerAccount) throw new Refusal(MenuCommand.NewFolder, "too-many-devices");
+                if (owned.Count >= MaxDevicesPerAccount) throw new Refusal(tooManyDevices, "too-many-devices");
                 device = new Device { Guid = Guid.NewGuid().ToString(), NodeId = ++lastNodeId, Account = account };
                 devices.Add(device.Guid, device);
             }
@@ -373,7 +377,7 @@ namespace Syrinex.AccountServer
             Account account = Find(r.email) ?? throw new Refusal(MenuCommand.Open, "unknown-email");
             if (r.token != account.ActivationToken) return new AuthorizeStateResponse { active = 0 };
             account.Active = true;
-            return new AuthorizeStateResponse { active = 1, authorizeResponse = Session(account, r.tcpListeners, r.guids, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion) };
+            return new AuthorizeStateResponse { active = 1, authorizeResponse = Session(account, r.tcpListeners, r.guids, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion, MenuCommand.NewFolder) };
         }
 
         private AuthorizeResponseByEmailOrCode LogIn(AccountLoginRequest r)
@@ -383,14 +387,15 @@ namespace Syrinex.AccountServer
             if (account == null || !PasswordMatches(account, r.hashPassword)) throw new Refusal(MenuCommand.Open, "wrong-email-or-password");
             if (!account.Active) throw new Refusal(MenuCommand.NewFile, "not-activated", account.ActivationToken);
             if (account.RecoveryGuid != null) throw new Refusal(MenuCommand.Properties, "password-recovery-going", account.RecoveryGuid);
-            return Session(account, r.tcpListeners, r.guids, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion);
+            return Session(account, r.tcpListeners, r.guids, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion, MenuCommand.NewFolder);
         }
 
         /// <summary>Finishes what a temporary user guid stands for: ends the recovery, or creates the account; a repeat signs in again.</summary>
-        private AuthorizeResponseByEmailOrCode ResumeTempGuid(TempGuidRegistrationRequest r)
+        private AuthorizeResponseByEmailOrCode ResumeTempGuid(TempGuidRegistrationRequest r, bool emailRoute)
         {
             CheckVersion(r.currentApiVersion);
-            if (r.tempGuid == null || !pendings.TryGetValue(r.tempGuid, out Pending pending)) throw new Refusal(MenuCommand.Open, "unknown-temp-guid");
+            if (r.tempGuid == null || !pendings.TryGetValue(r.tempGuid, out Pending pending))
+                throw new Refusal(emailRoute ? MenuCommand.Open : MenuCommand.Resume, "unknown-temp-guid");
             if (pending.Account == null) pending.Account = FindByIdentity(pending.Email, pending.Method) ?? NewAccount(pending.Email, pending.Method, true);
             Account account = pending.Account;
             if (account.RecoveryGuid == r.tempGuid)
@@ -398,7 +403,8 @@ namespace Syrinex.AccountServer
                 account.RecoveryGuid = null;
                 account.ResetToken = null;
             }
-            return Session(account, r.tcpListeners, null, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion);
+            return Session(account, r.tcpListeners, null, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion,
+                emailRoute ? MenuCommand.NewFolder : MenuCommand.Open);
         }
 
         private Answer ConfirmReset(PasswordResetRequest r)
@@ -450,7 +456,7 @@ namespace Syrinex.AccountServer
                 return new AuthorizeResponseByEmailOrCode { errorCode = (int)MenuCommand.Properties, email = grant.Email, tempUserGuid = grant.PendingGuid };
             }
             grant.Account = account ?? NewAccount(grant.Email, grant.Method, true);
-            return Session(grant.Account, r.tcpListeners, r.guids, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion);
+            return Session(grant.Account, r.tcpListeners, r.guids, r.platform, r.softwareVersion, r.currentApiVersion, r.minimumApiVersion, MenuCommand.Open);
         }
 
         private CodeResultResponse ExchangeState(string state)
