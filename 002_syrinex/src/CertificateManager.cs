@@ -19,7 +19,7 @@ internal class CertificateManager
     {
         _store = AppServices.AppServices
                                         .FileIndex
-                                        .GetStore();
+                                        .GetTransactionRunner();
 
         // Loading runs before any JSON is read, because it creates the record when none exists, so
         // _state is never null after this line.
@@ -41,7 +41,7 @@ internal class CertificateManager
     {
         this._store.RunInTransaction((conn, txn) =>
         {
-            this._store.Pages.SetStep(conn, txn, step, _state.Id);
+            this._store.Pages.InsertStatus(conn, txn, step, _state.Id);
         });
 
         // The cached step is updated only after the database write returns, so a failed write
@@ -220,16 +220,16 @@ internal class CertificateManager
 
     private void LoadState(syrinex.orm.dbinterface.DBConn conn, syrinex.orm.dbinterface.DBTxn txn)
     {
-        _state = _store.Pages.Get(conn, txn);
+        _state = _store.Pages.FindEntry(conn, txn);
 
         if (_state == null)
         {
             var json = JsonConvert.SerializeObject(new syrinex.letsencrypt.CertificateInfo() { DnsObjects = new List<syrinex.letsencrypt.DnsInfo>() });
             // Priority 0 is the initial step; the record is read back so that _state carries its
             // database id for later updates.
-            this._store.Pages.Insert(conn, txn, new TaskRecord() { Priority = 0, Label = json });
+            this._store.Pages.InsertEntry(conn, txn, new TaskRecord() { Priority = 0, Label = json });
 
-            _state = _store.Pages.Get(conn, txn);
+            _state = _store.Pages.FindEntry(conn, txn);
         }
     }
 
@@ -237,11 +237,11 @@ internal class CertificateManager
     {
         var json = JsonConvert.SerializeObject(_info);
         // The whole object is serialized each time, so every change rewrites all challenges.
-        _store.Pages.UpdateInfo(conn, txn, json, _state.Id);
+        _store.Pages.InsertLink(conn, txn, json, _state.Id);
     }
 
     private void DeleteState(syrinex.orm.dbinterface.DBConn conn, syrinex.orm.dbinterface.DBTxn txn)
     {
-        _store.Pages.Delete(conn, txn);
+        _store.Pages.DeleteAll(conn, txn);
     }
 }
