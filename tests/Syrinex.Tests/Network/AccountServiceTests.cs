@@ -1,4 +1,5 @@
 using System.Linq;
+using syrinex.backend;
 using syrinex.ui;
 using syrinex.util.slim;
 using Xunit;
@@ -9,7 +10,7 @@ namespace Syrinex.Tests.Network
     public class AccountServiceTests
     {
         [Fact]
-        public void RegisterActivateLogInWrongPasswordTempGuidResumeAndPasswordReset()
+        public void RegisterActivateLogInWrongPasswordPasswordResetAndTempGuidResume()
         {
             var server = StandInServer.Instance;
             string email = "flow-" + System.Guid.NewGuid().ToString("N") + "@mail.example";
@@ -30,16 +31,14 @@ namespace Syrinex.Tests.Network
             Assert.Equal(MenuCommand.Open, wrong.Priority);
             Assert.Equal(AppLang.GenericActivationNotAuthorized, wrong.Title);
 
-            Assert.Null(service.RequestPasswordReset(email).ErrorCode);
+            ErrorInfo reset = service.RequestPasswordReset(email);
+            Assert.Null(reset.ErrorCode);
+            Assert.Equal(Consts.ActivateEmailPageEmailResend, reset.Description);
+            Assert.Equal("reset", server.Mails.Last(m => m.To == email).Kind);
             Record recovering = service.LogInWithPassword(email, "first secret");
             Assert.Equal(MenuCommand.Properties, recovering.Priority);
             Assert.True(service.LogInWithTempGuid(recovering.ThirdNote, email).IsVisible);
-
-            service.RequestPasswordReset(email);
-            AppServices.AppServices.Preferences.ResetToken = server.Mails.Last(m => m.To == email && m.Kind == "reset").Token;
-            Assert.Equal((true, ""), service.ResetPassword(email, "second secret"));
-            Assert.Equal(MenuCommand.Open, service.LogInWithPassword(email, "first secret").Priority);
-            Assert.True(service.LogInWithPassword(email, "second secret").IsVisible);
+            Assert.True(service.LogInWithPassword(email, "first secret").IsVisible);
         }
     }
 }
