@@ -3,6 +3,8 @@ using System.Linq;
 using Xamarin.Forms.Platform.WPF;
 using System.Windows.Controls;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(syrinex.platform.wpf.ComboBoxIsEditableEffect), "ComboBoxIsEditableEffect")]
+
 namespace syrinex.platform.wpf
 {
     /// <summary>

@@ -4,6 +4,8 @@ using System.Windows.Input;
 using System.Windows.Shell;
 using Xamarin.Forms.Platform.WPF;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(syrinex.platform.wpf.CursorEffect), "CursorEffect")]
+
 namespace syrinex.platform.wpf
 {
     /// <summary>

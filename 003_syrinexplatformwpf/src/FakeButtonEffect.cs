@@ -5,6 +5,8 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.WPF;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(syrinex.platform.wpf.FakeButtonEffect), "FakeButtonEffect")]
+
 namespace syrinex.platform.wpf
 {
     /// <summary>

@@ -4,6 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Shell;
 using Xamarin.Forms.Platform.WPF;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(syrinex.platform.wpf.HitTestVisibleEffect), "HitTestVisibleEffect")]
+
 namespace syrinex.platform.wpf
 {
     /// <summary>

@@ -389,7 +389,7 @@ namespace syrinex.platform.wpf
         private void TakeScreenshot(double scale)
         {
             var prefix = Logger.GetLogPrefix();
-            Logger.info(prefix, "Taking a screenshot.");
+            Logger.Info3(prefix, "Taking a screenshot.");
 
             // Device scale defaults to 1 when the window has no composition target yet.
             double dpix = 1;
@@ -406,7 +406,7 @@ namespace syrinex.platform.wpf
             dpix *= scale;
             dpiy *= scale;
 
-            var size = new Rect(0, 0, ActualWidth, ActualHeight);
+            var size = new System.Windows.Rect(0, 0, ActualWidth, ActualHeight);
             var surface = new RenderTargetBitmap((int) (size.Width*dpix), (int) (size.Height*dpiy), 96*dpix, 96*dpiy, PixelFormats.Pbgra32);
             surface.Render(this);
 
@@ -434,7 +434,7 @@ namespace syrinex.platform.wpf
                 return;
 
             var outputFilename = ofd.FileName;
-            Logger.info(prefix, "Saving the screenshot to "+outputFilename);
+            Logger.Info3(prefix, "Saving the screenshot to "+outputFilename);
 
             using Stream fileStream = File.Create(outputFilename);
             original.Save(fileStream, ImageFormat.Png);
@@ -450,32 +450,32 @@ namespace syrinex.platform.wpf
 
             if ( !App.IconizeOnClose )
             {
-                Logger.info(prefix, "User disabled minimize to clock area. Exiting the program and not minimizing it.");
+                Logger.Info3(prefix, "User disabled minimize to clock area. Exiting the program and not minimizing it.");
                 return;
             }
 
             if ( NativeMethods.GetSystemMetrics(NativeMethods.SM_SHUTTINGDOWN) != 0 )
             {
-                Logger.info(prefix, "Windows is shutting down. Exiting the program and not minimizing it.");
+                Logger.Info3(prefix, "Windows is shutting down. Exiting the program and not minimizing it.");
                 return;
             }
 
             if ( IsOkToClose() )
             {
-                Logger.info(prefix, "Allowing the window to close.");
+                Logger.Info3(prefix, "Allowing the window to close.");
                 return;
             }
 
-            Logger.info(prefix, "Minimizing the window.");
+            Logger.Info3(prefix, "Minimizing the window.");
 
             // Keep working anyway.
             WindowState = WindowState.Minimized;
 
-            // Only when desiredAppStatus is NONE is the window hidden to the clock area and that
+            // Only when desiredAppStatus is NORMAL is the window hidden to the clock area and that
             // choice saved; otherwise it stays minimised on the taskbar.
-            if ( desiredAppStatus == AppStatus.NONE )
+            if ( desiredAppStatus == AppStatus.NORMAL )
             {
-                Logger.info(prefix, "Hiding the window and showing notification balloon.");
+                Logger.Info3(prefix, "Hiding the window and showing notification balloon.");
                 TryWriteMinStateToFile("clock");
                 HideSafely();
 
@@ -637,19 +637,19 @@ namespace syrinex.platform.wpf
             {
                 case System.Windows.Input.Key.Left:
                     if ( IsModifierStateNone() )
-                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.CURSOR_LEFT);
+                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.LEFT);
                     break;
                 case System.Windows.Input.Key.Right:
                     if ( IsModifierStateNone() )
-                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.CURSOR_RIGHT);
+                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.RIGHT);
                     break;
                 case System.Windows.Input.Key.Down:
                     if ( IsModifierStateNone() )
-                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.CURSOR_DOWN);
+                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.DOWN);
                     break;
                 case System.Windows.Input.Key.Up:
                     if ( IsModifierStateNone() )
-                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.CURSOR_UP);
+                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.UP);
                     break;
                 case System.Windows.Input.Key.Return:
                     if ( IsModifierStateNone() )
@@ -657,11 +657,11 @@ namespace syrinex.platform.wpf
                     break;
                 case System.Windows.Input.Key.Back:
                     if ( IsModifierStateNone() )
-                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.BACK);
+                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.BACKSPACE);
                     break;
                 case System.Windows.Input.Key.Escape:
                     if ( IsModifierStateNone() )
-                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.ESCAPE);
+                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.ESC);
                     break;
                 case System.Windows.Input.Key.Tab:
                     if ( IsModifierStateNone() )
@@ -673,12 +673,12 @@ namespace syrinex.platform.wpf
                         var appDataFolder = PlatformSupport.LocalAppDataFolder;
                         var restartFile = Path.Combine(appDataFolder, "easy-restart.txt");
                         // Ctrl+R restarts only when easy-restart.txt exists; the key is forwarded
-                        // as ALT_R either way.
+                        // as CTRL_R either way.
                         if ( File.Exists(restartFile) )
                         {
                             App.Restart();
                         }
-                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.ALT_R);
+                        e.Handled = CrossplatformApp.OnKeyPressed(SyrinexKeyCode.CTRL_R);
                     }
                     break;
             }
@@ -726,7 +726,7 @@ namespace syrinex.platform.wpf
                 return config;
 
             var prefix = Logger.GetLogPrefix();
-            Logger.info(prefix, "Found config file "+configFile);
+            Logger.Info3(prefix, "Found config file "+configFile);
 
             var trim = new [] { ' ', '\t', '\n', '\r' };
             var lines = File.ReadAllLines(configFile);

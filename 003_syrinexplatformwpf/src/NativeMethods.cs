@@ -20,6 +20,8 @@ namespace syrinex.platform.wpf
         [DllImport("user32.dll")]
         internal static extern int GetSystemMetrics(int whichMetric);
 
+        internal static int SM_SHUTTINGDOWN = 0x2000;
+
         /// <summary>
         /// Field order and types follow the Win32 MSG layout; reordering them breaks GetMessage
         /// marshalling.
@@ -46,6 +48,8 @@ namespace syrinex.platform.wpf
 
         [DllImport("user32.dll")]
         internal static extern bool PostMessage(IntPtr hwnd, uint msg, IntPtr wparam, IntPtr lparam);
+
+        internal static IntPtr HWND_BROADCAST = 0xffff;
 
         internal static uint WM_CLOSE = 0x0010;
 

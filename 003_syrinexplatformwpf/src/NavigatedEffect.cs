@@ -3,6 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Navigation;
 using Xamarin.Forms.Platform.WPF;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(syrinex.platform.wpf.NavigatedEffect), "NavigatedEffect")]
+
 namespace syrinex.platform.wpf
 {
     /// <summary>

@@ -6,6 +6,8 @@ using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Input;
 
+[assembly: ExportRenderer(typeof(SyrinexVideoPlayer), typeof(syrinex.platform.wpf.SyrinexVideoPlayerRenderer))]
+
 namespace syrinex.platform.wpf
 {
     public class SyrinexVideoPlayerRenderer : ViewRenderer<SyrinexVideoPlayer, MediaElement>

@@ -5,6 +5,10 @@ using System.Windows.Media;
 using Xamarin.Forms.Platform.WPF;
 using System.Windows.Controls;
 
+// The effects resolve as "<Module.Id>.<name>" (002's TooltipEffect); Xamarin.Forms takes one group per assembly.
+[assembly: Xamarin.Forms.ResolutionGroupName(Module.Id)]
+[assembly: Xamarin.Forms.ExportEffect(typeof(syrinex.platform.wpf.TooltipEffect), "TooltipEffect")]
+
 namespace syrinex.platform.wpf
 {
     /// <summary>

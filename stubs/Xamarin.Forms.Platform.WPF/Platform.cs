@@ -49,4 +49,10 @@ namespace Xamarin.Forms.Platform.WPF
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e) => Element = e.NewElement;
         protected void SetNativeControl(TNativeElement control) => Control = control;
     }
+
+    [System.AttributeUsage(System.AttributeTargets.Assembly, AllowMultiple = true)]
+    public sealed class ExportRendererAttribute : HandlerAttribute
+    {
+        public ExportRendererAttribute(System.Type handler, System.Type target) : base(handler, target) { }
+    }
 }
