@@ -94,6 +94,9 @@ internal class DbBackedSettings
         return Task.Run(() => Set("last_syncs", text));
     }
 
+    /// <summary>Stores now what is kept in memory until saved (the last syncs); every other setting is stored when set.</summary>
+    internal void Save() => saveLastSyncDBAsync().Wait();
+
     private string Get(string key)
     {
         SchemaMigrator migrator = storage.GetTransactionRunner();

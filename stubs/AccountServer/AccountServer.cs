@@ -1,7 +1,7 @@
 // Stand-in for the account service, which can't be had: a small HTTP server on 127.0.0.1 that does the work of each
 // route the client calls, on state it keeps in memory: accounts (e-mail, Argon2id over the client's password hash with a
 // salt of their own, active flag, activation and reset tokens, login methods, contact and pending e-mail), devices (guid,
-// node id, listeners, platform, versions), temporary user guids (a sign-in that needs one more step), PKCE codes, share
+// node id, listeners, platform, versions, name and icon, folders), temporary user guids (a sign-in that needs one more step), PKCE codes, share
 // links. Refusals come in the client's two styles: a non-2xx answer with the code and note headers named by the client's
 // ServiceConstants, or a 200 answer whose body carries errorCode; the codes are the client's MenuCommand values.
 // Requests may come twice (the client resends when an answer is lost), so each route answers a repeat as the first time.
@@ -50,6 +50,9 @@ namespace Syrinex.AccountServer
             public string SoftwareVersion;
             public int CurrentApiVersion;
             public int MinimumApiVersion;
+            public string Name;
+            public long Image;
+            public readonly Dictionary<string, string> Folders = new Dictionary<string, string>();
         }
 
         /// <summary>A temporary user guid: a password recovery of Account, or a registration of Email by Method.</summary>
@@ -148,6 +151,8 @@ namespace Syrinex.AccountServer
                 ["contact"] = b => Json(Profile(DeviceOf(b.Trim()).Account)),
                 ["token"] = b => Json(new TokenHolder { Token = DeviceOf(b.Trim()) == null ? null : Token() }),
                 [Module.z<string>(-32199448)] = b => Json(ShareLink(Read<RepoFileInfo>(b))),
+                ["device/profile"] = b => NameDevice(Read<ImageInfo>(b)),
+                ["device/folder"] = b => AddFolder(Read<RepoFileInfo>(b)),
             };
         }
 
@@ -160,6 +165,9 @@ namespace Syrinex.AccountServer
         public string Url { get; private set; }
 
         public int AccountCount { get { lock (gate) return accounts.Count; } }
+
+        /// <summary>The name a device was given (device/profile), or null.</summary>
+        public string DeviceName(string guid) { lock (gate) return devices.TryGetValue(guid, out Device device) ? device.Name : null; }
 
         /// <summary>What would have been e-mailed, in order.</summary>
         public IReadOnlyList<Mail> Mails { get { lock (gate) return mails.ToList(); } }
@@ -488,6 +496,21 @@ namespace Syrinex.AccountServer
                 ?? throw new Refusal(MenuCommand.Open, "unknown-login-method");
             account.Methods.Remove(method);
             if (method.Method == PasswordMethod) account.Hash = null;
+            return new Answer();
+        }
+
+        private Answer NameDevice(ImageInfo r)
+        {
+            Device device = DeviceOf(r.Guid);
+            if (string.IsNullOrWhiteSpace(r.Name)) throw new Refusal(MenuCommand.Refresh, "device-name-needed");
+            device.Name = r.Name;
+            device.Image = r.ImageNum;
+            return new Answer();
+        }
+
+        private Answer AddFolder(RepoFileInfo r)
+        {
+            DeviceOf(r.guid).Folders[r.repoGuid ?? ""] = r.nameAndPath?.FirstOrDefault();
             return new Answer();
         }
 

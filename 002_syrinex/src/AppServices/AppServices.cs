@@ -8,5 +8,6 @@ namespace AppServices
         internal static DbBackedSettings Preferences { get; set; }
         internal static VfsStorage FileIndex { get; set; }
         internal static ChunkBuffer FolderLocator { get; set; }
+        internal static LicenseRefresher LicenseRefresher { get; set; }
     }
 }

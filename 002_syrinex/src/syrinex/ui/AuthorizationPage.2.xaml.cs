@@ -52,6 +52,22 @@ namespace syrinex.ui
         }
         
         
+        /// <summary>
+        /// A navigation to the sign-in's return address carries the provider's code: Google's is
+        /// redeemed with the PKCE verifier, Microsoft's and Apple's by the device sign-in.
+        /// </summary>
+        private void Wb_Navigate_Start(object sender, WebNavigatingEventArgs e)
+        {
+            Logger.Info3(Logger.GetLogPrefix(), "Wb_Navigate_Start::Url=" + e.Url.Split('?', '#')[0]);
+            string code = WebHelpers.ParseQueryString(e.Url)["code"];
+            if (!e.Url.StartsWith(resourceKey) || code == null)
+                return;
+            if (lastMessageKind == ViewMode.Details)
+                OnGoogleCodeReceived(code);
+            else
+                StartGoogleAuth(code);
+        }
+
         private void AuthorizeBtn_Clicked(object sender, EventArgs e)
         {
             // Both panels are reset to screen type 0 before the form is switched to login mode.
@@ -78,6 +94,21 @@ namespace syrinex.ui
             SyncStatePage.Current.ShowMessage(ImuManager.auth_scr_name);
         }
 
+
+        private void OnAuthEnterPressed(object sender, EventArgs e)
+        {
+            CustomLogin();
+        }
+
+        private void OnRegEnterPressed(object sender, EventArgs e)
+        {
+            CustomRegister();
+        }
+
+        private void OnForgotEnterPressed(object sender, EventArgs e)
+        {
+            SendForgot();
+        }
 
         private void CustomLogin_Clicked(object sender, EventArgs e)
         {

@@ -82,7 +82,7 @@ namespace syrinex.ui
 
             // Every other outcome keeps the sign-in screen. Each listed Priority shows its own
             // message with dto.Label and a distinct ViewMode, and any Priority not listed falls
-            // through to LoginUI.
+            // through to CloseLoginMenuWhenErrors2.
             SyncStatePage.Current.Show();
 
             switch (dto.Priority)
@@ -119,7 +119,7 @@ namespace syrinex.ui
                 }
                 default:
                 {
-                    LoginUI(dto.IsEnabled, dto.Title, dto.Priority, dto.FirstNote, dto.SecondNote);
+                    CloseLoginMenuWhenErrors2(dto.IsEnabled, dto.Title, dto.Priority, dto.FirstNote, dto.SecondNote);
                     break;
                 }
             }

@@ -28,7 +28,7 @@ namespace syrinex.ui
             global::MenuCommand? priority = state.Priority;
             global::MenuCommand? status = global::MenuCommand.Delete;
             // Each branch compares GetValueOrDefault and HasValue, so a null Priority matches none
-            // of them and falls through to CompleteAuthorization, even when the enum default
+            // of them and falls through to CloseLoginMenuWhenErrors2, even when the enum default
             // equals the tested value.
             if (priority.GetValueOrDefault() == status & priority.HasValue)
             {
@@ -65,7 +65,7 @@ namespace syrinex.ui
             }
             // Any other Priority value, null included, is passed on unchanged to finish the
             // authorization.
-            CompleteAuthorization(state.IsEnabled, state.Title, state.Priority, state.FirstNote, state.SecondNote);
+            CloseLoginMenuWhenErrors2(state.IsEnabled, state.Title, state.Priority, state.FirstNote, state.SecondNote);
         }
 
         /// <summary>
@@ -455,6 +455,58 @@ namespace syrinex.ui
             authState = tuple.Item2;
             tempUserGuid = tuple.Item3;
             resourceKey = tuple.Item4;
+        }
+
+        /// <summary>
+        /// The code of the Google sign-in (polled on UWP, where it is null or empty once the poll
+        /// timed out, or caught in the embedded browser): redeemed with this attempt's PKCE
+        /// verifier on a worker thread, and the outcome shown on the main thread.
+        /// </summary>
+        private void OnGoogleCodeReceived(string code)
+        {
+            WebBrowserModule.IsVisible = false;
+            isAuthInProgress = true;
+            new global::AuthenticationFlow().RevealContent(MethodBase.GetCurrentMethod().Name, LoaderLayout, LoaderImage, lbGoogleAuthInfo);
+            bool interactive = isInteractive;
+            string verifier = codeVerifier;
+            syrinex.util.common.ThreadUtils.StartBackgroundThread("GoogleSignInThread", () =>
+            {
+                AuthorizationPage.GoogleCallbackContext callback = new AuthorizationPage.GoogleCallbackContext { page = this };
+                callback.outcome = new global::AuthService().SignIn(code, interactive, verifier);
+                Device.BeginInvokeOnMainThread(callback.ShowOutcome);
+            });
+        }
+
+        /// <summary>
+        /// The code of the Google sign-in as the loopback redirect brings it (desktop and Android):
+        /// redeemed as any other.
+        /// </summary>
+        private void OnGoogleAuthFailed(string code)
+        {
+            OnGoogleCodeReceived(code);
+        }
+
+        /// <summary>A sign-in outcome computed on a worker thread, shown on the main thread.</summary>
+        private sealed class LoginClosureA
+        {
+            public AuthorizationPage page;
+            public global::Record outcome;
+
+            internal void ShowOutcome()
+            {
+                page.ApplyAuthState(outcome);
+            }
+        }
+
+        private sealed class GoogleCallbackContext
+        {
+            public AuthorizationPage page;
+            public global::Record outcome;
+
+            internal void ShowOutcome()
+            {
+                page.ApplyAuthState(outcome);
+            }
         }
     }
 }

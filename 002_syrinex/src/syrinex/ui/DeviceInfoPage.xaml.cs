@@ -156,7 +156,7 @@ namespace syrinex.ui {
             } else {
                 // Settings are saved and pending files uploaded on this background thread before
                 // the UI switches pages.
-                global::AppServices.AppServices.Settings.Save();
+                global::AppServices.AppServices.Preferences.Save();
                 cloudSyncClient.UploadPendingFiles();                
                 
                 if(isNewDevice) {

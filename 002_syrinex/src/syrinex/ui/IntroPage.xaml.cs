@@ -4,6 +4,7 @@ using Xamarin.Forms.Xaml;
 using syrinex.platform;
 using syrinex.ui.helper;
 using syrinex.ui.style;
+using syrinex.resources.all;
 
 namespace syrinex.ui
 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.Net;
@@ -74,11 +75,11 @@ namespace syrinex.ui
                 // The local table is rebuilt inside one transaction: all stored rows are deleted,
                 // then the server list is inserted. The cache ends up mirroring the server
                 // exactly, and an empty server list leaves it empty.
-                db.GetTransactionRunner().Run((dbConn, dbTxn) =>
+                db.GetTransactionRunner().RunInTransaction((dbConn, dbTxn) =>
                 {
-                    foreach (var storedMethod in db.GetTransactionRunner().UserGroups.GetAll(dbConn, dbTxn))
+                    foreach (var storedMethod in db.GetTransactionRunner().Bookmarks.ListAccounts(dbConn, dbTxn))
                     {
-                        db.GetTransactionRunner().UserGroups.Delete(dbConn, dbTxn, storedMethod.Id);
+                        db.GetTransactionRunner().Bookmarks.DeleteAccount(dbConn, dbTxn, storedMethod.Id);
                     }
                     foreach (LoginMethodInfo methodInfo in profile.LoginMethods)
                     {
@@ -88,7 +89,7 @@ namespace syrinex.ui
                         userGroup.Token = methodInfo.Email;
                         userGroup.ExpiresAt = methodInfo.Method;
                         userGroup.IsActive = methodInfo.Active;
-                        db.GetTransactionRunner().UserGroups.Insert(dbConn, dbTxn, userGroup);
+                        db.GetTransactionRunner().Bookmarks.InsertAccount(dbConn, dbTxn, userGroup);
                     }
                 });
 
@@ -127,11 +128,11 @@ namespace syrinex.ui
         private void Task2()
         {
             List<UserGroup> loginMethods_local = new List<UserGroup>();
-            LocalDatabase db = AppServices.AppServices.FileIndex;
-            db.GetTransactionRunner().Run((dbConn, dbTxn) =>
+            VfsStorage db = AppServices.AppServices.FileIndex;
+            db.GetTransactionRunner().RunInTransaction((dbConn, dbTxn) =>
             {
 
-                loginMethods_local = db.GetTransactionRunner().UserGroups.GetAll(dbConn, dbTxn);
+                loginMethods_local = db.GetTransactionRunner().Bookmarks.ListAccounts(dbConn, dbTxn);
 
             });
 
