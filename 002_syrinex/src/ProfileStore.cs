@@ -22,11 +22,40 @@ internal class ProfileStore
 
     public List<PageSettings> GetAll(DBConn conn, DBTxn txn)
     {
-        var result = new List<PageSettings>();
-        using (DBCmd cmd = _db.MakeDBCmd("SELECT title, path, subtitle, description, size, published, language, page_number, sort_order FROM profiles ORDER BY sort_order"))
+        return Query(conn, txn, "SELECT title, path, subtitle, description, size, published, language, page_number, sort_order FROM profiles ORDER BY sort_order", null);
+    }
+
+    /// <summary>The profile of the device whose Title is given, or null.</summary>
+    public PageSettings FindByTitle(DBConn conn, DBTxn txn, string title)
+    {
+        List<PageSettings> found = Query(conn, txn, "SELECT title, path, subtitle, description, size, published, language, page_number, sort_order FROM profiles WHERE title = @title", title);
+        return found.Count == 0 ? null : found[0];
+    }
+
+    /// <summary>Sets whether the device whose Title is given is enabled (paired).</summary>
+    public void SetPublished(DBConn conn, DBTxn txn, string title, bool published)
+    {
+        using (DBCmd cmd = _db.MakeDBCmd("UPDATE profiles SET published = @published WHERE title = @title"))
         {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
+            cmd.AddLongParam("@published", published ? 1 : 0);
+            cmd.AddStringParam("@title", title);
+            cmd.ExecuteNonQuery();
+        }
+    }
+
+    private List<PageSettings> Query(DBConn conn, DBTxn txn, string sql, string title)
+    {
+        var result = new List<PageSettings>();
+        using (DBCmd cmd = _db.MakeDBCmd(sql))
+        {
+            cmd.SetConnection(conn);
+            cmd.SetTransaction(txn);
+            if (title != null)
+            {
+                cmd.AddStringParam("@title", title);
+            }
             using (var reader = cmd.ExecuteReader())
             {
                 while (reader.Read())

@@ -233,6 +233,13 @@ internal class VfsStorage {
 		return _migrator;
 	}
 
+	/// <summary>
+	/// Deletes the file index from the disk (log-out): the folder its settings, index and segment databases live in.
+	/// </summary>
+	internal void deleteDBFile() {
+		Directory.Delete(_rootPath, true);
+	}
+
 	internal DatabaseStore GetOrAddSegment(long a, long b) {
 		// The key joins the segment and file ids, so each pair keeps one shared read-only store
 		// for the lifetime of this object.

@@ -8,5 +8,10 @@ namespace AppServices
         internal static DbBackedSettings Preferences { get; set; }
         internal static VfsStorage FileIndex { get; set; }
         internal static ChunkBuffer FolderLocator { get; set; }
+        internal static PageCacheManager PageCache { get; set; }
+        internal static DeviceSync DeviceSync { get; set; }
+        internal static DeviceList DeviceList { get; set; }
+        internal static LogArchiver Logging { get; set; }
+        internal static SyncStateTracker ConnectionManager { get; set; }
     }
 }

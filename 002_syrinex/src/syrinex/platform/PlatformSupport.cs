@@ -20,6 +20,13 @@ namespace syrinex.platform
         private static CultureInfo effective_culture;
         private static bool? is_debug_version;
 
+        /// <summary>The folder of LocalAppDataFolder the installed themes live in (ThemeLoader reads them there).</summary>
+        internal const string THEMES_DIR_NAME = "Themes";
+        /// <summary>The format of the time stamps the log lines carry.</summary>
+        internal const string TimestampFormat = "yyyy-MM-dd HH:mm:ss.fff";
+        /// <summary>The prefix of a photo repository's name. Text not in the tree: its placeholder key (its own name).</summary>
+        internal const string PC = nameof(PC);
+
         internal static event EventHandler<SyrinexKeyEventArgs> KeyPressed;
 
         /// <summary>

@@ -204,7 +204,7 @@ namespace syrinex.ui
 
 				/* Logo */
 				var iType = new Image () {
-					Source = ImageProviderExtension.MakeImageSource (Module.r<string> (-956980904) + dev.TypeName), 
+					Source = ImageProviderExtension.MakeImageSource (Module.r<string> (-956980904) + dev.Subtitle), 
 					WidthRequest = 100, 
                   };
 						if (PlatformSupport.CurrentPlatformKind == PlatformKind.ANDROID || PlatformSupport.CurrentPlatformKind == PlatformKind.IOS) {
@@ -269,7 +269,7 @@ namespace syrinex.ui
 				var defaultFont = Device.GetNamedSize(NamedSize.Default, typeof(Label));
 
 				if (LocalDevice == false) {
-					if (global::PackageParser.ClampRange (global::PackageParser.DefaultItemCount, global::PackageParser.MaxItemCount, dev.ErrorCode, dev.PageNumber) == -1) {
+					if (global::PackageParser.ClampRange (global::PackageParser.DefaultItemCount, global::PackageParser.MaxItemCount, dev.SortOrder, dev.PageNumber) == -1) {
 						var lbDeviceWarn = new Label () {
 							Text = Module.z<string> (358093093),
 							ClassId = Module.z<string> (-1399592801),

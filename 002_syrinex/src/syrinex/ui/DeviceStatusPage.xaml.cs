@@ -64,15 +64,15 @@ namespace syrinex.ui
             column1 = new ColumnDefinition()
             {
                 Width = new GridLength(
-                    width: 5,
-                    unit: GridUnitType.Star)
+                    5,
+                    GridUnitType.Star)
             };
 
             column2 = new ColumnDefinition()
             {
                 Width = new GridLength(
-                    width: 5,
-                    unit: GridUnitType.Star)
+                    5,
+                    GridUnitType.Star)
             };
 
             mainColumnCollection.Add(column1);
@@ -143,11 +143,11 @@ namespace syrinex.ui
 
             // Both counts read the same connection and transaction as the page lookup, so they
             // belong to one snapshot of the data.
-            dataSource.GetTransactionRunner().RunTransaction((conn, txn) =>
+            dataSource.GetTransactionRunner().RunInTransaction((conn, txn) =>
             {
-                device = dataSource.GetTransactionRunner().Pages.FindById(conn, txn, deviceId);
+                device = dataSource.GetTransactionRunner().Labels.FindByTitle(conn, txn, deviceId);
 
-                var record = dataSource.GetTransactionRunner().Records.FindById(conn, txn, deviceId);
+                var record = dataSource.GetTransactionRunner().Users.FindByName(conn, txn, deviceId);
 
                 // Stays -2 when there is no record and the device is not new, so both counts are
                 // run with version -2.
@@ -164,12 +164,12 @@ namespace syrinex.ui
                     version = info.Version;
                 }
 
-                openAlarms = dataSource.GetTransactionRunner().Alarms.CountOpen(
+                openAlarms = dataSource.GetTransactionRunner().Roles.CountForKey(
                                      conn,
                                      txn,
                                      version);
 
-                faultCount = dataSource.GetTransactionRunner().Faults.Count(
+                faultCount = dataSource.GetTransactionRunner().Permissions.CountEntriesByKind(
                                      conn,
                                      txn,
                                      version);
@@ -190,7 +190,7 @@ namespace syrinex.ui
             var deviceName = new Label()
             {
                 Text = device.Path,
-                ClassId = nameof(deviceName),
+                ClassId = "deviceName",
                 FontSize = syrinex.ui.style.FontSizes.ScaledSize21,
                 HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,                    
@@ -203,7 +203,7 @@ namespace syrinex.ui
             var img = new Image()
             {
                 Source = ImageProviderExtension.MakeImageSource(
-                        "syrinex.ui.images." + device.IconName
+                        "syrinex.ui.images." + device.Subtitle
                     ),
                 WidthRequest = 150,
                 HeightRequest = 150,
@@ -244,7 +244,7 @@ namespace syrinex.ui
 
                 var s = new Switch(device.IsPublished)
                 {
-                    ClassId = nameof(s)
+                    ClassId = "s"
                 };
 
                 // The page Title travels with the switch so Sw_Toggled can tell SwitchDevice which
@@ -266,7 +266,7 @@ namespace syrinex.ui
                     TextColor = Color.Silver,
                     LineBreakMode = LineBreakMode.WordWrap,
                     FontSize = syrinex.ui.style.FontSizes.ScaledSize13,
-                    ClassId = nameof(label),
+                    ClassId = "label",
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Padding = 10
                 };               
@@ -313,7 +313,7 @@ namespace syrinex.ui
             var lb = new Label()
             {
                 Text = "Uptime: " + openAlarms.ToString(),
-                ClassId = nameof(lb),
+                ClassId = "lb",
                 FontSize = syrinex.ui.style.FontSizes.ScaledSize17,
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
@@ -354,7 +354,7 @@ namespace syrinex.ui
             var lb2 = new Label()
             {
                 Text = "Uptime: " + faultCount.ToString(),
-                ClassId = nameof(lb2),
+                ClassId = "lb2",
                 FontSize = syrinex.ui.style.FontSizes.ScaledSize17,
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Start,
@@ -382,7 +382,7 @@ namespace syrinex.ui
                 Text = "Device last seen online: " +
                             (string.IsNullOrEmpty(device.Language) ?
                                 "N/A" : device.Language),
-                ClassId = nameof(devlastSeen),
+                ClassId = "devlastSeen",
                 FontSize = syrinex.ui.style.FontSizes.ScaledSize17,
                 Margin = 10
             };
@@ -397,7 +397,7 @@ namespace syrinex.ui
             if (!isNewDevice && PackageParser.ClampRange(
                                     PackageParser.DefaultItemCount,
                                     PackageParser.MaxItemCount,
-                                    device.PageCount,
+                                    device.SortOrder,
                                     device.PageNumber) == -1)
             {
                 // True when PageNumber is above MaxItemCount; it picks whether the due-date part
@@ -432,8 +432,8 @@ namespace syrinex.ui
 
             string ConfigId = ((TextValueHolder)switchBtn.UserState).Text;
 
-            AppServices.AppServices.Devices
-                    .SwitchDevice(state, ConfigId);
+            AppServices.AppServices.DeviceList
+                    .SetDeviceEnabled(state, ConfigId);
         }
 
 

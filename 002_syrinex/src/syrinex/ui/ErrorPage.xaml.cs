@@ -44,7 +44,7 @@ namespace syrinex.ui
                 {
                     System.DateTime dt = System.DateTime.Now;
                     Logger.Info3(LogPrefix, "Saving log at " + dt.ToString("F") + " START");
-                    var path = Logger.LogLastHours(dt);
+                    var path = AppServices.AppServices.Logging.CreateArchive(dt);
                     var shareRequest = new ShareFileRequest("Last logs " + dt.ToString("yyyy-MM-dd HH:mm:ss"),
                         new ShareFile(path));
                     Logger.Info3(LogPrefix, "Log saved in " + path);
@@ -56,7 +56,7 @@ namespace syrinex.ui
                 }
                 else
                 {
-                    PlatformSupport.CreateFolder(System.IO.Path.Combine(PlatformSupport.LocalAppDataFolder, TextKey.app_logs));
+                    PlatformSupport.OpenFolder(System.IO.Path.Combine(PlatformSupport.LocalAppDataFolder, TextKey.app_logs));
                 }
             }
             catch (System.Exception exception)

@@ -23,7 +23,7 @@ namespace syrinex.ui
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ShowLicenseWhenReady()
         {
-            if (PlatformSupport.CurrentPlatform == PlatformKind.WPF)
+            if (PlatformSupport.CurrentPlatformKind == PlatformKind.WPF)
             {
                 ThreadUtils.StartBackgroundThread(
                     Module.ae<string>(487695899),

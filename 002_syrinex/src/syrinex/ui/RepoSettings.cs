@@ -284,7 +284,7 @@ namespace syrinex.ui
 			}
 
 			string sFolderPath = lbFolderPath.Text;
-			if (PlatformSupport.FolderExists (sFolderPath))
+			if (PlatformSupport.DirectoryExists (sFolderPath))
 			{
 				return;
 			}
@@ -366,7 +366,7 @@ namespace syrinex.ui
 
 		void _createNewRepo ()
 		{
-			backup_restore bru4w = AppServices.AppServices.FileIndex;
+			VfsStorage bru4w = AppServices.AppServices.FileIndex;
 			SyncWorker sa = AppServices.AppServices.SyncManager;
 
 			// The availability check runs on the stored form of the path, so it matches what
@@ -400,7 +400,7 @@ namespace syrinex.ui
 
 		void _overwriteRepo ()
 		{
-			backup_restore bru4w = AppServices.AppServices.FileIndex;
+			VfsStorage bru4w = AppServices.AppServices.FileIndex;
 			SchemaMigrator oDB = bru4w.GetTransactionRunner ();
 			SyncWorker sa = AppServices.AppServices.SyncManager;
 			long iTimestamp = UnixTime.Now ();
@@ -423,10 +423,10 @@ namespace syrinex.ui
 			// The four updates are applied together in one transaction.
 			oDB.RunInTransaction ((DBConn conn, DBTxn txn) =>
 			{
-				oDB.Histories.SetDisplayName (conn, txn, _iRepo, sDisplayName, iTimestamp);
-				oDB.Histories.SetEnabled (conn, txn, _iRepo, bEnabled);
-				oDB.Histories.SetRepoPath (conn, txn, _iRepo, sRepoPath);
-				oDB.Histories.SetConserveMobileData (conn, txn, _iRepo, bConserveMobileData);
+				oDB.Histories.UpdatePassword (conn, txn, _iRepo, sDisplayName);
+				oDB.Histories.InsertSetting (conn, txn, _iRepo, bEnabled);
+				oDB.Histories.InsertRevision (conn, txn, _iRepo, sRepoPath, iTimestamp);
+				oDB.Histories.InsertFlag (conn, txn, _iRepo, bConserveMobileData);
 			});
 
 			_createNewFolder ();
@@ -528,8 +528,8 @@ namespace syrinex.ui
 			var siInfo = new List<PageSettings> ();
 			oDB.RunInTransaction ((DBConn conn, DBTxn txn) =>
 			{
-				roInfo = oDB.Drafts.GetEntries (conn, txn, _iRepo);
-				soInfo = oDB.Users.GetAll (conn, txn);
+				roInfo = oDB.Drafts.ListByParent (conn, txn, _iRepo);
+				soInfo = oDB.Users.LoadAll (conn, txn);
 				siInfo = oDB.Labels.GetAll (conn, txn);
 			});
 

@@ -20,9 +20,9 @@ namespace syrinex.ui
             List<UserGroup> lm = new List<UserGroup>();
             // The query runs inside the database access callback, so lm stays empty if the
             // callback never fills it, and the grid is then just cleared.
-            AppServices.AppServices.FileIndex.GetDatabase().Access(delegate (DBConn conn, DBTxn txn)
+            AppServices.AppServices.FileIndex.GetTransactionRunner().RunInTransaction(delegate (DBConn conn, DBTxn txn)
             {
-                lm = UserGroup.getinstance(conn, txn).query(conn, txn, new { SyrinexUserId = AppServices.AppServices.Preferences.SyrinexUserId });
+                lm = AppServices.AppServices.FileIndex.GetTransactionRunner().Bookmarks.ListAccounts(conn, txn);
             });
 
             // Clearing first lets the list be rebuilt without duplicate rows. Each method fills
@@ -95,7 +95,7 @@ namespace syrinex.ui
                 // toast is posted to the main thread afterwards.
                 AppServices.AppServices.Preferences.lastSyncs.Clear();
                 await AppServices.AppServices.Preferences.saveLastSyncDBAsync();
-                Global.Instance.currentActionSyncRed.clearRedisData();
+                LocalSettingsStore.ClearSavedState();
                 AppServices.AppServices.FileIndex.deleteDBFile();
 
                 Device.BeginInvokeOnMainThread(() =>
@@ -120,10 +120,10 @@ namespace syrinex.ui
                 var webResp = WebHelpers.PostWithRetry("UserLogout", deviceId);
                 if (webResp.StatusCode == System.Net.HttpStatusCode.OK)
                 {
-                    AppServices.AppServices.ConnectionManager.SetMode(ConnectionMode.Online);
+                    AppServices.AppServices.ConnectionManager.SetState(ConnectionMode.Online);
                     LocalSettingsStore.SaveSettings(LogLevel2.Verbose);
 
-                    Device.BeginInvokeOnMainThread(ShowDeletedPage);
+                    Device.BeginInvokeOnMainThread(EntryNameCache.Instance.ShowDeletedPage);
                 }
             } catch (Exception ex)
             {
@@ -184,7 +184,7 @@ namespace syrinex.ui
                 var updateResult = WebHelpers.PostWithRetry("LoginMethodConfirm", deviceId);
                 // The result is handed to the main thread because this method runs on the
                 // background thread started by the activate button.
-                Device.BeginInvokeOnMainThread(() => OnContactUpdateResponse(updateResult));
+                Device.BeginInvokeOnMainThread(new ActivateContext { updateResult = updateResult, page = this }.OnContactUpdateResponse);
             }
             catch (WebException we)
             {
@@ -282,7 +282,7 @@ namespace syrinex.ui
             // thread before the view is refreshed.
             var webResp = WebHelpers.PostWithRetry("UserAuthenticateAdd", resp).GetOutputString();
             var response = WebHelpers.DeserializeJson<AccountProfile>(webResp);
-            Device.BeginInvokeOnMainThread(() => RefreshContactView(response));
+            Device.BeginInvokeOnMainThread(new SaveContactContext { contactInfo = response, page = this }.RefreshContactView);
         }
 
         void btnContactCancel_Clicked(object sender, System.EventArgs e)

@@ -2,22 +2,15 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Threading.Tasks;
-using syrinex.channel;
-using syrinex.channel.data.item;
-using syrinex.config;
 using syrinex.logger;
 using syrinex.net;
-using syrinex.overlay;
-using syrinex.ui.event_handler;
 using syrinex.util;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Syncfusion.SfDataGrid.XForms;
-using syrinex.ui.data;
 using syrinex.platform;
 using Xamarin.Essentials;
 using Device = Xamarin.Forms.Device;
-using syrinex.service_container;
 
 namespace syrinex.ui
 {
@@ -38,7 +31,7 @@ namespace syrinex.ui
                     DateTime now= DateTime.Now;
                     Logger.Info3(prefix, ""+now.ToString( PlatformSupport.TimestampFormat )+" _iof2Y5b0bOdwCSWzJMhnXxtFa4n");
 
-                    String logFile=global::AppServices.AppServices.Logging.ExportLogFile( now );
+                    String logFile=global::AppServices.AppServices.Logging.CreateArchive( now );
                     // The share title carries the same timestamp as the log entry above, to
                     // millisecond precision, so a shared file can be matched to its log line.
                     ShareFileRequest request = new ShareFileRequest("syrinex-log-" + now.ToString("yyyyMMdd-HHmmss-fff"), new ShareFile(logFile));
@@ -51,7 +44,7 @@ namespace syrinex.ui
                 }
                 else
                 {
-                    PlatformSupport.OpenFile(Path.Combine(PlatformSupport.LocalAppDataFolder, "src/transport/syrinex_.ui/SettingsPage.xaml.cs"));
+                    PlatformSupport.OpenFolder(Path.Combine(PlatformSupport.LocalAppDataFolder, "src/transport/syrinex_.ui/SettingsPage.xaml.cs"));
                 }
             }
             catch (Exception ex)
@@ -71,7 +64,7 @@ namespace syrinex.ui
             // A null or empty path means the picker was cancelled; nothing is installed then.
             if (!string.IsNullOrEmpty(themeFile))
             {
-                this.InstallTheme(themeFile);
+                this._importThemeByZip(themeFile);
                 this.RefreshThemeList();
             }
         }
@@ -79,12 +72,12 @@ namespace syrinex.ui
 
         async void Logout()
         {
-            global::AppServices.AppServices.Connection.SetConnectionMode(ConnectionMode.Online);
+            global::AppServices.AppServices.ConnectionManager.SetState(ConnectionMode.Online);
 
             LocalSettingsStore.SaveSettings(LogLevel2.Verbose);
 
             // Showing the page is posted to the main thread because it touches the UI.
-            Device.BeginInvokeOnMainThread(() => ShowLoggedOutPage());
+            Device.BeginInvokeOnMainThread(() => EntryNameCache.Instance.ShowLoggedOutPage());
         }
 
     }

@@ -35,85 +35,6 @@ namespace syrinex.ui
             lbContactInfo.Text = "CONTACT_INFO_MESSAGE";
         }
 
-        private void InitializeComponent()
-        {
-            this.LoadFromXaml(typeof(SettingsPage));
-            svTheScrollView = this.FindByName<ScrollView>(nameof(svTheScrollView));
-            ProfileMenuPage = this.FindByName<StackLayout>(nameof(ProfileMenuPage));
-            lbSettingsHeading1 = this.FindByName<Label>(nameof(lbSettingsHeading1));
-            frImgComputerBtn = this.FindByName<Frame>(nameof(frImgComputerBtn));
-            imgDeviceProfile = this.FindByName<Image>(nameof(imgDeviceProfile));
-            lbDeviceName = this.FindByName<Label>(nameof(lbDeviceName));
-            btnChangeDeviceProfile = this.FindByName<Button>(nameof(btnChangeDeviceProfile));
-            lbDevProfileInfo = this.FindByName<Label>(nameof(lbDevProfileInfo));
-            lbConserveData = this.FindByName<Label>(nameof(lbConserveData));
-            conserveMobileDataSwitch = this.FindByName<EfficientControls.Switch>(nameof(conserveMobileDataSwitch));
-            lbSettingsHeading6 = this.FindByName<Label>(nameof(lbSettingsHeading6));
-            slRepositories = this.FindByName<StackLayout>(nameof(slRepositories));
-            btnRepoAdd = this.FindByName<Button>(nameof(btnRepoAdd));
-            lbSettingsHeading2 = this.FindByName<Label>(nameof(lbSettingsHeading2));
-            lbSettingsPrompt2 = this.FindByName<Label>(nameof(lbSettingsPrompt2));
-            entrScanInterval = this.FindByName<Entry>(nameof(entrScanInterval));
-            lbScanInfo = this.FindByName<Label>(nameof(lbScanInfo));
-            lbEmptyLine = this.FindByName<Label>(nameof(lbEmptyLine));
-            lbSettingsHeading3 = this.FindByName<Label>(nameof(lbSettingsHeading3));
-            pckSetthingsTheme = this.FindByName<Picker>(nameof(pckSetthingsTheme));
-            btnShowThemeAdd = this.FindByName<Button>(nameof(btnShowThemeAdd));
-            btnShowThemeRemove = this.FindByName<Button>(nameof(btnShowThemeRemove));
-            slAddTheme = this.FindByName<StackLayout>(nameof(slAddTheme));
-            btnThemeAdd = this.FindByName<Button>(nameof(btnThemeAdd));
-            slRemoveTheme = this.FindByName<StackLayout>(nameof(slRemoveTheme));
-            lbSettingsHeadingRemove = this.FindByName<Label>(nameof(lbSettingsHeadingRemove));
-            pckSelectRemoveTheme = this.FindByName<Picker>(nameof(pckSelectRemoveTheme));
-            btnThemeRemove = this.FindByName<Button>(nameof(btnThemeRemove));
-            lbDeviceThemeInfo = this.FindByName<Label>(nameof(lbDeviceThemeInfo));
-            lbSettingsHeading7 = this.FindByName<Label>(nameof(lbSettingsHeading7));
-            slMethods = this.FindByName<Grid>(nameof(slMethods));
-            btnShowDetails = this.FindByName<Button>(nameof(btnShowDetails));
-            lbSpacer1 = this.FindByName<Label>(nameof(lbSpacer1));
-            lbSettingsHeading10 = this.FindByName<Label>(nameof(lbSettingsHeading10));
-            lbContactInfo = this.FindByName<Label>(nameof(lbContactInfo));
-            aiContact = this.FindByName<ActivityIndicator>(nameof(aiContact));
-            gdContact = this.FindByName<Grid>(nameof(gdContact));
-            slPendingLeft = this.FindByName<StackLayout>(nameof(slPendingLeft));
-            lbPendingEmail = this.FindByName<Label>(nameof(lbPendingEmail));
-            lbPendingError = this.FindByName<Label>(nameof(lbPendingError));
-            slPendingRight = this.FindByName<StackLayout>(nameof(slPendingRight));
-            btnPendingActivate = this.FindByName<Button>(nameof(btnPendingActivate));
-            btnPendingDelete = this.FindByName<Button>(nameof(btnPendingDelete));
-            lbContactEmail = this.FindByName<Label>(nameof(lbContactEmail));
-            etrContactEmail = this.FindByName<Entry>(nameof(etrContactEmail));
-            lbContactError = this.FindByName<Label>(nameof(lbContactError));
-            btnContactEdit = this.FindByName<Button>(nameof(btnContactEdit));
-            btnContactSave = this.FindByName<Button>(nameof(btnContactSave));
-            btnContactCancel = this.FindByName<Button>(nameof(btnContactCancel));
-            lbSpacer3 = this.FindByName<Label>(nameof(lbSpacer3));
-            lbSettingsHeading9 = this.FindByName<Label>(nameof(lbSettingsHeading9));
-            lbSettingsPrompt3 = this.FindByName<Label>(nameof(lbSettingsPrompt3));
-            btnLogout = this.FindByName<Button>(nameof(btnLogout));
-            lbSpacer2 = this.FindByName<Label>(nameof(lbSpacer2));
-            lbSettingsHeading4 = this.FindByName<Label>(nameof(lbSettingsHeading4));
-            slForNot1 = this.FindByName<StackLayout>(nameof(slForNot1));
-            notificationSwitchOne = this.FindByName<EfficientControls.Switch>(nameof(notificationSwitchOne));
-            slForNot2 = this.FindByName<StackLayout>(nameof(slForNot2));
-            notificationSwitchTwo = this.FindByName<EfficientControls.Switch>(nameof(notificationSwitchTwo));
-            lbNotifInfo = this.FindByName<Label>(nameof(lbNotifInfo));
-            lbSettingsHeading8 = this.FindByName<Label>(nameof(lbSettingsHeading8));
-            frmDangerZone = this.FindByName<Frame>(nameof(frmDangerZone));
-            lbDeleteAccont = this.FindByName<Label>(nameof(lbDeleteAccont));
-            lbDeleteDescroption = this.FindByName<Label>(nameof(lbDeleteDescroption));
-            btnShowDelete = this.FindByName<Button>(nameof(btnShowDelete));
-            frmDeleteConfirm = this.FindByName<Frame>(nameof(frmDeleteConfirm));
-            lbDeleteConfirm1 = this.FindByName<Label>(nameof(lbDeleteConfirm1));
-            lbDeleteConfirm2 = this.FindByName<Label>(nameof(lbDeleteConfirm2));
-            etrDeleteConfirm = this.FindByName<Entry>(nameof(etrDeleteConfirm));
-            btnCancelConfirm = this.FindByName<Button>(nameof(btnCancelConfirm));
-            btnDeleteConfirm = this.FindByName<Button>(nameof(btnDeleteConfirm));
-            lbSettingsHeading5 = this.FindByName<Label>(nameof(lbSettingsHeading5));
-            lbSettingsPrompt4 = this.FindByName<Label>(nameof(lbSettingsPrompt4));
-            btnGetLogs = this.FindByName<Button>(nameof(btnGetLogs));
-        }
-
         [Serializable]
         private sealed class EntryNameCache
         {
@@ -153,19 +74,19 @@ namespace syrinex.ui
             public PhotoSyncScope context;
 
             /// <summary>
-            /// Deletes every history entry older than timestampTicks within the caller's
-            /// transaction. Pass the cutoff in ticks, not in seconds or milliseconds.
+            /// Disables the repository whose id timestampTicks holds, within the caller's
+            /// transaction (SyncPhotos: its photo folder is gone from the platform).
             /// </summary>
             internal void SaveSettingsRecord(DBConn conn, DBTxn txn)
             {
-                context.entity.Histories.DeleteOlderThan(conn, txn, timestampTicks, false);
+                context.entity.Histories.InsertSetting(conn, txn, timestampTicks, false);
             }
         }
 
         private sealed class ContactLoadScope
         {
             public SettingsPage page;
-            public AccountStore accountStore;
+            public VfsStorage accountStore;
             public AccountProfile contactInfo;
 
             /// <summary>
@@ -175,9 +96,9 @@ namespace syrinex.ui
             /// </summary>
             internal void PersistLoginMethods(DBConn conn, DBTxn txn)
             {
-                foreach (UserGroup existing in accountStore.GetTransactionRunner().Bookmarks.GetAll(conn, txn))
+                foreach (UserGroup existing in accountStore.GetTransactionRunner().Bookmarks.ListAccounts(conn, txn))
                 {
-                    accountStore.GetTransactionRunner().Bookmarks.Delete(conn, txn, existing.Id);
+                    accountStore.GetTransactionRunner().Bookmarks.DeleteAccount(conn, txn, existing.Id);
                 }
                 // If the profile lists no login methods, the store is left empty, because the
                 // delete loop above has already run.
@@ -190,7 +111,7 @@ namespace syrinex.ui
                     item.Token = method.Email;
                     item.ExpiresAt = method.Method;
                     item.IsActive = method.Active;
-                    accountStore.GetTransactionRunner().Bookmarks.Insert(conn, txn, item);
+                    accountStore.GetTransactionRunner().Bookmarks.InsertAccount(conn, txn, item);
                 }
             }
 
@@ -208,11 +129,11 @@ namespace syrinex.ui
         private sealed class MethodsLoadContext
         {
             public List<UserGroup> loginMethods;
-            public AccountStore accountStore;
+            public VfsStorage accountStore;
 
             internal void LoadLoginMethods(DBConn conn, DBTxn txn)
             {
-                loginMethods = accountStore.GetTransactionRunner().Bookmarks.GetAll(conn, txn);
+                loginMethods = accountStore.GetTransactionRunner().Bookmarks.ListAccounts(conn, txn);
             }
         }
 
@@ -293,15 +214,6 @@ namespace syrinex.ui
                 page.aiContact.IsRunning = false;
                 page.aiContact.IsVisible = false;
             }
-        }
-
-        [StructLayout(LayoutKind.Auto)]
-        private partial struct GetLogsStateMachine : IAsyncStateMachine
-        {
-            public int State;
-            public AsyncVoidMethodBuilder Builder;
-            private string logPrefix;
-            private TaskAwaiter awaiter;
         }
     }
 }

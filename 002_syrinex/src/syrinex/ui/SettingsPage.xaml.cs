@@ -6,18 +6,117 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using Xamarin.Forms;
-using syrinex.core;
-using syrinex.core.model;
 using syrinex.logger;
 using syrinex.orm;
 using syrinex.orm.dbinterface;
 using syrinex.platform;
 using syrinex.vfs;
+using syrinex.util.common;
 
 namespace syrinex.ui
 {
 	public sealed partial class SettingsPage : Grid, IInitializable
 	{
+		// The values last shown or saved, against which the handlers tell a change from a repeat.
+		string old_settingsScanInterval = "";
+		bool old_boNotifVisit;
+		bool old_boNotifError;
+		string old_deviceTheme = "";
+		bool lastConserveMobileData;
+		// A changed scan interval not yet handed to the sync manager.
+		bool isChangedSettingUserValues;
+
+		public SettingsPage()
+		{
+			InitializeComponent();
+		}
+
+		/// <summary>
+		/// Runs each time the page comes on top: the theme list from the local settings, then the stored settings, the
+		/// repositories and login methods from the file index, and the contact e-mail from the service on its own thread.
+		/// Before the modules are built there are no stores: only the theme list shows.
+		/// </summary>
+		void IInitializable.Initialize()
+		{
+			ClearInfoLabels();
+			(_, old_deviceTheme, _) = LocalSettingsStore.LoadSettings();
+			RefreshThemeList();
+
+			DbBackedSettings preferences = AppServices.AppServices.Preferences;
+			if (preferences == null || AppServices.AppServices.FolderLocator == null)
+				return;
+
+			lbDeviceName.Text = preferences.Title;
+			old_settingsScanInterval = preferences.Rank?.ToString(CultureInfo.InvariantCulture) ?? "";
+			entrScanInterval.Text = old_settingsScanInterval;
+			old_boNotifVisit = notificationSwitchOne.Switched = preferences.IsLocked;
+			old_boNotifError = notificationSwitchTwo.Switched = preferences.IsVisible;
+			lastConserveMobileData = conserveMobileDataSwitch.Switched = preferences.ConserveMobileData;
+
+			AppServices.AppServices.FolderLocator.ListOfRepoChanged += RepoIdMapper_ListOfRepoChanged;
+			SyncPhotos();
+			ShowRepositories();
+			LoadMethods();
+			ThreadUtils.StartBackgroundThread("LoadContactInfo", LoadContactInfo);
+		}
+
+		/// <summary>
+		/// One button per repository, named by its display name; a tap opens its settings.
+		/// </summary>
+		void ShowRepositories()
+		{
+			ChunkBuffer folderLocator = AppServices.AppServices.FolderLocator;
+			slRepositories.Children.Clear();
+			foreach (long repoId in folderLocator.GetRepoIds())
+			{
+				var button = new RepoButton(repoId)
+				{
+					Text = folderLocator.GetDisplayName(repoId),
+					ClassId = "btnRepo",
+					HorizontalOptions = LayoutOptions.Start,
+					FontSize = syrinex.ui.style.FontSizes.ScaledSize16,
+					Padding = 10,
+				};
+				button.Clicked += OpenRepoSettings_Clicked;
+				slRepositories.Children.Add(button);
+				ThemeManager.Instance.ApplyToElement(button);
+			}
+		}
+
+		void RepoIdMapper_ListOfRepoChanged(object sender, EventArgs e)
+		{
+			Device.BeginInvokeOnMainThread(ShowRepositories);
+		}
+
+		void ThemeShowAddBtn_Clicked(object sender, EventArgs e)
+		{
+			LoadThemeInfo();
+		}
+
+		/// <summary>
+		/// Hands the logs to the user: on phones a zip of them goes to the share sheet, on desktops their folder opens.
+		/// </summary>
+		async void GetLogs_Clicked(object sender, EventArgs e)
+		{
+			string logPrefix = Logger.GetLogPrefix();
+			try
+			{
+				if (PlatformSupport.CurrentPlatformKind == PlatformKind.ANDROID || PlatformSupport.CurrentPlatformKind == PlatformKind.IOS)
+				{
+					string path = AppServices.AppServices.Logging.CreateArchive(DateTime.Now);
+					await Xamarin.Essentials.Share.RequestAsync(new Xamarin.Essentials.ShareFileRequest(Path.GetFileName(path), new Xamarin.Essentials.ShareFile(path)));
+				}
+				else
+				{
+					PlatformSupport.OpenFolder(Path.Combine(PlatformSupport.LocalAppDataFolder, TextKey.app_logs));
+				}
+			}
+			catch (Exception ex)
+			{
+				Logger.error(logPrefix, TextKey.error_UnexpectedException, ex);
+			}
+		}
+
 		void SyncPhotos()
 		{
 			VfsKind kind;
@@ -31,9 +130,9 @@ namespace syrinex.ui
 				return;
 
 			ChunkBuffer folderLocator = AppServices.AppServices.FolderLocator;
-			RepoMetaModel model = AppServices.AppServices.FileIndex;
+			VfsStorage model = AppServices.AppServices.FileIndex;
 
-			PersistStoreModel persist = model.GetTransactionRunner();
+			SchemaMigrator persist = model.GetTransactionRunner();
 
 			List<string> backupPaths = PlatformSupport.GetPhotoRepositories();
 
@@ -47,9 +146,7 @@ namespace syrinex.ui
 				if (backupPaths.Contains(platformPath, StringComparer.Ordinal))
 					backupPaths.Remove(platformPath);
 				else {
-					persist.executeTransaction(
-						(dBConn, _) => {
-						});
+					persist.RunInTransaction(new HistoryCleanupScope { timestampTicks = repoId, context = new PhotoSyncScope { entity = persist } }.SaveSettingsRecord);
 				}
 			}
 
@@ -86,14 +183,14 @@ namespace syrinex.ui
 		void OpenRepoSettings_Clicked(object sender, EventArgs e)
 		{
 			long repoId = ((RepoButton)sender).RepoId;
-			RepoSettings repoSettings = new RepoSettings(isEdit: true, repoId);
+			RepoSettings repoSettings = new RepoSettings(bNewRepo: true, repoId);
 
 			SyncStatePage.Current.AddView(repoSettings);
 		}
 
 		void OpenRepoAdd_Clicked(object sender, EventArgs e)
 		{
-			var repoSettings = new RepoSettings(isEdit: false, 0);
+			var repoSettings = new RepoSettings(bNewRepo: false, 0);
 			SyncStatePage.Current.AddView(repoSettings);
 		}
 
@@ -162,7 +259,7 @@ namespace syrinex.ui
 
 		void Setting_Toggled(object sender, EventArgs e)
 		{
-			bool boNotifVisitNew = swNotifVisit.Switched;
+			bool boNotifVisitNew = notificationSwitchOne.Switched;
 			bool boNotifErrorNew = notificationSwitchTwo.Switched;
 
 			if (boNotifVisitNew == old_boNotifVisit && boNotifErrorNew == old_boNotifError)
@@ -171,18 +268,18 @@ namespace syrinex.ui
 				return;
 			}
 
-			if (boNotifVisitNew != old_boNotifError)
+			if (boNotifVisitNew != old_boNotifVisit)
 			{
 				AppServices.AppServices.Preferences.IsLocked = boNotifVisitNew;
-				old_boNotifError = swNotifVisit.Switched;
+				old_boNotifVisit = notificationSwitchOne.Switched;
 
 				lbNotifInfo.Text = "通知";
 			}
 
-			if (boNotifErrorNew != old_boNotifVisit)
+			if (boNotifErrorNew != old_boNotifError)
 			{
 				AppServices.AppServices.Preferences.IsVisible = boNotifErrorNew;
-				old_boNotifVisit = notificationSwitchTwo.Switched;
+				old_boNotifError = notificationSwitchTwo.Switched;
 
 				lbNotifInfo.Text = "エラー通知";
 			}
@@ -557,12 +654,10 @@ namespace syrinex.ui
 				string responseJson = WebHelpers.PostWithRetry("contact", wkVal).readAsString();
 				AccountProfile wkApiKey = WebHelpers.DeserializeJson<AccountProfile>(responseJson);
 
-				RepoMetaModel accountStore = AppServices.AppServices.FileIndex;
-				PersistStoreModel persist = accountStore.GetTransactionRunner();
+				VfsStorage accountStore = AppServices.AppServices.FileIndex;
+				SchemaMigrator persist = accountStore.GetTransactionRunner();
 
-				persist.executeTransaction(
-					(dBConn, _) => {
-					});
+				persist.RunInTransaction(new ContactLoadScope { page = this, accountStore = accountStore, contactInfo = wkApiKey }.PersistLoginMethods);
 
 				DbBackedSettings wkUserSet = AppServices.AppServices.Preferences;
 				wkUserSet.ContactEmail = wkApiKey.ContactEmail;

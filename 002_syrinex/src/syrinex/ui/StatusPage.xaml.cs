@@ -353,13 +353,13 @@ namespace syrinex.ui
             // snapshot.
             database.RunInTransaction((DBConn conn, DBTxn txn) =>
             {
-                allTransfers = database.Shares.GetActiveTransfers(conn, txn);
-                completedDownloads = database.Shares.GetCompletedTransfers(conn, txn, SearchScope.Local, false);
-                completedUploads = database.Shares.GetCompletedTransfers(conn, txn, SearchScope.Remote, false);
-                futureDownloads = database.Shares.GetFutureDownloads(conn, txn, false);
-                pausedDownloads = database.Shares.GetPausedTransfers(conn, txn, SearchScope.Local, false);
-                pausedUploads = database.Shares.GetPausedTransfers(conn, txn, SearchScope.Remote, false);
-                statusMessages = database.Users.GetAll(conn, txn);
+                allTransfers = database.Shares.ListAllRecords(conn, txn);
+                completedDownloads = database.Shares.ListRecordsByKind(conn, txn, SearchScope.Local, false);
+                completedUploads = database.Shares.ListRecordsByKind(conn, txn, SearchScope.Remote, false);
+                futureDownloads = database.Shares.ListRecordsByFlag(conn, txn, false);
+                pausedDownloads = database.Shares.ListRecordsByKindFiltered(conn, txn, SearchScope.Local, false);
+                pausedUploads = database.Shares.ListRecordsByKindFiltered(conn, txn, SearchScope.Remote, false);
+                statusMessages = database.Users.LoadAll(conn, txn);
                 pathRecords = database.Labels.GetAll(conn, txn);
             });
 
