@@ -14,7 +14,7 @@ namespace Syrinex.Tests.Pages
     {
         // Before the modules are built (and here) there are no preferences or repositories: the page shows the themes.
         [Fact]
-        public void A_picked_theme_is_saved_and_the_rebuilt_page_shows_it_picked()
+        public void A_picked_theme_is_saved_and_shown_picked_and_an_unused_one_can_be_removed()
         {
             try
             {
@@ -35,6 +35,17 @@ namespace Syrinex.Tests.Pages
                     Assert.NotSame(page, rebuilt);
                     Assert.Equal("LunarLight", PageKit.Named<Picker>(rebuilt, "pckSetthingsTheme").SelectedItem);
                     Assert.Equal("", PageKit.Named<Label>(rebuilt, "lbDeviceThemeInfo").Text);
+
+                    // An installed theme that is neither chosen nor in use can be removed; its folder goes.
+                    string old = System.IO.Path.Combine(syrinex.platform.PlatformSupport.LocalAppDataFolder, "Themes", "Old" + System.Guid.NewGuid().ToString("N"));
+                    System.IO.Directory.CreateDirectory(old);
+                    PageKit.Click(rebuilt, "btnShowThemeRemove");
+                    var removable = PageKit.Named<Picker>(rebuilt, "pckSelectRemoveTheme");
+                    Assert.Contains(System.IO.Path.GetFileName(old), removable.Items);
+                    removable.SelectedItem = System.IO.Path.GetFileName(old);
+                    PageKit.Click(rebuilt, "btnThemeRemove");
+                    Assert.False(System.IO.Directory.Exists(old));
+                    Assert.DoesNotContain(System.IO.Path.GetFileName(old), PageKit.Named<Picker>(rebuilt, "pckSetthingsTheme").Items);
                 });
             }
             finally

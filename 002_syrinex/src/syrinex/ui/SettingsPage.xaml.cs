@@ -46,7 +46,7 @@ namespace syrinex.ui
 			if (preferences == null || AppServices.AppServices.FolderLocator == null)
 				return;
 
-			lbDeviceName.Text = preferences.Title;
+			lbDeviceName.Text = preferences.Owner;
 			old_settingsScanInterval = preferences.Rank?.ToString(CultureInfo.InvariantCulture) ?? "";
 			entrScanInterval.Text = old_settingsScanInterval;
 			old_boNotifVisit = notificationSwitchOne.Switched = preferences.IsLocked;

@@ -166,7 +166,7 @@ namespace syrinex.ui
                     StackLayout stkMessageCurr = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Start, Margin = 0, Padding = 0 };
 
                     var lbHeader = new Label { Text = last_message_same_type.Title, TextColor = Color.Black, FontSize = FontSizes.ScaledSize16, FontAttributes = FontAttributes.Bold, ClassId = "lb_MessageHeader_0" };
-                    AutomationRegistry.Track(lbHeader);
+                    ThemeManager.Instance.ApplyToElement(lbHeader);
                     stkMessageCurr.Children.Add(lbHeader);
 
                     // Each non-empty line of Path becomes its own wrapping row. Splitting on "\r"
@@ -231,7 +231,7 @@ namespace syrinex.ui
                                             thisWord = word;
                                         }
                                         var lbCurrenLine = new Label { Text = thisWord, FontSize = FontSizes.ScaledSize14, TextColor = Color.Black, LineBreakMode = LineBreakMode.NoWrap, ClassId = "lbCurrenLine" };
-                                        AutomationRegistry.Track(lbCurrenLine);
+                                        ThemeManager.Instance.ApplyToElement(lbCurrenLine);
                                         flXMLViewCurrLine.Children.Add(lbCurrenLine);
                                         index++;
                                     }
@@ -272,7 +272,7 @@ namespace syrinex.ui
                     Grid.SetColumn(frmDelMessageCurr, 2);
 
                     frmMessageCurr.Content = grdMessageCurr;
-                    AutomationRegistry.Track(frmMessageCurr);
+                    ThemeManager.Instance.ApplyToElement(frmMessageCurr);
                     
                     slMessagesContent.Children.Add(frmMessageCurr);
                 }
@@ -637,14 +637,14 @@ namespace syrinex.ui
         static Label CreateTextLabel(string classId, string text)
         {
             var label = new Label { ClassId = classId, Margin = new Thickness(15, 5, 15, 5), Text = text, FontSize = FontSizes.ScaledSize14, Padding = 0, VerticalOptions = LayoutOptions.EndAndExpand };
-            AutomationRegistry.Track(label);
+            ThemeManager.Instance.ApplyToElement(label);
             return label;
         }
 
         static Label CreateDateLabel(string classId, string text)
         {
             var label = new Label { ClassId = classId, Margin = new Thickness(5, 5, 15, 5), Text = text, TextColor = Color.FromRgb(133, 133, 133), FontSize = FontSizes.ScaledSize12, HorizontalOptions = LayoutOptions.FillAndExpand, Padding = 0, VerticalOptions = LayoutOptions.EndAndExpand };
-            AutomationRegistry.Track(label);
+            ThemeManager.Instance.ApplyToElement(label);
             return label;
         }
 
