@@ -166,7 +166,7 @@ namespace syrinex.ui
                     StackLayout stkMessageCurr = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Start, Margin = 0, Padding = 0 };
 
                     var lbHeader = new Label { Text = last_message_same_type.Title, TextColor = Color.Black, FontSize = FontSizes.ScaledSize16, FontAttributes = FontAttributes.Bold, ClassId = "lb_MessageHeader_0" };
-                    AutomationRegistry.Track(lbHeader);
+                    ThemeManager.Instance.ApplyToElement(lbHeader);
                     stkMessageCurr.Children.Add(lbHeader);
 
                     // Each non-empty line of Path becomes its own wrapping row. Splitting on "\r"
@@ -231,7 +231,7 @@ namespace syrinex.ui
                                             thisWord = word;
                                         }
                                         var lbCurrenLine = new Label { Text = thisWord, FontSize = FontSizes.ScaledSize14, TextColor = Color.Black, LineBreakMode = LineBreakMode.NoWrap, ClassId = "lbCurrenLine" };
-                                        AutomationRegistry.Track(lbCurrenLine);
+                                        ThemeManager.Instance.ApplyToElement(lbCurrenLine);
                                         flXMLViewCurrLine.Children.Add(lbCurrenLine);
                                         index++;
                                     }
@@ -272,7 +272,7 @@ namespace syrinex.ui
                     Grid.SetColumn(frmDelMessageCurr, 2);
 
                     frmMessageCurr.Content = grdMessageCurr;
-                    AutomationRegistry.Track(frmMessageCurr);
+                    ThemeManager.Instance.ApplyToElement(frmMessageCurr);
                     
                     slMessagesContent.Children.Add(frmMessageCurr);
                 }
@@ -353,13 +353,13 @@ namespace syrinex.ui
             // snapshot.
             database.RunInTransaction((DBConn conn, DBTxn txn) =>
             {
-                allTransfers = database.Shares.GetActiveTransfers(conn, txn);
-                completedDownloads = database.Shares.GetCompletedTransfers(conn, txn, SearchScope.Local, false);
-                completedUploads = database.Shares.GetCompletedTransfers(conn, txn, SearchScope.Remote, false);
-                futureDownloads = database.Shares.GetFutureDownloads(conn, txn, false);
-                pausedDownloads = database.Shares.GetPausedTransfers(conn, txn, SearchScope.Local, false);
-                pausedUploads = database.Shares.GetPausedTransfers(conn, txn, SearchScope.Remote, false);
-                statusMessages = database.Users.GetAll(conn, txn);
+                allTransfers = database.Shares.ListAllRecords(conn, txn);
+                completedDownloads = database.Shares.ListRecordsByKind(conn, txn, SearchScope.Local, false);
+                completedUploads = database.Shares.ListRecordsByKind(conn, txn, SearchScope.Remote, false);
+                futureDownloads = database.Shares.ListRecordsByFlag(conn, txn, false);
+                pausedDownloads = database.Shares.ListRecordsByKindFiltered(conn, txn, SearchScope.Local, false);
+                pausedUploads = database.Shares.ListRecordsByKindFiltered(conn, txn, SearchScope.Remote, false);
+                statusMessages = database.Users.LoadAll(conn, txn);
                 pathRecords = database.Labels.GetAll(conn, txn);
             });
 
@@ -637,14 +637,14 @@ namespace syrinex.ui
         static Label CreateTextLabel(string classId, string text)
         {
             var label = new Label { ClassId = classId, Margin = new Thickness(15, 5, 15, 5), Text = text, FontSize = FontSizes.ScaledSize14, Padding = 0, VerticalOptions = LayoutOptions.EndAndExpand };
-            AutomationRegistry.Track(label);
+            ThemeManager.Instance.ApplyToElement(label);
             return label;
         }
 
         static Label CreateDateLabel(string classId, string text)
         {
             var label = new Label { ClassId = classId, Margin = new Thickness(5, 5, 15, 5), Text = text, TextColor = Color.FromRgb(133, 133, 133), FontSize = FontSizes.ScaledSize12, HorizontalOptions = LayoutOptions.FillAndExpand, Padding = 0, VerticalOptions = LayoutOptions.EndAndExpand };
-            AutomationRegistry.Track(label);
+            ThemeManager.Instance.ApplyToElement(label);
             return label;
         }
 
