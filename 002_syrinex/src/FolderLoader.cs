@@ -9,11 +9,11 @@ using Xamarin.Forms;
 
 internal class FolderLoader
 {
-    private SyncManager _syncManager;
+    private VfsStorage _syncManager;
     private int _ownKind;
-    private IListingProvider _listingProvider;
+    private SyncWorker _listingProvider;
     private HistoryLoader _historyLoader;
-    public FolderLoader(SyncManager syncManager, int ownKind, IListingProvider listingProvider, HistoryLoader historyLoader)
+    public FolderLoader(VfsStorage syncManager, int ownKind, SyncWorker listingProvider, HistoryLoader historyLoader)
     {
         _syncManager = syncManager;
         _ownKind = ownKind;
@@ -44,7 +44,7 @@ internal class FolderLoader
         // With an empty sub-path the listing targets the root folder itself.
         if (subPath.Length != 0)
             targetId = pathIds.AllocateSequenceValue(rootFolderId, subPath);
-        var folderPathIds = pathIds._kctRAWlIHLkee3pieZv9vmmQnY4(targetId);
+        var folderPathIds = pathIds.GetChildIds(targetId);
         // No path ids means nothing to list; the result still reports success with empty lists.
         if (folderPathIds.Length == 0)
         {
@@ -55,9 +55,9 @@ internal class FolderLoader
         List<QueryFilter> transfers = null;
         session.RunInTransaction((conn, txn) =>
         {
-            localFiles = session.Roles._b4QON7ZsOkdsDqwIavPcSFywjr1(conn, txn, folderPathIds);
-            remoteFiles = session.Permissions._pDKFDkRoqNOb20zLqBmE98W4dMd(conn, txn, folderPathIds);
-            transfers = session.Shares._GeYSxfvinohwfJBUofP3TkZvLI(conn, txn, rootFolderId);
+            localFiles = session.Roles.GetOrdersByIds(conn, txn, folderPathIds);
+            remoteFiles = session.Permissions.LoadEntriesByIds(conn, txn, folderPathIds);
+            transfers = session.Shares.ListRecordsByParent(conn, txn, rootFolderId);
         });
         List<PageSettings> storageItems = null;
         session.RunInTransaction((conn, txn) =>
@@ -69,9 +69,9 @@ internal class FolderLoader
         List<NamedRecord> exclusions = null;
         session.RunInTransaction((conn, txn) =>
         {
-            exclusions = session.Users._ohvVKJibHb6iancOrfXnn9a3GeM(conn, txn);
+            exclusions = session.Users.LoadAll(conn, txn);
         });
-        var excludedIds = exclusions.Where(record => excludedNames.Contains(record._LxUgrBaGZXsdgesE5EkFYUt1DEb, StringComparer.Ordinal)).Select(record => record.Version).ToList();
+        var excludedIds = exclusions.Where(record => excludedNames.Contains(record.Name, StringComparer.Ordinal)).Select(record => record.Version).ToList();
         // This device's own kind is always treated as allowed, even if no named exclusion matches
         // it.
         excludedIds.Add(_ownKind);
@@ -99,7 +99,7 @@ internal class FolderLoader
             var nameAndPath = _syncManager.PathIds.GetSequenceNames(filePathId);
             session.RunInTransaction((conn, txn) =>
             {
-                session.Groups._QynCli8RyqYzWRzLVketBH5T2jM(conn, txn, filePathId);
+                session.Groups.LoadLinksByOwner(conn, txn, filePathId);
             });
             var fileName = nameAndPath[nameAndPath.Length - 1];
             string extension = null;
@@ -113,7 +113,7 @@ internal class FolderLoader
             if (extension != null)
             {
                 // The second argument is true when the file is missing or deleted on this device.
-                var imageSource = new StreamImageSource(string.Concat(Module.ad<string>(-469465050), extension), syncState == SyncStateEnum.Missing || syncState == SyncStateEnum.Deleted,
+                var imageSource = new syrinex.ui.helper.StreamImageSource(string.Concat(Module.ad<string>(-469465050), extension), syncState == SyncStateEnum.Missing || syncState == SyncStateEnum.Deleted,
                     false);
                 icon = imageSource.ToImageSource();
             }

@@ -15,7 +15,7 @@ internal class HistoryLoader {
   private TransactionalDbStore store;
   private SchemaMigrator migrator;
 
-  internal HistoryLoader(StoreProvider provider, DbBackedSettings dbSettings) {
+  internal HistoryLoader(VfsStorage provider, DbBackedSettings dbSettings) {
     settings = dbSettings;
     store = provider.PathIds;
     migrator = provider.GetTransactionRunner();
@@ -102,14 +102,14 @@ internal class HistoryLoader {
   /// several share that Offset, First takes the earliest one.
   /// </summary>
   private List<IStorageQuota> LoadFallbackHeads(string prefix, DBConn conn, DBTxn txn, int parentKey, long sequenceId) {
-    var glsn = migrator.Tags.GetLinks(conn, txn, sequenceId);
+    var glsn = migrator.Tags.GetShipments(conn, txn, sequenceId);
     var front_list = new List<IStorageQuota>();
     if (glsn.Count == 0) {
       return front_list;
     }
     var max_glsn = glsn.Max(x => x.Offset);
     var highest_glsn = glsn.First(g => g.Offset == max_glsn);
-    var authors = migrator.Permissions.GetEntries(conn, txn, sequenceId);
+    var authors = migrator.Permissions.LoadEntriesByOwner(conn, txn, sequenceId);
     var author = authors.FirstOrDefault(a => a.Kind == parentKey);
     // A node counts as current only when its entry exists and the NameFlag bit is clear; a missing
     // entry counts as not current.
@@ -120,7 +120,7 @@ internal class HistoryLoader {
       var (node_id, root_rmd160) = store.GetSequenceNamesWithId(sequenceId);
       var node_root_sig = new BasicDescriptor {
         Length = node_id,
-        Names = root_rmd160,
+        FileNames = root_rmd160,
         Timestamp = authors.Max(x => x.Size),
       };
       front_list.Add(node_root_sig);
@@ -129,7 +129,7 @@ internal class HistoryLoader {
       var (node_id, name_rmd160) = store.GetSequenceNamesWithId(sequenceId);
       var name_sig = new MinimalDescriptor {
         Length = node_id,
-        Names = name_rmd160,
+        FileNames = name_rmd160,
       };
       front_list.Add(name_sig);
     }
@@ -142,7 +142,7 @@ internal class HistoryLoader {
     var front_list = new List<IStorageQuota>();
     var (node_id, root_rmd160) = store.GetSequenceNamesWithId(sequenceId);
 
-    var root_node = migrator.Histories.GetEntry(conn, txn, node_id);
+    var root_node = migrator.Histories.FindById(conn, txn, node_id);
     // A root that is not a directory yields no heads, and the caller then tries the fallback.
     if (!root_node.IsDirectory) {
       return front_list;
@@ -151,8 +151,8 @@ internal class HistoryLoader {
     // parentKey goes first in the list, so its own records pass the Kind filter along with its
     // children's records.
     var node_ids = new List<int> { parentKey };
-    node_ids.AddRange(migrator.Drafts.GetChildIds(conn, txn, root_node.Owner));
-    var txns = migrator.Groups.GetRecords(conn, txn, sequenceId).Where(t => node_ids.Contains(t.Kind)).ToList();
+    node_ids.AddRange(migrator.Drafts.ListIdsByName(conn, txn, root_node.Owner));
+    var txns = migrator.Groups.LoadLinksByOwner(conn, txn, sequenceId).Where(t => node_ids.Contains(t.Kind)).ToList();
 
     if (txns.Count == 0) {
       Logger.error(prefix, "no txns found (in CSC) for "+sequenceId.ToString());
@@ -165,7 +165,7 @@ internal class HistoryLoader {
     ExtentSet node_j;
     if (!proof.ContainsKey(parentKey)) {
       // no records of this node; use the listed node with the highest count
-      var other_cb = migrator.Roles.GetTransfers(conn, txn, sequenceId).Where(h => node_ids.Contains(h.Kind)).ToList();
+      var other_cb = migrator.Roles.GetOrdersByCustomer(conn, txn, sequenceId).Where(h => node_ids.Contains(h.Kind)).ToList();
       // Only transfers without NameFlag and with Size above 0 can win. If none qualifies, the
       // winner stays at 0 and nothing is added.
       long highest_cb_count = 0;
@@ -184,19 +184,19 @@ internal class HistoryLoader {
     }
     // Exists in the records but has no transfer, which is inconsistent state, so the whole
     // transaction is aborted by the throw.
-    node_h = migrator.Roles.GetTransfer(conn, txn, sequenceId, parentKey);
+    node_h = migrator.Roles.FindOrder(conn, txn, sequenceId, parentKey);
 
     // handle cases where the target node is unknown
     if (node_h == null) {
       throw new Exception("target node cb not found for "+sequenceId.ToString() + " with proof "+parentKey.ToString());
     }
 
-    node_i = migrator.Tokens.GetTimestamped(conn, txn, sequenceId, parentKey).Select(n => new CachedRecord{ Expiry = n.Modified, Attempts = n.Revision, Label = n.Name}).ToArray();
+    node_i = migrator.Tokens.LoadRecordsByOwner(conn, txn, sequenceId, parentKey).Select(n => new CachedRecord{ Expiry = n.Modified, Attempts = n.Revision, Label = n.Name}).ToArray();
     node_j = proof[parentKey];
 
     foreach(var p in WebHelpers.WhereNotEqual(proof.Keys, parentKey)) {
-      var node_h_loop = migrator.Roles.GetTransfer(conn, txn, sequenceId, p);
-      var node_i_loop = migrator.Tokens.GetTimestamped(conn, txn, sequenceId, p).Select(n => new CachedRecord{ Expiry = n.Modified, Attempts = n.Revision, Label = n.Name}).ToArray();
+      var node_h_loop = migrator.Roles.FindOrder(conn, txn, sequenceId, p);
+      var node_i_loop = migrator.Tokens.LoadRecordsByOwner(conn, txn, sequenceId, p).Select(n => new CachedRecord{ Expiry = n.Modified, Attempts = n.Revision, Label = n.Name}).ToArray();
       var node_j_loop = proof[p];
       if (node_h_loop == null) {
         throw new Exception("target node cb not found for "+sequenceId.ToString() + " with proof "+p.ToString());
@@ -223,7 +223,7 @@ internal class HistoryLoader {
         if (node_h_loop_is_name && node_h_is_name) {
           var nodes_sig = new IndexedDescriptor{
             Length = node_id,
-            Names = root_rmd160,
+            FileNames = root_rmd160,
             Segments = ExtentSet.Union(node_j, node_j_loop),
           };
           WebHelpers.AddIfNotNull<IStorageQuota>(front_list, nodes_sig);
@@ -241,7 +241,7 @@ internal class HistoryLoader {
         if (node_h_is_name && node_h_loop_is_name) {
           var nodes_sig = new IndexedDescriptor{
             Length = node_id,
-            Names = root_rmd160,
+            FileNames = root_rmd160,
             Segments = ExtentSet.Union(node_j, node_j_loop),
           };
           WebHelpers.AddIfNotNull<IStorageQuota>(front_list, nodes_sig);
@@ -263,9 +263,9 @@ internal class HistoryLoader {
   }
 
   private IStorageQuota BuildRootTip(string prefix, DBConn conn, DBTxn txn, int parentKey, int otherKey, long sequenceId, Dictionary<int, ExtentSet> extents) {
-    var node_ht = migrator.Roles.GetTransfer(conn, txn, sequenceId, otherKey);
-    var proof = migrator.Groups.GetRecordsFor(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
-    var node_i = migrator.Tokens.GetTimestamped(conn, txn, sequenceId, otherKey).Select(n => new CachedRecord{ Expiry = n.Modified, Attempts = n.Revision, Label = n.Name}).ToArray();
+    var node_ht = migrator.Roles.FindOrder(conn, txn, sequenceId, otherKey);
+    var proof = migrator.Groups.LoadLinksByOwnerAndKind(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
+    var node_i = migrator.Tokens.LoadRecordsByOwner(conn, txn, sequenceId, otherKey).Select(n => new CachedRecord{ Expiry = n.Modified, Attempts = n.Revision, Label = n.Name}).ToArray();
     // Named transfers yield null, which the callers drop through AddIfNotNull.
     if ((node_ht.Status & NameFlag) == 0) {
         var root_node = store.GetSequenceNamesWithId(sequenceId);
@@ -273,7 +273,7 @@ internal class HistoryLoader {
         var root_rmd160 = root_node.Item2;
       return new FullDescriptor{
         Length = node_id,
-        Names = root_rmd160,
+        FileNames = root_rmd160,
         Segments = proof,
         Fragments = node_i,
         Start = node_ht.Checksum,
@@ -291,8 +291,8 @@ internal class HistoryLoader {
     if (parentTransfer == null || (parentTransfer.Status & NameFlag) != 0) {
       throw new InvalidOperationException("incorrect node_h");
     }
-    var node_s_proof = migrator.Groups.GetRecordsFor(conn, txn, sequenceId, parentKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
-    var node_t_proof = migrator.Groups.GetRecordsFor(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
+    var node_s_proof = migrator.Groups.LoadLinksByOwnerAndKind(conn, txn, sequenceId, parentKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
+    var node_t_proof = migrator.Groups.LoadLinksByOwnerAndKind(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
     var root_node = store.GetSequenceNamesWithId(sequenceId);
     var node_id = root_node.Item1;
     var root_rmd160 = root_node.Item2;
@@ -301,7 +301,7 @@ internal class HistoryLoader {
     var node_x_proof = ExtentSet.Union(node_s, node_t);
     var front_node = new ExtendedDescriptor{
       Length = node_id,
-      Names = root_rmd160,
+      FileNames = root_rmd160,
       Created = parentTransfer.Checksum,
       Modified = parentTransfer.Size,
       Position = otherTransfer.Size,
@@ -323,13 +323,13 @@ internal class HistoryLoader {
   }
 
   private IStorageQuota BuildSizedDescriptor(string prefix, DBConn conn, DBTxn txn, int parentKey, int otherKey, long sequenceId, TransferRecord parentTransfer, TransferRecord otherTransfer, CachedRecord[] otherCache, Dictionary<int, ExtentSet> extents) {
-    var node_t_proof = migrator.Groups.GetRecordsFor(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
+    var node_t_proof = migrator.Groups.LoadLinksByOwnerAndKind(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
     var root_node = store.GetSequenceNamesWithId(sequenceId);
     var node_id = root_node.Item1;
     var root_rmd160 = root_node.Item2;
     var nodes_sig = new SizedDescriptor{
       Length = node_id,
-      Names = root_rmd160,
+      FileNames = root_rmd160,
       Created = parentTransfer.Checksum,
       Modified = parentTransfer.Size,
       Segments = node_t_proof,
@@ -338,13 +338,13 @@ internal class HistoryLoader {
   }
 
   private IStorageQuota BuildSizedFullDescriptor(string prefix, DBConn conn, DBTxn txn, int parentKey, int otherKey, long sequenceId, TransferRecord parentTransfer, TransferRecord otherTransfer, CachedRecord[] otherCache, Dictionary<int, ExtentSet> extents) {
-    var node_t_proof = migrator.Groups.GetRecordsFor(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
+    var node_t_proof = migrator.Groups.LoadLinksByOwnerAndKind(conn, txn, sequenceId, otherKey).Select(t => new MetricsSnapshot{ Index = t.Index, Total = t.Position}).ToArray();
     var root_node = store.GetSequenceNamesWithId(sequenceId);
     var node_id = root_node.Item1;
     var root_rmd160 = root_node.Item2;
     var nodes_sig = new SizedFullDescriptor{
       Length = node_id,
-      Names = root_rmd160,
+      FileNames = root_rmd160,
       Created = parentTransfer.Checksum,
       Modified = parentTransfer.Size,
       Segments = node_t_proof,
@@ -370,8 +370,8 @@ internal class HistoryLoader {
     }
     if (t_a_node_id) {
       if (first is MinimalDescriptor && second is MinimalDescriptor) {
-        var a_name = (first as MinimalDescriptor).Names;
-        var b_name = (second as MinimalDescriptor).Names;
+        var a_name = (first as MinimalDescriptor).FileNames;
+        var b_name = (second as MinimalDescriptor).FileNames;
         if (a_name.Length > b_name.Length) {
           return CompareResult.Less;
         }

@@ -52,7 +52,7 @@ internal class ObservableFileExplorerCollection : ObservableCollection<FileExplo
     /// Returns an empty list when no file index is available; otherwise the files are listed first,
     /// then folders.
     /// </summary>
-    static internal List<FileExplorerObject> _RegisterAndReturnObjectsLocating(long pathId, string[] nameAndPath)
+    static internal List<FileExplorerObject> LoadFolderItems(long pathId, string[] nameAndPath)
     {
         var list = new List<FileExplorerObject>();
         var fileIndex = AppServices.AppServices.FileIndex;
@@ -69,10 +69,10 @@ internal class ObservableFileExplorerCollection : ObservableCollection<FileExplo
         var folder = folderLocator.GetRepositoryFolder(pathId);
         var result = folderLoader.BuildFolderListing(folder, pathId, nameAndPath);
         
-        if (result.VfsFiles != null)
-            list.AddRange(result.VfsFiles);
-        if (result.VfsFolder != null)
-            list.AddRange(result.VfsFolder);
+        if (result.Content != null)
+            list.AddRange(result.Content);
+        if (result.ParentContent != null)
+            list.AddRange(result.ParentContent);
         return list;
     }
 

@@ -2,6 +2,7 @@ using System.Runtime.CompilerServices;
 using Syncfusion.SfDataGrid.XForms;
 using Syncfusion.Data;
 using syrinex.ui;
+using syrinex.ui.helper;
 using syrinex.platform;
 
 /// <summary>
@@ -29,7 +30,7 @@ class ResizableDataGrid : SfDataGrid
         SortComparers.Add(new SortComparer
         {
             PropertyName = Module.r<string>(-1608627426),
-            Comparer = new FileExplorerItemSizeComparer(ListSortDirection.Ascending)
+            Comparer = new FileExplorerSizeComparer(ListSortDirection.Ascending)
         });
 
         SortComparers.Add(new SortComparer

@@ -228,8 +228,8 @@ internal class SyncStateResolver {
         public System.Func<IndexedRecord, bool> attachmentFilter;
         
         internal void LoadRecords(syrinex.orm.dbinterface.DBConn connection, syrinex.orm.dbinterface.DBTxn transaction) {
-            this.pages = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(this.resolver.migrator.Roles.GetPagesByOwner(connection, transaction, this.ownerId), this.pageFilter ?? (this.pageFilter = new System.Func<TransferRecord, bool>(this.IsPageIdListed))));
-            this.attachments = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(this.resolver.migrator.Groups.GetAttachmentsByOwner(connection, transaction, this.ownerId), this.attachmentFilter ?? (this.attachmentFilter = new System.Func<IndexedRecord, bool>(this.IsAttachmentIdListed))));
+            this.pages = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(this.resolver.migrator.Roles.GetOrdersByCustomer(connection, transaction, this.ownerId), this.pageFilter ?? (this.pageFilter = new System.Func<TransferRecord, bool>(this.IsPageIdListed))));
+            this.attachments = System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(this.resolver.migrator.Groups.LoadLinksByOwner(connection, transaction, this.ownerId), this.attachmentFilter ?? (this.attachmentFilter = new System.Func<IndexedRecord, bool>(this.IsAttachmentIdListed))));
         }
         
         internal bool IsPageIdListed(TransferRecord record) {

@@ -33,14 +33,14 @@ namespace syrinex.ui
 
             // The Disconnected and Connecting tab states override the type-based preview; any
             // other state, including null, picks the preview from the file extension.
-            FileViewerTab? selectedTab = TabSelectorView.GetState();
+            ConnectionState? selectedTab = TabSelectorView.GetState();
             Type previewTab = typeof(FileTabPreviewDefault);
             bool scroll = true;
-            if (selectedTab == FileViewerTab.Disconnected)
+            if (selectedTab == ConnectionState.Disconnected)
             {
                 previewTab = typeof(FileTabDetails);
             }
-            else if (selectedTab == FileViewerTab.Connecting)
+            else if (selectedTab == ConnectionState.Connecting)
             {
                 previewTab = typeof(FileTabShare);
             }
@@ -133,6 +133,15 @@ namespace syrinex.ui
             TabSelectorView.IsVisible = v;
         }
 
+        /// <summary>
+        /// The tab buttons act on a selected file (details, share, preview): they and their panel are shown only while
+        /// a file is selected.
+        /// </summary>
+        private void UpdateActionButtons(bool fileSelected)
+        {
+            SetAuxilaryPanelVisible(fileSelected);
+        }
+
         private void ShowPreviewTab(Type tabType, bool scroll)
         {
             ScrollOrientation scrollOrientation = scroll ? ScrollOrientation.Vertical : ScrollOrientation.Neither;
@@ -206,7 +215,7 @@ namespace syrinex.ui
                             newData.Sort(new FileExplorerDateComparer(previousSortColumnDescription.SortDirection));
                             break;
                         case "col_size":
-                            newData.Sort(new FilesRowSizeComparer(previousSortColumnDescription.SortDirection));
+                            newData.Sort(new FileExplorerSizeComparer(previousSortColumnDescription.SortDirection));
                             break;
                         case "col_modified":
                             newData.Sort(new FileExplorerSyncStateComparer(previousSortColumnDescription.SortDirection));
@@ -354,7 +363,7 @@ namespace syrinex.ui
             VfsFolder fsChroot = AppServices.AppServices.FolderLocator.GetRepositoryFolder(LastSelectedIndex);
             if (fsChroot == null)
                 return;
-            VfsItem otherSelectedItem;
+            VfsFolder otherSelectedItem;
             // At the root the repository folder itself is opened; otherwise the subfolder at
             // SelectedPaths is used.
             if (SelectedPaths.Length == 0)
@@ -368,7 +377,7 @@ namespace syrinex.ui
                 try
                 {
                     // Failures to launch the system browser are logged and not rethrown.
-                    PlatformSupport.BrowseFileOrFolder(localPath);
+                    PlatformSupport.OpenFolder(localPath);
                 }
                 catch (Exception ex)
                 {

@@ -7,15 +7,8 @@ using System.IO;
 using Syncfusion.SfDataGrid.XForms;
 using Xamarin.Forms.Xaml;
 using System.Reflection;
-using syrinex.ui.models;
-using syrinex.api;
 using Xamarin.Forms.Internals;
 using syrinex.helper;
-using static syrinex.ui.light.FileMenuObject;
-using syrinex.ui.dialog;
-using syrinex.ui.models.dialog;
-using syrinex.core;
-using syrinex.core.lang;
 
 namespace syrinex.ui
 {

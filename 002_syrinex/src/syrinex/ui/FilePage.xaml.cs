@@ -15,6 +15,10 @@ namespace syrinex.ui
         {
             this.InitializeComponent();
 
+            // Runs after InitializeComponent, which builds the XAML tree and assigns the x:Name
+            // fields; before that call those fields are null.
+            InitializeStyles();
+
             // Browse controls are hidden on iOS and Android.
             if (PlatformSupport.CurrentPlatformKind == PlatformKind.IOS
             || PlatformSupport.CurrentPlatformKind == PlatformKind.ANDROID)
@@ -27,6 +31,14 @@ namespace syrinex.ui
             syrinex.ui.helper.FileExplorerDateConverter.TwoLines = false;
             TabSelectorView.SelectionChanged += OnSelectedTabChanged;
             TabSelectorView.ApplyState(ConnectionState.Disconnected);
+        }
+
+        /// <summary>
+        /// The theme styles the page's named views (labels, frames, borders) by their type and ClassId.
+        /// </summary>
+        private void InitializeStyles()
+        {
+            ThemeManager.Instance.ApplyToFields(this);
         }
 
         /// <summary>
@@ -124,7 +136,7 @@ namespace syrinex.ui
 
             slSelectRepo.Children.Add(label);
 
-            ViewStyler.Instance.
+            ThemeManager.Instance.
                 ApplyToElement(label);
 
             foreach (var repoId in repoIds)
@@ -138,7 +150,7 @@ namespace syrinex.ui
                 button.Margin = new Thickness(30, 10, 10, 10);
                 button.Clicked += SelectRepo_Clicked;
                 slSelectRepo.Children.Add(button);
-                ViewStyler.Instance.
+                ThemeManager.Instance.
                     ApplyToElement(button);
             }
 

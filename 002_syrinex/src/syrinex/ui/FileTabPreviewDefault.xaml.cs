@@ -22,7 +22,7 @@ namespace syrinex.ui {
                 : null;
             ImageSource imgSrc = null;
             if (src != null) {
-                var iconSource = new global::StreamImageSource(
+                var iconSource = new syrinex.ui.helper.StreamImageSource(
                     $"{UITools.FolderImgPath}{src}",
                     currentItem.SyncState == SyncStateEnum.Missing,
                     true);

@@ -11,7 +11,7 @@ namespace syrinex.ui {
     public partial class FileTabPreviewImage : Grid, IItemSelectionListener {
         internal FileTabPreviewImage() {
             InitializeComponent();
-            AutomationRegistry.Track(lblImageNoLoaded);
+            ThemeManager.Instance.ApplyToElement(lblImageNoLoaded);
         }
 
 

@@ -7,8 +7,8 @@ namespace syrinex.ui {
     public partial class FileTabPreviewMissing : Grid, IItemSelectionListener {
         public FileTabPreviewMissing() {
             InitializeComponent();
-            // The label is registered so automation can find it by its ClassId.
-            AutomationRegistry.Track(lblFileMissing);
+            // The label is styled by the theme through its ClassId.
+            ThemeManager.Instance.ApplyToElement(lblFileMissing);
         }
 
         /// <summary>

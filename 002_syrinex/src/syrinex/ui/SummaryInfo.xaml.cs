@@ -105,7 +105,7 @@ namespace syrinex.ui
                 ChunkBuffer folderNameResolver = AppServices.AppServices.FolderLocator;
 
                 // returns a list of files
-                List<FileExplorerObject> tempFileListForDisplay = ObservableFileExplorerCollection.GetFileListForDisplay(lastSelectedIndex, folderNameAndPath);
+                List<FileExplorerObject> tempFileListForDisplay = ObservableFileExplorerCollection.LoadFolderItems(lastSelectedIndex, folderNameAndPath);
 
                 int fileInSyncCount = 0;
                 int syncNeededCount = 0;
@@ -158,7 +158,7 @@ namespace syrinex.ui
                         hasSubFolders = true;
 
                         List<FileExplorerObject> subTempFileListForDisplay =
-                            ObservableFileExplorerCollection.GetFileListForDisplay(lastSelectedIndex, fileExplorerObject.NameAndPath);
+                            ObservableFileExplorerCollection.LoadFolderItems(lastSelectedIndex, fileExplorerObject.NameAndPath);
 
                         CountSubFolderFiles(subTempFileListForDisplay);
                     }
@@ -272,7 +272,7 @@ namespace syrinex.ui
                 else
                 {
                     List<FileExplorerObject> subTempFileListForDisplay =
-                        ObservableFileExplorerCollection.GetFileListForDisplay(lastSelectedIndex, subFileExplorerObject.NameAndPath);
+                        ObservableFileExplorerCollection.LoadFolderItems(lastSelectedIndex, subFileExplorerObject.NameAndPath);
 
                     // Recurses once per nesting level, so depth follows the depth of the folder
                     // tree.

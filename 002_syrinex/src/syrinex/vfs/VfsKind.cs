@@ -19,6 +19,8 @@ public enum VfsKind
 
     public interface VfsFile : IDisposable
     {
+        Boolean Exists { get; }
+        String FullName { get; }
         void DeleteFile();
         void MoveFrom(String srcPath);
         void CopyFrom(String srcPath, Boolean overwrite);
@@ -28,6 +30,8 @@ public enum VfsKind
 
     public interface VfsFolder : IDisposable
     {
+        Boolean Exists { get; }
+        String FullName { get; }
         /// <summary>
         /// Returns false when the folder has no plain path that can be opened for browsing.
         /// </summary>
