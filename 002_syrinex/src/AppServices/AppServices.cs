@@ -14,5 +14,9 @@ namespace AppServices
         internal static DeviceList DeviceList { get; set; }
         internal static LogArchiver Logging { get; set; }
         internal static SyncStateTracker ConnectionManager { get; set; }
+        internal static SvgIconCache FileSystem { get; set; }
+        internal static SyncWorker SyncManager { get; set; }
+        internal static HistoryLoader SyncScheduler { get; set; }
+        internal static TransferQueue TransferQueue { get; set; }
     }
 }
