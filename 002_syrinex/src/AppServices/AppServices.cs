@@ -1,3 +1,7 @@
+using System;
+using System.IO;
+using syrinex.platform;
+
 namespace AppServices
 {
     /// <summary>
@@ -18,5 +22,53 @@ namespace AppServices
         internal static SyncWorker SyncManager { get; set; }
         internal static HistoryLoader SyncScheduler { get; set; }
         internal static TransferQueue TransferQueue { get; set; }
+
+        /// <summary>The folder of the current data version under the local app data (the one DatabaseMigrator fills).</summary>
+        private const string DataFolderName = "2026.2025-12-07-1";
+
+        /// <summary>
+        /// Builds the program's modules over the platform's database and folders, sets them here and hands on to
+        /// afterBuild. accountGuid is the signed-in account's guid that waits in the local settings (the note); the
+        /// preferences take it as SessionSetup gives it at sign-in.
+        /// </summary>
+        internal static void BuildModules(Action afterBuild, string accountGuid)
+        {
+            PageCache = new PageCacheManager();
+            DeviceSync = new DeviceSync();
+            TransferQueue = new TransferQueue();
+            ConnectionManager = new SyncStateTracker();
+            LicenseRefresher = new LicenseRefresher();
+            FileSystem = new SvgIconCache();
+            SyncManager = new SyncWorker();
+
+            string dataFolder = Path.Combine(PlatformSupport.LocalAppDataFolder, DataFolderName);
+            Directory.CreateDirectory(dataFolder);
+            var fileIndex = new VfsStorage(PlatformSupport.Database, dataFolder);
+            var preferences = new DbBackedSettings(fileIndex);
+            if (accountGuid != null)
+            {
+                SessionSetup.ApplyTo(preferences, accountGuid, preferences.SyrinexUserId);
+            }
+            FolderLocator = new ChunkBuffer(fileIndex);
+            FolderLocator.Refresh();
+            DeviceList = new DeviceList(fileIndex);
+            Logging = new LogArchiver(preferences);
+            SyncScheduler = new HistoryLoader(fileIndex, preferences);
+            FileIndex = fileIndex;
+            Preferences = preferences;
+
+            afterBuild();
+        }
+
+        /// <summary>
+        /// Clears the password-reset token, the one piece of password data the program keeps, on every launch.
+        /// </summary>
+        internal static void ClearPasswordData()
+        {
+            if (Preferences != null)
+            {
+                Preferences.ResetToken = null;
+            }
+        }
     }
 }

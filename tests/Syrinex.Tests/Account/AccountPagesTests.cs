@@ -157,9 +157,11 @@ namespace Syrinex.Tests.Account
                     Assert.False(F<StackLayout>(device, "slDeviceInfo").IsVisible);
                 });
 
-                // The service takes the name; keeping it needs the preferences, which are not built here.
-                for (int i = 0; i < 600 && errors.Messages.IsEmpty; i++) Thread.Sleep(50);
+                // The sign-in builds the modules, which stop at the file index's first hidden statement; the service
+                // still takes the name, and keeping it needs the preferences that could not be built.
+                for (int i = 0; i < 600 && !errors.Messages.Any(m => m.Contains("CloudSyncClient.Authenticate")); i++) Thread.Sleep(50);
                 Assert.Equal("Desk", server.DeviceName(guid));
+                Assert.Contains(errors.Messages, m => m.Contains("SqliteException") && m.Contains("BuildModules"));
                 Assert.Contains(errors.Messages, m => m.Contains(nameof(NullReferenceException)) && m.Contains("CloudSyncClient.Authenticate"));
                 Assert.Equal(LogLevel2.Information, LocalSettingsStore.LoadSettings().Item1);
             }

@@ -139,25 +139,25 @@ namespace Syrinex.Tests.Files
                     Assert.Empty(FilePage.SelectedPaths);
 
                     grid.Tap(1);
-                    PlatformSupport.RaiseKeyPressed(SyrinexKeyCode.DOWN);
+                    CrossplatformApp.OnKeyPressed(SyrinexKeyCode.DOWN);
                     Assert.Equal("docs", ((FileExplorerObject)grid.SelectedItem).Name);
                     Assert.False(Get<ScrollView>(page, "svAuxilaryPanel").IsVisible);
-                    PlatformSupport.RaiseKeyPressed(SyrinexKeyCode.DOWN);
+                    CrossplatformApp.OnKeyPressed(SyrinexKeyCode.DOWN);
                     Assert.Equal(2, grid.SelectedIndex);
 
                     // ENTER opens the folder one level down, with the select sound, and lists it from the index: empty
                     // without one. Its label then needs the registry.
-                    Assert.Throws<NullReferenceException>(() => PlatformSupport.RaiseKeyPressed(SyrinexKeyCode.ENTER));
+                    Assert.Throws<NullReferenceException>(() => CrossplatformApp.OnKeyPressed(SyrinexKeyCode.ENTER));
                     Assert.Equal(new[] { "docs" }, FilePage.SelectedPaths);
                     Assert.Empty(grid.Rows);
                     Assert.False(Get<Image>(page, "imgGoOneLevelUp").InputTransparent);
                     Assert.Equal(0.05, player.Duration, 3);
 
-                    Assert.Throws<NullReferenceException>(() => PlatformSupport.RaiseKeyPressed(SyrinexKeyCode.BACKSPACE));
+                    Assert.Throws<NullReferenceException>(() => CrossplatformApp.OnKeyPressed(SyrinexKeyCode.BACKSPACE));
                     Assert.Empty(FilePage.SelectedPaths);
                     Assert.True(Get<Image>(page, "imgGoOneLevelUp").InputTransparent);
                     // At the root the back keys do nothing.
-                    PlatformSupport.RaiseKeyPressed(SyrinexKeyCode.ESC);
+                    CrossplatformApp.OnKeyPressed(SyrinexKeyCode.ESC);
                 });
             }
             finally

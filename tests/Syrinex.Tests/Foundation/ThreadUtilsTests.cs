@@ -4,6 +4,7 @@ using Xunit;
 
 namespace Syrinex.Tests.Foundation
 {
+    [Collection("Shell")] // the application error handler is process-wide, and the app's start sets it too
     public class ThreadUtilsTests
     {
         private sealed class RecordingHandler : IApplicationErrorHandler

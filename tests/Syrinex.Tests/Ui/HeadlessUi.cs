@@ -16,6 +16,8 @@ namespace Syrinex.Tests.Ui
             return HeadlessForms.Init();
         });
 
+        public static UiDispatcher Ui => Dispatcher.Value;
+
         public static T Run<T>(Func<T> f) => Dispatcher.Value.Invoke(f);
         public static void Run(Action a) => Dispatcher.Value.Invoke(a);
 
