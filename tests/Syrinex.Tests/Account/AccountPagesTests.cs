@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using syrinex.settings;
 using syrinex.ui;
+using syrinex.ui.helper;
 using syrinex.util.common;
 using syrinex.util.slim;
 using Syrinex.Tests.Network;
@@ -253,9 +254,14 @@ namespace Syrinex.Tests.Account
             Assert.False(licence.IsLicenseValid());
             Assert.Equal(DownloadPhase.Completed, licence.GetTrialPhase("signature", long.MaxValue));
 
-            // The page loads its form, then reads the subscription entered last from the preferences.
-            var failure = HeadlessUi.Run(() => Xunit.Record.Exception(() => new EnterCodePage()));
+            // Ctrl+R opens the page, which loads its form, then reads the subscription entered last from the preferences.
+            var failure = HeadlessUi.Run(() =>
+            {
+                HeadlessUi.LayOut(new SyncStatePage(() => { }), 1000, 700);
+                return Xunit.Record.Exception(() => CrossplatformApp.OnKeyPressed(SyrinexKeyCode.CTRL_R));
+            });
             Assert.IsType<NullReferenceException>(failure);
+            Assert.Contains("EnterCodePage..ctor", failure.StackTrace);
         }
 
         [Fact]

@@ -144,7 +144,14 @@ namespace syrinex.ui.helper
 
         public static bool OnKeyPressed(SyrinexKeyCode key)
         {
-            return PlatformSupport.RaiseKeyPressed(key);
+            bool handled = PlatformSupport.RaiseKeyPressed(key);
+            if (handled || key != SyrinexKeyCode.CTRL_R)
+            {
+                return handled;
+            }
+            // Ctrl+R, which the pages leave, opens the licence code entry.
+            SyncStatePage.Current.AddView(new EnterCodePage());
+            return true;
         }
 
         public static long TicksToUnixTime(long ticks)
