@@ -8,11 +8,11 @@ internal class ChunkUploader
     private SyncContext context;
     private DbBackedSettings settings;
     private ChunkBuffer chunkBuffer;
-    private DeviceManagerBase deviceManager;
+    private DeviceSync deviceManager;
     private ITransferHandler transferHandler;
     private TransferQueue transferQueue;
 
-    public ChunkUploader(SyncContext context, DbBackedSettings settings, ChunkBuffer chunkBuffer, DeviceManager deviceManager, ITransferHandler transferHandler, TransferQueue transferQueue)
+    public ChunkUploader(SyncContext context, DbBackedSettings settings, ChunkBuffer chunkBuffer, DeviceSync deviceManager, ITransferHandler transferHandler, TransferQueue transferQueue)
     {
         this.context = context;
         this.settings = settings;

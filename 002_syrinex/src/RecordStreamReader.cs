@@ -9,6 +9,7 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
+using Ixrinex;
 internal class RecordStreamReader
 {
     private async Task<int> ReadByteAsync(Stream stream)
@@ -86,7 +87,7 @@ internal class RecordStreamReader
             }
             catch (ObfuscatedFailureException ex)
             {
-                if (ex._Wry3o5mqTftiZ0x3ZvLAGfe4QZA == 0 && IsConnectionReset(ex)) return null;
+                if (ex.Code == 0 && IsConnectionReset(ex)) return null;
                 throw;
             }
             result.Title = r.Item1; // Initial response line.

@@ -10,11 +10,11 @@ using syrinex.logger;
 /// </summary>
 internal class RecordSyncer
 {
-    private TemplateSync _tsync;
+    private VfsStorage _tsync;
     private SchemaMigrator _dao;
     private TransactionalDbStore _binappdata;
 
-    internal RecordSyncer(TemplateSync a)
+    internal RecordSyncer(VfsStorage a)
     {
         _tsync = a;
         _dao = a.GetTransactionRunner();
@@ -25,90 +25,90 @@ internal class RecordSyncer
     {
         // Every sink first resolves the app record, then maps the template id to a local id, and
         // every later row is keyed by that id and the folder.
-        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
-        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+        var tapp = _dao.Histories.FindByName(c, t, x.Name).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.Tags.ToArray());
 
         long size = 0;
 
         var upres = new ChunkHasher();
         long fileptr = 0;
         // Stays -1 when there are no chunks. Otherwise it holds the start offset of the last
-        // chunk, which is what UpFileHash receives.
+        // chunk, which is what UpdateRecordFlags receives.
         long previngestedsize = -1;
         // A null chunk list is treated as empty, so the template is still written with size 0.
-        foreach(var pe in x.templRText??new List<DataChunk>())
+        foreach(var pe in x.Links??new List<DataChunk>())
         {
-            var bytes = pe.textcontent;
+            var bytes = pe.Data;
             upres.Update(bytes, 0, (uint)bytes.Length);
-            size += pe.textsize;
+            size += pe.Timestamp;
             var rt = new TimestampedRecord()
             {
-                Id = id, Kind = folder, Name = SslCertificateHelper.ToHexString(pe.textcontent),
-                Modified = fileptr, Revision = (int)pe.textsize
+                Id = id, Kind = folder, Name = SslCertificateHelper.ToHexString(pe.Data),
+                Modified = fileptr, Revision = (int)pe.Timestamp
             };
-            _dao.Tokens.Add( c, t, rt);
+            _dao.Tokens.SaveRecord( c, t, rt);
             previngestedsize = fileptr;
-            fileptr += pe.textsize;
+            fileptr += pe.Timestamp;
         }
         var filehash = upres.GetHexDigest();
-        _dao.Tokens.UpFileHash(c, t, id, folder, previngestedsize);
-        var status = _dao.Roles.GetStatus(c, t, id, folder);
+        _dao.Tokens.UpdateRecordFlags(c, t, id, folder, previngestedsize);
+        var status = _dao.Roles.FindQuantity(c, t, id, folder);
         var flags = status.HasValue ? status.Value : 0;
         // -2 clears only bit 0 and keeps every other existing status bit. The image sink sets that
         // same bit.
         flags &= -2;
-        var fnew  = new TransferRecord(){ Id = id, Kind = folder, Checksum = size, Size = x.templSize
-                                        , Status = flags, Path = filehash, Retries = (int)x.templVerNum};
-        _dao.Roles.Add(c, t, fnew);
+        var fnew  = new TransferRecord(){ Id = id, Kind = folder, Checksum = size, Size = x.Start
+                                        , Status = flags, Path = filehash, Retries = (int)x.End};
+        _dao.Roles.Save(c, t, fnew);
         _dao.Credentials.Add(c, t, id, true);
 
         // Existing indexes are loaded before the adds. Anything not named in Permissions is
         // deleted afterwards, so the stored set ends up matching the incoming list.
-        var indexes = _dao.Groups.GetIndexes(c, t, id, folder);
-        foreach(var th in x.Permissions)
+        var indexes = _dao.Groups.LoadLinkTargets(c, t, id, folder);
+        foreach(var th in x.Children)
         {
             var entry = new IndexedRecord(){ Id = id, Kind = folder
-                                           , Index = (int)th.Number, Position = th.Position};
-            _dao.Groups.Add(c, t, entry);
+                                           , Index = (int)th.Index, Position = th.Total};
+            _dao.Groups.SaveLink(c, t, entry);
             // The removal is done by Number only, and Position never takes part in deciding which
             // indexes survive.
-            indexes.Remove((int)th.Number);
+            indexes.Remove((int)th.Index);
         }
         foreach(var index in indexes)
         {
-            _dao.Groups.Remove(c, t, id, folder, index);
+            _dao.Groups.UpdateLinkWeight(c, t, id, folder, index);
         }
     }
 
 
     private void SinkDBImageTemplate(string invocator, DBConn c, DBTxn t, int folder, ChildEntry x)
     {
-        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
-        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+        var tapp = _dao.Histories.FindByName(c, t, x.Name).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.Tags.ToArray());
 
         // -1 matches the value the text sink passes when a template has no chunks.
-        _dao.Tokens.UpFileHash(c, t, id, folder, -1);
-        var status = _dao.Roles.GetStatus(c, t, id, folder);
+        _dao.Tokens.UpdateRecordFlags(c, t, id, folder, -1);
+        var status = _dao.Roles.FindQuantity(c, t, id, folder);
         var flags = status.HasValue ? status.Value : 0;
         // Sets bit 0 while leaving the other status bits untouched.
         flags |= 1;
         var fnew  = new TransferRecord(){ Id = id, Kind = folder, Checksum = 0, Size = 0
                                         , Status = flags, Path = AppConstants2.ProductName
-                                        , Retries = (int)x.templVerNum};
-        _dao.Roles.Add(c, t, fnew);
+                                        , Retries = (int)x.End};
+        _dao.Roles.Save(c, t, fnew);
         _dao.Credentials.Add(c, t, id, true);
 
-        var indexes = _dao.Groups.GetIndexes(c, t, id, folder);
-        foreach(var th in x.Permissions)
+        var indexes = _dao.Groups.LoadLinkTargets(c, t, id, folder);
+        foreach(var th in x.Children)
         {
             var entry = new IndexedRecord(){ Id = id, Kind = folder
-                                           , Index = (int)th.Number, Position = th.Position};
-            _dao.Groups.Add(c, t, entry);
-            indexes.Remove((int)th.Number);
+                                           , Index = (int)th.Index, Position = th.Total};
+            _dao.Groups.SaveLink(c, t, entry);
+            indexes.Remove((int)th.Index);
         }
         foreach(var index in indexes)
         {
-            _dao.Groups.Remove(c, t, id, folder, index);
+            _dao.Groups.UpdateLinkWeight(c, t, id, folder, index);
         }
     }
 
@@ -116,24 +116,24 @@ internal class RecordSyncer
 
     private void SinkDBFileTemplate(string invocator, DBConn c, DBTxn t, int folder, LinkRecord x)
     {
-        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
-        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+        var tapp = _dao.Histories.FindByName(c, t, x.Name).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.Tags.ToArray());
         // Keeps the stored flags. A record that does not exist yet starts at 0.
-        var status = _dao.Permissions.GetStatus(c, t, id, folder);
+        var status = _dao.Permissions.FindSequence(c, t, id, folder);
         var flags = status.HasValue ? status.Value : 0;
-        var record = new CompactRecord(){ Id = id, Kind = folder, Status = flags, Size = x.templSize};
-        _dao.Permissions.Add(c, t, record);
-        _dao.Tags.Add(c, t, id, folder, ThemeMode.Dark);
+        var record = new CompactRecord(){ Id = id, Kind = folder, Status = flags, Size = x.Start};
+        _dao.Permissions.SaveEntry(c, t, record);
+        _dao.Tags.IncrementVersion(c, t, id, folder, ThemeMode.Dark);
         _dao.Credentials.Add(c, t, id, true);
     }
 
     private void SinkDBLiveTableTemplate(string invocator, DBConn c, DBTxn t, int folder, FolderNode x)
     {
-        var tapp = _dao.Histories.MergeNApp(c, t, x.templapp).Id;
-        var id = _binappdata.AllocateSequenceValue(tapp, x.templid.ToArray());
+        var tapp = _dao.Histories.FindByName(c, t, x.Name).Id;
+        var id = _binappdata.AllocateSequenceValue(tapp, x.Tags.ToArray());
         // Live-table templates drop their compact record instead of writing one.
-        _dao.Permissions.Remove(c, t, id, folder);
-        _dao.Tags.Add(c, t, id, folder, ThemeMode.Light);
+        _dao.Permissions.UpdateEntryState(c, t, id, folder);
+        _dao.Tags.IncrementVersion(c, t, id, folder, ThemeMode.Light);
         _dao.Credentials.Add(c, t, id, true);
     }
 
@@ -143,30 +143,30 @@ internal class RecordSyncer
         Logger.Info3(invocator,"Attempting to Sink Conversation : " + cnvfile);
         // Each template list is optional, and a null list is skipped. The order is text, file,
         // image, then live table, all inside the same transaction.
-        if(x.editortunneltemplate!=null)
+        if(x.Addresses!=null)
         {
-            foreach(var te in x.editortunneltemplate)
+            foreach(var te in x.Addresses)
             {
                 SinkDBTemplate(invocator, c, t, folder, te);
             }
         }
-        if(x.shapetunneltemplate!=null)
+        if(x.Links!=null)
         {
-            foreach(var te in x.shapetunneltemplate)
+            foreach(var te in x.Links)
             {
                 SinkDBFileTemplate(invocator, c, t, folder, te);
             }
         }
-        if(x.imagetunneltemplate!=null)
+        if(x.Groups!=null)
         {
-            foreach(var te in x.imagetunneltemplate)
+            foreach(var te in x.Groups)
             {
                 SinkDBImageTemplate(invocator, c, t, folder, te);
             }
         }
-        if(x.canvastunneltemplate!=null)
+        if(x.Events!=null)
         {
-            foreach(var te in x.canvastunneltemplate)
+            foreach(var te in x.Events)
             {
                 SinkDBLiveTableTemplate(invocator, c, t, folder, te);
             }

@@ -218,6 +218,13 @@ namespace syrinex.platform
         }
 
         /// <summary>
+        /// A folder can be watched (a monitor or a FileSystemWatcher pointed at it) when it exists.
+        /// </summary>
+        internal static bool CanWatchFolder(string path) {
+            return DirectoryExists(path);
+        }
+
+        /// <summary>
         /// The bool result comes from the implementation; callers should check it before relying on
         /// onChange.
         /// </summary>

@@ -21,6 +21,11 @@ public enum VfsKind
     {
         Boolean Exists { get; }
         String FullName { get; }
+        String Name { get; }
+        Int64 Length { get; }
+        VfsKind Kind { get; }
+        Int64 LastWriteUnixTime { get; }
+        String Descriptor { get; }
         void DeleteFile();
         void MoveFrom(String srcPath);
         void CopyFrom(String srcPath, Boolean overwrite);
@@ -32,6 +37,9 @@ public enum VfsKind
     {
         Boolean Exists { get; }
         String FullName { get; }
+        String Name { get; }
+        VfsKind Kind { get; }
+        Int64 LastWriteUnixTime { get; }
         /// <summary>
         /// Returns false when the folder has no plain path that can be opened for browsing.
         /// </summary>
