@@ -10,7 +10,8 @@ using syrinex.platform;
 /// <summary>
 /// The local state the start reads before any database exists: the app state (LogLevel2), the theme, the account's guid
 /// (note), the node config from the last sign-in, the pending activation credentials, the listen port, the profile guids
-/// this device has held, and the service's base URL ("serviceUrl"). One JSON file under PlatformSupport.LocalAppDataFolder.
+/// this device has held, the service's base URL ("serviceUrl") and the log mirror's address ("logAddress"). One JSON
+/// file under PlatformSupport.LocalAppDataFolder.
 /// </summary>
 internal static class LocalSettingsStore
 {
@@ -46,6 +47,9 @@ internal static class LocalSettingsStore
     }
 
     internal static string GetServiceUrl() => Get<string>("serviceUrl", null);
+
+    /// <summary>The IPv4 address the log mirror (LogSender) sends to, or null for no mirror.</summary>
+    internal static string GetLogAddress() => Get<string>("logAddress", null);
 
     /// <summary>The app state, the theme key ("" when none) and the account's guid (null when none).</summary>
     internal static (LogLevel2, string, string) LoadSettings()

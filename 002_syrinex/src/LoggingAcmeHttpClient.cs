@@ -52,7 +52,7 @@ internal class LoggingAcmeHttpClient : IAcmeHttpClient
       sb.Append(count).Append("],");
     }
 
-    sb.Length -= 2;
+    sb.Length -= 1;
 
     sb.Append("}");
   }

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using syrinex.logger;
 using syrinex.platform;
+using syrinex.util.common;
 
 namespace AppServices
 {
@@ -22,6 +24,7 @@ namespace AppServices
         internal static SyncWorker SyncManager { get; set; }
         internal static HistoryLoader SyncScheduler { get; set; }
         internal static TransferQueue TransferQueue { get; set; }
+        internal static CertificateManager Certificates { get; set; }
 
         /// <summary>The folder of the current data version under the local app data (the one DatabaseMigrator fills).</summary>
         private const string DataFolderName = "2026.2025-12-07-1";
@@ -40,6 +43,14 @@ namespace AppServices
             LicenseRefresher = new LicenseRefresher();
             FileSystem = new SvgIconCache();
             SyncManager = new SyncWorker();
+            // The parts that need no file index start here: the icon download and the log mirror (its address a
+            // local setting; none, no mirror).
+            ThreadUtils.StartBackgroundThread(nameof(SvgIconCache), FileSystem.RefreshIcons);
+            LogSender.LOG_ADDRESS = LocalSettingsStore.GetLogAddress();
+            if (LogSender.LOG_ADDRESS != null)
+            {
+                LogSender.SetDestination(LogSender.LOG_ADDRESS);
+            }
 
             string dataFolder = Path.Combine(PlatformSupport.LocalAppDataFolder, DataFolderName);
             Directory.CreateDirectory(dataFolder);
@@ -56,6 +67,12 @@ namespace AppServices
             SyncScheduler = new HistoryLoader(fileIndex, preferences);
             FileIndex = fileIndex;
             Preferences = preferences;
+            // The parts over the file index and the preferences: log archiving, the certificate request's stored
+            // state, the router's port mapping, and the sync engine.
+            ThreadUtils.StartBackgroundThread(nameof(LogArchiver), Logging.RunMaintenanceLoop);
+            Certificates = new CertificateManager();
+            ThreadUtils.StartBackgroundThread(nameof(UpnpManager), new UpnpManager(preferences, new ListenPortFinder()).RunRefreshLoop);
+            SyncManager.Start(fileIndex, FolderLocator, preferences, new LocalFolderTransfer());
 
             afterBuild();
         }
