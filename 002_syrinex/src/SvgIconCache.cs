@@ -141,6 +141,7 @@ internal class SvgIconCache {
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void RenderIcon(string svgPath) {
         string renderPath = Path.Combine(Path.Combine(PlatformSupport.LocalAppDataFolder, Module.ad<string>(1472273480)), Module.v<string>(645805103));
+        Directory.CreateDirectory(renderPath);
         string fileName = Path.GetFileNameWithoutExtension(svgPath);
         string lowResPath = Path.Combine(renderPath, fileName + Module.t<string>(-170027373));
         string highResPath = Path.Combine(renderPath, fileName + Module.r<string>(624161655));
@@ -177,6 +178,7 @@ internal class SvgIconCache {
             string dataPath = Path.Combine(PlatformSupport.LocalAppDataFolder, Module.ae<string>(-1349498142));
             string iconsPath = Path.Combine(dataPath, Module.z<string>(-1596185132));
             string indexPath = Path.Combine(iconsPath, Module.q<string>(1216959070));
+            Directory.CreateDirectory(iconsPath);
             IconSetResponse previousIndex = null;
             IconSetResponse currentIndex = null;
             if (File.Exists(indexPath)) {

@@ -61,7 +61,7 @@ namespace Syrinex.Host
         public void OpenBrowserCustomTab(string urlString) => OpenedUrls.Enqueue(urlString);
         public void CloseBrowserCustomTab() { }
         public IAudioController GetAudioController() => Audio;
-        public IImageCanvas CreateImageCanvas(Size size, double scale = 1.0, bool transparency = true) => null;
+        public IImageCanvas CreateImageCanvas(Size size, double scale = 1.0, bool transparency = true) => new BlankImageCanvas(size, scale);
         public bool CheckIfDirectoryExists(string path) => Directory.Exists(path);
 
         public bool StartMonitoringFolder(string folderPath, Action contentChangedAction)
