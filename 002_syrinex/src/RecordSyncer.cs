@@ -62,7 +62,7 @@ internal class RecordSyncer
         _dao.Roles.Save(c, t, fnew);
         _dao.Credentials.Add(c, t, id, true);
 
-        // Existing indexes are loaded before the adds. Anything not named in Permissions is
+        // Existing indexes are loaded before the adds. Anything not named in Children is
         // deleted afterwards, so the stored set ends up matching the incoming list.
         var indexes = _dao.Groups.LoadLinkTargets(c, t, id, folder);
         foreach(var th in x.Children)
@@ -70,7 +70,7 @@ internal class RecordSyncer
             var entry = new IndexedRecord(){ Id = id, Kind = folder
                                            , Index = (int)th.Index, Position = th.Total};
             _dao.Groups.SaveLink(c, t, entry);
-            // The removal is done by Number only, and Position never takes part in deciding which
+            // The removal is done by Index only, and Total never takes part in deciding which
             // indexes survive.
             indexes.Remove((int)th.Index);
         }

@@ -46,7 +46,7 @@ internal class SyncWorker : ICommandRunner
 
     /// <summary>
     /// Starts the engine: a pass now, then one whenever a watched folder changes, the repositories change (Stop) or
-    /// the scan interval (seconds; none when unset) passes.
+    /// the scan interval (seconds; none when unset) passes, until the session ends.
     /// </summary>
     internal void Start(VfsStorage fileIndex, ChunkBuffer folderLocator, DbBackedSettings settings, ITransferHandler handler)
     {
@@ -62,6 +62,7 @@ internal class SyncWorker : ICommandRunner
         watcher = new FolderWatcher(folders);
         watcher.ChangeDetected += (sender, e) => wake.Set();
         watcher.WatchRepoFolders();
+        AppServices.AppServices.ConnectionManager.StateChanged += (sender, e) => wake.Set();
         refreshResultSettings();
         ThreadUtils.StartBackgroundThread(nameof(SyncWorker), RunPasses);
     }
@@ -84,9 +85,10 @@ internal class SyncWorker : ICommandRunner
         wake.Set();
     }
 
+    /// <summary>The passes run until the session ends (log-out or deletion completes the ConnectionManager's state).</summary>
     private void RunPasses()
     {
-        while (true)
+        while (!AppServices.AppServices.ConnectionManager.IsCompleted)
         {
             stopRequested = false;
             foreach (long repoId in folders.GetRepoIds())
