@@ -50,7 +50,8 @@ namespace Syrinex.Host
         public Task<(string errDescr, string path)> AddRepository(string defaultPath)
         {
             if (!DialogAnswers.TryDequeue(out var path)) return Task.FromResult<(string, string)>((null, null));
-            return Task.FromResult<(string, string)>(Directory.Exists(path) ? (null, path) : ("No such folder: " + path, null));
+            // As PlatformSupport.AddRepositoryAsync reads it: the folder's descriptor, then its label (or an error).
+            return Task.FromResult<(string, string)>(Directory.Exists(path) ? (path, path) : (null, "No such folder: " + path));
         }
 
         public PermissionStatus CheckPhotoPermissionQuick() => PermissionStatus.HAVE_PERMISSION;

@@ -19,11 +19,13 @@ namespace Syrinex.Host
         public const double WindowWidth = 1280, WindowHeight = 800;
 
         private readonly UiDispatcher ui;
+        private readonly HostPlatform platform;
         public CrossplatformApp App { get; private set; }
 
-        public HostSession(UiDispatcher ui)
+        public HostSession(UiDispatcher ui, HostPlatform platform = null)
         {
             this.ui = ui;
+            this.platform = platform;
         }
 
         /// <summary>As MainWindow: LoadApplication(new CrossplatformApp(PlatformKind.WPF)), start, lay out.</summary>
@@ -78,9 +80,10 @@ namespace Syrinex.Host
                     ui.Invoke(() => CrossplatformApp.OnKeyPressed(key));
                     break;
                 case "answer": HeadlessForms.AlertAnswer = name == "yes"; break;
+                case "pick": platform?.DialogAnswers.Enqueue((name + " " + rest).Trim()); break;
                 case "wait": System.Threading.Thread.Sleep(int.Parse(name ?? "500")); break;
                 case "show": break;
-                default: return "commands: tap <name|text>, type <name> <text>, enter <name>, row <grid> <n>, open <grid> <n>, navigate <webview> <url>, key <KEY>, answer yes|no, wait <ms>, show, quit";
+                default: return "commands: tap <name|text>, type <name> <text>, enter <name>, row <grid> <n>, open <grid> <n>, navigate <webview> <url>, key <KEY>, answer yes|no, pick <path>, wait <ms>, show, quit";
             }
             return error;
         }

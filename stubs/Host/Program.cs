@@ -20,7 +20,7 @@ namespace Syrinex.Host
             var platform = new HostPlatform(args[0]);
             PlatformSupport.Initialize(platform);
             Logger.Initialize(Logger.LogLevel.Info, Path.Combine(PlatformSupport.LocalAppDataFolder, "logs"));
-            var session = new HostSession(HeadlessForms.Init());
+            var session = new HostSession(HeadlessForms.Init(), platform);
             session.Launch();
             Console.Write(session.Screen());
             string line;
