@@ -1,3 +1,4 @@
+// Stand-in for the account service (see AccountServer.cs): the console program that serves it on 127.0.0.1.
 using System;
 using System.Threading;
 
