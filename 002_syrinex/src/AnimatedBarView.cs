@@ -189,7 +189,7 @@ internal class AnimatedBarView : AbsoluteLayout
         _bar4.Layout(fourthRect);
         var baseX = 0;
         var baseHeight = (height - barAreaHeight) / 2;
-        var baseY = width - baseHeight;
+        var baseY = height - baseHeight;
         var baseRect = new Rectangle(baseX, baseY, width, baseHeight);
         _baseLine.Layout(baseRect);
         var badgeX = 0;
