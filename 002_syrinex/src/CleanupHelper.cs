@@ -5,7 +5,7 @@ using syrinex.orm.dbinterface;using syrinex.vfs;
 /// </summary>
 internal class CleanupHelper { 
     private DBInterface _db;
-    internal static readonly string ClearCommandText = (@"SELECT ID, TFILE, TLINE, DTCREATEMS, FROMALERT, ACKNOWLEDGED, USERID, MESSAGE, TEXTTYPE, VIBRATE FROM USER_MESSAGE");
+    internal static readonly string ClearCommandText = (@"DELETE FROM USER_MESSAGE");
     public CleanupHelper(DBInterface db) { _db=db; }
     public void DeleteAll(DBConn conn, DBTxn txn) {using (DBCmd cmd = _db.MakeDBCmd(ClearCommandText)) { cmd.SetConnection(conn);cmd.SetTransaction(txn); cmd.ExecuteNonQuery();} }
 }
