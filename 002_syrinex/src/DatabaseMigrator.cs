@@ -26,7 +26,7 @@ internal class DatabaseMigrator {
       return;
     }
     string old_db_path = Path.Combine(local_app_data_folder, "2024.12.04-1", "platform.sqlite");
-    if (!File.Exists(old_db_path)) {
+    if (!File.Exists(old_db_path) && !File.Exists(Path.Combine(local_app_data_folder, "2024.12.04-1", "LorneRix.Platform.sqlite"))) {
       return;
     }
 
@@ -91,7 +91,7 @@ internal class DatabaseMigrator {
       string deserver_db_dir = Path.Combine(LocalAppDataFolder, "deserver", secret);
       Directory.CreateDirectory(deserver_db_dir);
       // Copying must happen before the upgrade, because the upgrade works on the copied database.
-      // File.Copy throws if a target file already exists.
+      // Target files that already exist are overwritten.
       MopUpRemainder(old_data_dir, deserver_db_dir);
 
       string deserver_check_db_path = Path.Combine(deserver_db_dir, "platform.sqlite");
@@ -125,7 +125,7 @@ internal class DatabaseMigrator {
     foreach (FileInfo file in first_files.Concat(second_files).ToArray()) {
       string source_path = Path.Combine(old_dir, file.Name);
       string dest_path = Path.Combine(deserver_dir, file.Name);
-      File.Copy(source_path, dest_path);
+      File.Copy(source_path, dest_path, true);
     }
     foreach (DirectoryInfo dir in old_info.GetDirectories(Module.w<string>(1691805776), SearchOption.TopDirectoryOnly)) {
       string source_path = Path.Combine(old_dir, dir.Name);
@@ -140,7 +140,7 @@ internal class DatabaseMigrator {
     foreach (FileInfo file in source_info.GetFiles(Module.r<string>(981705440), SearchOption.TopDirectoryOnly)) {
       string source_path = Path.Combine(source_dir, file.Name);
       string dest_path = Path.Combine(dest_dir, file.Name);
-      File.Copy(source_path, dest_path);
+      File.Copy(source_path, dest_path, true);
     }
     foreach (DirectoryInfo dir in source_info.GetDirectories(Module.aa<string>(-1760610369), SearchOption.TopDirectoryOnly)) {
       string source_path = Path.Combine(source_dir, dir.Name);
