@@ -6,16 +6,7 @@ using System; using System.Collections.Generic; using System.Data.Common; using 
 internal class FileStore { 
     private DBInterface _db;
     private long _sequence;
-    private readonly static string ClearCommandText = (@"SELECT OH_ROOT
-     , OH_VFS_KIND
-     , OH_DIR
-     , OH_FILE
-     , OH_PASSWORD
-     , OH_MUTATE_CNT
-     , OH_EPHEMERAL
-     , OH_CONSIDER_DELETION
-     , OH_MOB
-FROM OUTPUT_HANDLES ORDER BY OH_ROOT");
+    private readonly static string ClearCommandText = (@"DELETE FROM OUTPUT_HANDLES");
     internal FileStore(DBInterface db, long sequence) { _db=db;_sequence=sequence;}
     [MethodImpl(MethodImplOptions.NoInlining)]
     private long NextFreeRoot(DBConn conn, DBTxn txn, bool isGrid) { if(isGrid){ return -1; }
