@@ -8,6 +8,9 @@ internal class FolderWatcher : System.IDisposable
 
     private System.IO.FileSystemWatcher watcher;
 
+    private System.Collections.Generic.List<System.IO.FileSystemWatcher> watchers =
+        new System.Collections.Generic.List<System.IO.FileSystemWatcher>();
+
     internal event System.EventHandler<System.EventArgs> ChangeDetected;
 
     internal FolderWatcher(ChunkBuffer chunkBuffer)
@@ -39,9 +42,9 @@ internal class FolderWatcher : System.IDisposable
             if (!syrinex.platform.PlatformSupport.StartFolderMonitor(repoFolderPath,
                     new System.Action(this.OnMonitorChanged)))
             {
-                // Only one watcher is held, so each fallback replaces the one from the previous
-                // folder and Dispose releases just the last.
+                // Every fallback watcher is kept so that Dispose releases all of them.
                 this.watcher = new System.IO.FileSystemWatcher();
+                this.watchers.Add(this.watcher);
                 this.watcher.Path = repoFolderPath;
                 this.watcher.IncludeSubdirectories = true;
                 // Attribute-only changes are not in this filter, so they raise no events.
@@ -106,8 +109,7 @@ internal class FolderWatcher : System.IDisposable
     {
         // Events are switched off before the handlers are detached so no callback runs while the
         // watcher is being torn down.
-        var currentWatcher = this.watcher;
-        if (currentWatcher != null)
+        foreach (var currentWatcher in this.watchers)
         {
             currentWatcher.EnableRaisingEvents = false;
             currentWatcher.Deleted -= new System.IO.FileSystemEventHandler(this.OnDeleted);
@@ -117,5 +119,6 @@ internal class FolderWatcher : System.IDisposable
             currentWatcher.Error -= new System.IO.ErrorEventHandler(this.OnError);
             currentWatcher.Dispose();
         }
+        this.watchers.Clear();
     }
 }
