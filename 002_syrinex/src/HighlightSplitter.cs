@@ -29,10 +29,11 @@ internal class HighlightSplitter
         }
 
         int last = 0;
-        // A start lying inside an earlier highlight would make start less than last, so segments
-        // are assumed not to overlap.
+        // A start lying inside an earlier highlight would make start less than last, so such
+        // starts are skipped.
         foreach (var start in starts)
         {
+            if (start < last) continue;
             var end = _FindEnd(text, start);
             // A start at the very beginning yields an empty plain segment before the highlight.
             parts.Add((text.Substring(last, start - last), false));
