@@ -23,7 +23,7 @@ internal class HighlightedTextLayout : AbsoluteLayout
         // Minimum is larger than the request here (10000 against 50).
         var minimum = new Size(10000, 10000);
         var request = new Size(50, 50);
-        return new SizeRequest(minimum, request);
+        return new SizeRequest(request, minimum);
     }
 
     protected override void LayoutChildren(double x, double y, double width, double height)
