@@ -121,7 +121,7 @@ internal class HistoryLoader {
       var node_root_sig = new BasicDescriptor {
         Length = node_id,
         FileNames = root_rmd160,
-        Timestamp = authors.Max(x => x.Size),
+        Timestamp = authors.Select(x => x.Size).DefaultIfEmpty().Max(),
       };
       front_list.Add(node_root_sig);
     }
