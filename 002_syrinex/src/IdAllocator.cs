@@ -283,6 +283,10 @@ class IdAllocator
                         pathList.Add(reader.GetString(0));
                         parentId = reader.GetInt64(1);
                     }
+                    else
+                    {
+                        parentId = -2;
+                    }
                 }
             }
         }
