@@ -37,7 +37,7 @@ internal class ItemStore
 
         // The update runs first and a zero row count leads to the insert. Both run in the same
         // transaction, so the caller's commit or rollback covers them together.
-        using (DBCmd cmd = m_dbInterface.MakeDBCmd("UPDATE user SET user_password = @user_password, user_password_salt = @user_password_salt WHERE user_key = @user_key"))
+        using (DBCmd cmd = m_dbInterface.MakeDBCmd("UPDATE user SET user_password = @user_password, user_password_salt = @user_password_salt, user_password_algorithm = @user_password_algorithm WHERE user_key = @user_key"))
         {
             //configure the db command object
             cmd.SetConnection(conn);
@@ -60,8 +60,8 @@ internal class ItemStore
         //if nothing was updated, insert the item
         if (rows == false)
         {
-            using (DBCmd cmd = m_dbInterface.MakeDBCmd("INSERT INTO user (user_password, user_password_salt, user_key) " + 
-                                                                      "VALUES (@user_password, @user_password_salt, @user_key)"))
+            using (DBCmd cmd = m_dbInterface.MakeDBCmd("INSERT INTO user (user_password, user_password_salt, user_password_algorithm, user_key) " + 
+                                                                      "VALUES (@user_password, @user_password_salt, @user_password_algorithm, @user_key)"))
             {
                 //configure the db command object
                 cmd.SetConnection(conn);

@@ -53,7 +53,7 @@ namespace Syrinex.Tests.Storage
         }
 
         [Fact]
-        public void A_parameter_the_statement_does_not_name_is_ignored()
+        public void An_upsert_updates_the_row_of_its_key_and_stores_its_algorithm_tag()
         {
             var db = StorageDb.Db;
             var items = new ItemStore(db);
@@ -66,11 +66,11 @@ namespace Syrinex.Tests.Storage
                     cmd.SetTransaction(txn);
                     cmd.ExecuteNonQuery();
                 }
-                // Upsert also adds @user_password_algorithm, which neither of its statements names.
+                // Both of Upsert's statements write the algorithm tag, which GetItem reads back.
                 items.Upsert(conn, txn, new ValueBag { Flags = 3, Label = "pw-1", Value = 9, Tag = "a" });
-                items.Upsert(conn, txn, new ValueBag { Flags = 3, Label = "pw-2", Value = 10, Tag = "a" });
+                items.Upsert(conn, txn, new ValueBag { Flags = 3, Label = "pw-2", Value = 10, Tag = "b" });
                 var item = items.GetItem(conn, txn, (ChangeKind)3);
-                Assert.Equal((3, "pw-2", 10L), (item.Flags, item.Label, item.Value));
+                Assert.Equal((3, "pw-2", 10L, "b"), (item.Flags, item.Label, item.Value, item.Tag));
                 Assert.Null(items.GetItem(conn, txn, (ChangeKind)4));
             });
         }
