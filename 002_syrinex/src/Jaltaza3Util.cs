@@ -94,15 +94,15 @@ class RequestRegistry {
             _shutdownMessage = message;
             _localizedShutdownMessage = locMessage;
             syrinex.logger.Logger.Info3(logPrefix, global::Module.ac<string>(-2059979032) + _pending.Count.ToString() + global::Module.aa<string>(-231624596) + reason.ToString());
-            // Entries stay in the dictionary after failing, so a later Complete for the same id
-            // finds one and calls SetResult on an already faulted source, which throws
-            // InvalidOperationException.
+            // Entries are removed from the dictionary after failing, so a later Complete for the
+            // same id finds none and returns false.
             foreach (var entry in _pending) {
                 var request = entry.Value;
                 syrinex.logger.Logger.Info3(logPrefix, global::Module.r<string>(1998590186) + request.Summary() + global::Module.ab<string>(-726181417));
                 var exception = new ChunkException(message);
                 request.Fail(exception);
             }
+            _pending.Clear();
         }
     }
 
