@@ -118,9 +118,9 @@ internal class LogArchiver {
             return;
         }
 
-        // Sorting happens after the sizes are collected, so zipFileLengths[i] may no longer match
-        // zipFilePaths[i] and the running total can drift from the real file sizes.
-        Array.Sort(zipFilePaths, StringComparer.InvariantCulture);
+        // Sorting happens after the sizes are collected, so the sizes are reordered together with
+        // the paths and zipFileLengths[i] stays matched to zipFilePaths[i].
+        Array.Sort(zipFilePaths, zipFileLengths, StringComparer.InvariantCulture);
 
         for (int i = 0; i < zipFilePaths.Length; i++) {
             string zipFilePath = zipFilePaths[i];
@@ -184,9 +184,10 @@ internal class LogArchiver {
         string archivePath = Path.Combine(PlatformSupport.LocalAppDataFolder, "logs", archiveName);
         if (File.Exists(archivePath)) {
             // A name clash within the same hour switches to millisecond precision and to the
-            // logs_archive folder; that folder is not created here.
+            // logs_archive folder; that folder is created here if missing.
             archiveName = "logs_" + dt.ToString("yyyyMMddHHmmssfff") + ".zip";
             archivePath = Path.Combine(PlatformSupport.LocalAppDataFolder, "logs_archive", archiveName);
+            Directory.CreateDirectory(Path.Combine(PlatformSupport.LocalAppDataFolder, "logs_archive"));
         }
 
         var filePaths = new List<string>();
