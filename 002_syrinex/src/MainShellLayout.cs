@@ -59,8 +59,8 @@ class MainShellLayout : Layout<View>
     bool _isMenuOpened;
     bool _isShareMode;
 
-    Lazy<ImageSource> menuIcon = new Lazy<ImageSource>(() => { return ImageProviderExtension.MakeImageSource("whiteleft.png"); });
-    Lazy<ImageSource> backIcon = new Lazy<ImageSource>(() => { return ImageProviderExtension.MakeImageSource("whiteham.png"); });
+    Lazy<ImageSource> menuIcon = new Lazy<ImageSource>(() => { return ImageProviderExtension.MakeImageSource("whiteham.png"); });
+    Lazy<ImageSource> backIcon = new Lazy<ImageSource>(() => { return ImageProviderExtension.MakeImageSource("whiteleft.png"); });
     /// <summary>
     /// Page back stack. The top entry is the page shown in absPanel. A pinned page clears the
     /// stack, so it becomes the only entry.
