@@ -5,14 +5,7 @@ using syrinex.orm.dbinterface;using syrinex.vfs;using crossplatform.define;
 /// </summary>
 internal class RecordIndex { 
     private DBInterface _db;
-    internal static readonly string ClearCommandText = (@"SELECT ORW_ID
-     , ORW_OH_ROOT
-     , ORW_TRANSLATABLE_FILE
-     , ORW_TRANSLATED_FILE
-     , ORW_FILE_LAST_MODIFIED_MILLIS
-     , ORW_PROCESSED_ONCE
-     , ORW_PROCESSED_CHILDREN_ONCE
-FROM ORI_WAITERS ORDER BY ORW_ID ASC");
+    internal static readonly string ClearCommandText = (@"DELETE FROM ORI_WAITERS");
     internal RecordIndex(DBInterface db) { _db=db;}
     /// <summary>
     /// Runs inside the caller's transaction, so the clear takes effect only when that transaction
@@ -45,7 +38,7 @@ FROM ORI_WAITERS ORDER BY ORW_ID ASC");
                            ORW_PROCESSED_ONCE, ORW_PROCESSED_CHILDREN_ONCE)
          VALUES (@ROOT, @ID, @NUM, @TFL, @TLS, @LAST,
                            @PON, @PCO)") ){
-              insert.SetConnection(conn); insert.SetTransaction(txn); insert.AddLongParam(@"ROOT", root); insert.AddLongParam(@"ID", id); insert.AddLongParam(@"NUM", num );
+              insert.SetConnection(conn); insert.SetTransaction(txn); insert.AddLongParam(@"ID", id); insert.AddLongParam(@"NUM", num );
               insert.AddStringParam(@"TLS", translated == null ? "" : translated);
               insert.AddStringParam(@"ROOT", rootKey);
               insert.AddStringParam(@"TFL", translatable);
@@ -66,7 +59,7 @@ FROM ORI_WAITERS ORDER BY ORW_ID ASC");
             cmd.AddLongParam(@"ID", id );
             using (DbDataReader reader = cmd.ExecuteReader()){ if(reader.Read()){ return(new IndexedVfsEntry { Id = reader.GetInt32(0) ,
             Index = reader.GetInt32(1), Kind = (VfsKind) reader.GetInt32(2), Path = reader.GetString(3),  Owner = reader.GetString(4),
-            Hash = reader.GetString(5),   MutateCount = reader.GetInt64(6),   IsDirectory = reader.GetInt32(7) == 1, IsReadOnly = reader.GetInt32(8) == 1 } ); }}}
+            Hash = reader.GetString(5),   MutateCount = reader.GetInt64(6),   IsDirectory = reader.GetInt32(7) == 1 } ); }}}
          return null;
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -78,7 +71,7 @@ FROM ORI_WAITERS ORDER BY ORW_ID ASC");
           using (DbDataReader reader = cmd.ExecuteReader()){ while (reader.Read()){ IndexedVfsEntry entry = new IndexedVfsEntry(); entry.Id = reader.GetInt64(0);
           entry.Index = reader.GetInt32(1); entry.Kind = (VfsKind) reader.GetInt32(2); entry.Path = reader.GetString(3); entry.Owner = reader.GetString(4);
           entry.Hash = reader.GetString(5); entry.MutateCount = reader.GetInt64(6);
-            entry.IsDirectory = reader.GetInt32(7) == 1; entry.IsReadOnly = reader.GetInt32(8) == 1;
+            entry.IsDirectory = reader.GetInt32(7) == 1;
           entries.Add(entry);}}}
         return entries; }
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -91,7 +84,7 @@ FROM ORI_WAITERS ORDER BY ORW_ID ASC");
           using (DbDataReader reader = cmd.ExecuteReader() ){ while (reader.Read()){ IndexedVfsEntry entry = new IndexedVfsEntry(); entry.Id = reader.GetInt64(0); entry.Index = reader.GetInt32(1);
           entry.Kind = (VfsKind) reader.GetInt32(2); entry.Path = reader.GetString(3); entry.Owner = reader.GetString(4);
           entry.Hash = reader.GetString(5); entry.MutateCount = reader.GetInt64(6);
-                entry.IsDirectory = reader.GetInt32(7) == 1; entry.IsReadOnly = reader.GetInt32(8) == 1; entries.Add(entry); }}}
+                entry.IsDirectory = reader.GetInt32(7) == 1; entries.Add(entry); }}}
         return entries;
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
