@@ -48,6 +48,7 @@ internal class RecordStore2
 		dBCmd.AddLongParam(Module.z<string>(1773487841), dirData.Priority);
 		dBCmd.AddStringParam(Module.ae<string>(1561682347), dirData.Label);
 		dBCmd.ExecuteNonQuery();
+		dirData.Id = id;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
