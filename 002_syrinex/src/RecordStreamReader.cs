@@ -51,7 +51,11 @@ internal class RecordStreamReader
         {
             var firstLine = await ReadLineAsync(stream);
             var partLength = int.Parse(firstLine.Item1, System.Globalization.NumberStyles.HexNumber);
-            if (partLength == 0) break;
+            if (partLength == 0)
+            {
+                while ((await ReadLineAsync(stream)).Item1.Length != 0) { }
+                break;
+            }
             if (partLength < 0) throw new Exception($"Invalid chunk length {firstLine.Item1}.");
 
             var thisPart = await ReadExactlyAsync(stream, partLength, "ChunkedReader");
