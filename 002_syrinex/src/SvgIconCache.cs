@@ -181,8 +181,10 @@ internal class SvgIconCache {
             Directory.CreateDirectory(iconsPath);
             IconSetResponse previousIndex = null;
             IconSetResponse currentIndex = null;
+            string previousJson = null;
             if (File.Exists(indexPath)) {
                 string json = File.ReadAllText(indexPath);
+                previousJson = json;
                 // The earlier index is read before the download overwrites the same file, so its
                 // flags are still available for comparison.
                 previousIndex = WebHelpers.DeserializeJson<IconSetResponse>(json);
@@ -215,6 +217,10 @@ internal class SvgIconCache {
                 // One failed icon download ends the whole pass and retries in an hour. Icons later
                 // in the list wait until then.
                 if (!await DownloadFileAsync(icon.icon, iconPath)) {
+                    if (previousJson != null) {
+                        File.WriteAllText(indexPath, previousJson);
+                    }
+
                     ScheduleRefresh(3600000);
                     return;
                 }
@@ -259,10 +265,9 @@ internal class SvgIconCache {
     }
 
     private void ScheduleRefresh(int delay) {
-        // Sleeps on the current thread for the whole delay, then starts the next refresh. Callers
+        // Waits for the delay without holding a thread, then starts the next refresh. Callers
         // pass 3600000 ms (one hour) after a failure and 86400000 ms (one day) after a full pass.
-        Thread.Sleep(delay);
-        RefreshIcons();
+        Task.Delay(delay).ContinueWith(t => RefreshIcons());
     }
 
     private static bool IsInsideFolder(string folder, string path) {
