@@ -128,7 +128,8 @@ internal class SyncStateResolver {
         if ((closestId == localId)) {
             return false;
         }
-        if (((closestPage.Status & 1) != 0)) {
+        if (((closestPage == null) 
+                    || ((closestPage.Status & 1) != 0))) {
             return false;
         }
         return true;
@@ -146,7 +147,8 @@ internal class SyncStateResolver {
         if ((closestId == localId)) {
             return true;
         }
-        if (((closestPage.Status & 1) != 0)) {
+        if (((closestPage != null) 
+                    && ((closestPage.Status & 1) != 0))) {
             return true;
         }
         return false;
@@ -156,8 +158,8 @@ internal class SyncStateResolver {
         if ((closestId == localId)) {
             return false;
         }
-        if ((((closestPage.Status & 1) != 0) 
-                    && ((localPage.Status & 1) == 0))) {
+        if ((((closestPage != null) && ((closestPage.Status & 1) != 0)) 
+                    && ((localPage != null) && ((localPage.Status & 1) == 0)))) {
             return true;
         }
         return false;
