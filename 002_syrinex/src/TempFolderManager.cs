@@ -24,6 +24,11 @@ class TempFolderManager
     private object writeableMutex = new object();
 
     /// <summary>
+    /// Set if purging the folder failed. Guarded by writeableMutex.
+    /// </summary>
+    private Exception purgeError = null;
+
+    /// <summary>
     /// Constructor.
     /// </summary>
     public TempFolderManager(VfsFolder fld)
@@ -53,6 +58,10 @@ class TempFolderManager
                 if (this.writeable) {
                     break;
                 }
+                if (this.purgeError != null) {
+                    throw new IOException("Could not open archived file folder",
+                        this.purgeError);
+                }
             }
             // Logs the wait message once per call, not once per poll.
             if (!wait_for_open) {
@@ -60,8 +69,7 @@ class TempFolderManager
                     "Have to wait until archive is open");
                 wait_for_open = true;
             }
-            // Polls once a second with no timeout; if the purge fails the flag stays false and
-            // this loop never ends.
+            // Polls once a second with no timeout; if the purge fails the next poll throws.
             Thread.Sleep(1000);
         }
         if (wait_for_open) {
@@ -89,6 +97,9 @@ class TempFolderManager
         catch (Exception ex) {
             Logger.error(Logger.GetLogPrefix(),
                 "Could not open archived file folder", ex);
+            lock (this.writeableMutex) {
+                this.purgeError = ex;
+            }
         }
 
         string local_app = Path.Combine(PlatformSupport.LocalAppDataFolder,
