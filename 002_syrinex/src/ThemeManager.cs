@@ -314,6 +314,7 @@ internal class ThemeManager {
         foreach (var fieldInfo in allFields) {
             var type = fieldInfo.FieldType;
             var view = fieldInfo.GetValue(a);
+            if (view == null) continue;
 
             ApplyToView(view, type);
         }
