@@ -115,7 +115,7 @@ class UpnpManager
         foreach(var device in devices)
         {
             Logger.Info3(logPrefix, $"[Start] protocol=tcp, desc={desc}, device={device}");
-            var ex = CreatePortMapAndCheckConflict(logPrefix, device, externalPortValue, listenPortValue, desc);
+            var ex = CreatePortMapAndCheckConflict(logPrefix, device, listenPortValue, externalPortValue, desc);
             if(ex != null)
             {
                 Logger.error(logPrefix, $"Failed to CreatePortMap listen port={listenPortValue} external port=+{externalPortValue}.", ex);

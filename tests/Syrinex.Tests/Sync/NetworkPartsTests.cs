@@ -76,15 +76,15 @@ namespace Syrinex.Tests.Sync
             NatDiscoverer.PlaceDevice(router);
             try
             {
-                router.CreatePortMapAsync(new Mapping(Protocol.Tcp, 1234, 5000, 0, "someone else")).Wait();
+                router.CreatePortMapAsync(new Mapping(Protocol.Tcp, 1234, 40000, 0, "someone else")).Wait();
                 router.CreatePortMapAsync(new Mapping(Protocol.Tcp, 22, 2222, 0, "ssh")).Wait();
                 var manager = new UpnpManager(null, new ListenPortFinder());
                 const string desc = "UdpPortForwarder/p2pid_blockviewer/5000/40000";
 
                 // The router refuses the mapping of a public port it holds (718): the old entry goes and the mapping is made.
-                Assert.Null(Call(manager, "CreatePortMapAndCheckConflict", "", router, 40000, 5000, desc));
-                var made = router.GetAllMappingsAsync().Result.Single(m => m.PublicPort == 5000);
-                Assert.Equal((Protocol.Tcp, 40000, desc), (made.Protocol, made.PrivatePort, made.Description));
+                Assert.Null(Call(manager, "CreatePortMapAndCheckConflict", "", router, 5000, 40000, desc));
+                var made = router.GetAllMappingsAsync().Result.Single(m => m.PublicPort == 40000);
+                Assert.Equal((Protocol.Tcp, 5000, desc), (made.Protocol, made.PrivatePort, made.Description));
 
                 // Forwarding off removes this program's mappings from every router found, and only those.
                 Call(manager, "ForwardingOff");
