@@ -246,8 +246,8 @@ class VfsPathService
             VfsKind kind = sourceEntry.Kind;
             MakeDirectories(conn, txn, volumeId, targetParentPath, timestamp, kind);
         }
-        // The entry keeps the source's timestamp, revision, code and position. Only its id, parent
-        // and name change.
+        // The entry keeps the source's timestamp, revision, code, position and kind. Only its id,
+        // parent and name change.
         movedEntry = new FileEntry
         {
             Id = targetId,
@@ -256,7 +256,8 @@ class VfsPathService
             ModifiedAt = sourceEntry.ModifiedAt,
             Revision = sourceEntry.Revision,
             Code = sourceEntry.Code,
-            Position = sourceEntry.Position
+            Position = sourceEntry.Position,
+            Kind = sourceEntry.Kind
         };
         // The row is addressed by the old id and rewritten with the new id. The block and index
         // records are then re-pointed from the old id to the new one, so all three stay keyed to
