@@ -34,10 +34,10 @@ namespace syrinex.orm {
 		public static void SetLocalIdentifierForBaseName(
 				string baseName, 
 				string localIdentifier) {
-			// This forwards to SetBaseNameForLocal with the arguments swapped, not to
+			// This forwards to SetBaseNameForLocal, not to
 			// SetLocalForBaseName, so the pair is stored in the same direction as
 			// SetBaseNameForLocalIdentifier.
-			fo.SetBaseNameForLocal(baseName, localIdentifier);
+			fo.SetBaseNameForLocal(localIdentifier, baseName);
 		}
 
 		/// <summary>
