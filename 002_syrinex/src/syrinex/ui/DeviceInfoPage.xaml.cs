@@ -93,8 +93,8 @@ namespace syrinex.ui {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ProfileSaveBtn_Clicked(object sender, EventArgs e) {
-            string nameDevice = entrNameDevice.Text;
-            // Throws if the entry text is null; a name of only spaces becomes empty here and is
+            string nameDevice = entrNameDevice.Text ?? string.Empty;
+            // A null entry text counts as empty; a name of only spaces becomes empty here and is
             // rejected as missing.
             nameDevice = nameDevice.Trim();
             // Written back so the user sees the trimmed name that is actually sent.
