@@ -90,16 +90,18 @@ namespace syrinex.ui
 		private void UpdateDeviceList()
 		{
 			var dev_devices = GetRemoteDevices ();
+			this.PairedDevices.RemoveAll (d => !dev_devices.Any (n => n.Title.Equals (d.Title, StringComparison.Ordinal)));
+			this.UnpairedDevices.RemoveAll (d => !dev_devices.Any (n => n.Title.Equals (d.Title, StringComparison.Ordinal)));
 			foreach (var device in dev_devices) { 
 				var foundLocal = this.PairedDevices.Where (d => d.Title.Equals (device.Title, StringComparison.Ordinal)).FirstOrDefault();
 				if (foundLocal != null && !String.IsNullOrEmpty(foundLocal.Title)) {
 					this.PairedDevices.Remove (foundLocal);
-					this.PairedDevices.Add (device);
+					(device.IsPublished ? this.PairedDevices : this.UnpairedDevices).Add (device);
 				} else {
 					var foundOther = this.UnpairedDevices.Where (d => d.Title.Equals (device.Title, StringComparison.Ordinal)).FirstOrDefault();
 					if (foundOther != null && !String.IsNullOrEmpty(foundOther.Title)) {
 						this.UnpairedDevices.Remove (foundOther);
-						this.UnpairedDevices.Add (device);
+						(device.IsPublished ? this.PairedDevices : this.UnpairedDevices).Add (device);
 					} /* outside list */
 					else if (device.IsPublished) {
 						this.PairedDevices.Add (device);
@@ -131,7 +133,7 @@ namespace syrinex.ui
 			Devices.Children.Add (lb_device_headline1);
 
 			/* Local Device */
-			RenderDeviceList(new List<global::PageSettings>() { OwnDevice }, true);
+			RenderDeviceList(OwnDevice != null ? new List<global::PageSettings>() { OwnDevice } : new List<global::PageSettings>(), true);
 
 			/* Header of other Device */
 			var lb_device_headline2 = new Label () {
