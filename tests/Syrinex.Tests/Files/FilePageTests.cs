@@ -153,6 +153,12 @@ namespace Syrinex.Tests.Files
                     Assert.False(Get<Image>(page, "imgGoOneLevelUp").InputTransparent);
                     Assert.Equal(0.05, player.Duration, 3);
 
+                    // Going up drops the last folder, also where an earlier one bears its name.
+                    FilePage.SelectedPaths = new[] { "docs", "a", "docs" };
+                    Assert.Throws<NullReferenceException>(() => CrossplatformApp.OnKeyPressed(SyrinexKeyCode.BACKSPACE));
+                    Assert.Equal(new[] { "docs", "a" }, FilePage.SelectedPaths);
+                    FilePage.SelectedPaths = new[] { "docs" };
+
                     Assert.Throws<NullReferenceException>(() => CrossplatformApp.OnKeyPressed(SyrinexKeyCode.BACKSPACE));
                     Assert.Empty(FilePage.SelectedPaths);
                     Assert.True(Get<Image>(page, "imgGoOneLevelUp").InputTransparent);

@@ -206,7 +206,7 @@ namespace syrinex.ui
                     newData.AddRange(folderContent);
                     // Only the first sort description is honoured. An unrecognised column name
                     // leaves newData in collection order.
-                    switch (previousSortColumnDescription.ColumnName)
+                    switch (previousSortColumnDescription?.ColumnName)
                     {
                         case "col_name":
                             newData.Sort(new FileExplorerNameComparer(previousSortColumnDescription.SortDirection));
@@ -290,9 +290,9 @@ namespace syrinex.ui
             if (SelectedPaths.Length > 0)
             {
                 lFolderArray.AddRange(SelectedPaths);
-                // Remove drops the first element equal to the last one, so a path that repeats a
-                // segment name loses an earlier occurrence rather than the final one.
-                lFolderArray.Remove(lFolderArray.Last());
+                // The final segment is removed by position, so an earlier segment with the same
+                // name stays in the path.
+                lFolderArray.RemoveAt(lFolderArray.Count - 1);
             }
             SelectedPaths = lFolderArray.ToArray();
             // At the root the go-up control becomes non-interactive; it is retinted so it looks
