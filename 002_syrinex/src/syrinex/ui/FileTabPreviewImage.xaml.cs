@@ -66,7 +66,7 @@ namespace syrinex.ui {
                 return null;
             }
 
-            var inputStream = file.GetReadStream();
+            using var inputStream = file.GetReadStream();
             var ms = new MemoryStream();
             inputStream.CopyTo(ms);
             var imgBytes = ms.ToArray();
