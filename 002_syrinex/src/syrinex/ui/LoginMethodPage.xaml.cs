@@ -99,6 +99,7 @@ namespace syrinex.ui
             }
             catch (Exception ex)
             {
+                bool showError = true;
                 if (ex is System.Net.WebException webException)
                 {
                     using (var webResponse = webException.Response)
@@ -114,8 +115,17 @@ namespace syrinex.ui
                             if (status != MenuCommand.Open)
                             {
                             }
+                            showError = status != MenuCommand.Open;
                         }
                     }
+                }
+                if (showError)
+                {
+                    Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                    {
+                        lbLoginError.Text = UiResource.DefaultErrorText;
+                        lbLoginError.IsVisible = true;
+                    });
                 }
             }
         }
@@ -318,8 +328,12 @@ namespace syrinex.ui
             // error, and an empty answer shows nothing.
             if (status == "reload")
             {
-                lbLoginInfo.Text = "Method was deleted successfully.";
-                lbLoginInfo.IsVisible = true;
+                Task1();
+                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                {
+                    lbLoginInfo.Text = "Method was deleted successfully.";
+                    lbLoginInfo.IsVisible = true;
+                });
             }
             else if (!string.IsNullOrEmpty(status))
             {
