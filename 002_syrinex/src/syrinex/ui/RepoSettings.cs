@@ -257,7 +257,7 @@ namespace syrinex.ui
 			string[] asSubFolders = (from subdir in di.GetDirectories () select subdir.Name).ToArray ();
 			string sNewFolderPath = sRepoPath + sDisplayName;
 			int i2 = 2;
-			while (asExistingRepoPaths.Contains (sNewFolderPath) || asSubFolders.Contains (sNewFolderPath))
+			while (asExistingRepoPaths.Contains (sNewFolderPath) || asSubFolders.Contains (sNewFolderPath.Substring (sRepoPath.Length)))
 			{
 				sNewFolderPath = sRepoPath + sDisplayName + " (" + i2.ToString () + ")";
 				i2++;
