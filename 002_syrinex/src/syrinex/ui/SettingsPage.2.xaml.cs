@@ -195,8 +195,7 @@ namespace syrinex.ui
                     HttpWebResponse httpResponse = (HttpWebResponse)response;
                     int active_fifo;
                     // A header value that is missing, signed or not plain digits fails the parse,
-                    // and the exception is then dropped with no UI update, leaving the pending
-                    // buttons disabled and the spinner running.
+                    // and the pending buttons are then enabled again and the spinner stopped.
                     if (((httpResponse != null) && Int32.TryParse(httpResponse.GetResponseHeader(ServiceConstants.ProfilesFolderName), System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out active_fifo)))
                     {
                         // Code 10 resets the pending view and reloads contact info. Any other
@@ -212,6 +211,16 @@ namespace syrinex.ui
                         {
                             Device.BeginInvokeOnMainThread(ShowContactInfoMessage);
                         }
+                    }
+                    else
+                    {
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            aiContact.IsRunning = false;
+                            aiContact.IsVisible = false;
+                            btnPendingDelete.IsEnabled = true;
+                            btnPendingActivate.IsEnabled = true;
+                        });
                     }
                 }
             }
