@@ -40,9 +40,9 @@ namespace syrinex.ui.helper
             // that call SetValue directly skip the label update.
             set {
                 SetValue(UrlProperty, value);
-                // Setting Url also replaces the visible main text, so whichever of Url and
-                // MainString is set last is the one shown.
-                _mainLabel.Text = (string)value;
+                // Setting Url also shows it as the visible main text while no MainString is set.
+                if (MainString == null)
+                    _mainLabel.Text = (string)value;
             }
         }
         public string MainString
