@@ -39,6 +39,8 @@ namespace Syrinex.Tests.Ui
 
             // Landscape: 6 side margins, a 40 high toolbar 10 from the top, the content from y 61 (toolbar 60 + top line).
             Assert.Equal(new Rectangle(6, 10, 988, 40), landscape[0]);
+            // The right border line stands at the right edge inside the side margin.
+            Assert.Equal(new Rectangle(993, 61, 1, 539), landscape[3]);
             Assert.Equal(new Rectangle(7, 61, 986, 538), landscape[5]);
             Assert.Equal(new Rectangle(7, 61, 986 * 0.7, 538), landscape[6]);
             Assert.Equal(new Rectangle(7 + 986 * 0.7, 61, 986 - 986 * 0.7, 538), landscape[7]);

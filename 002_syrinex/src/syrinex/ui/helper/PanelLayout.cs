@@ -123,9 +123,8 @@ namespace syrinex.ui.helper {
 
             View f_right = Children[3];
             var f_widthRight = f_right.WidthRequest;
-            // The x position starts at zero rather than xParent, so it ignores the side margin
-            // added above.
-            Rectangle f_rright = new Rectangle(widthParent - f_widthRight, yParent + f_bottomMenu + f_cHeightTop, f_widthRight, heightParent - f_bottomMenu - f_cHeightTop);
+            // The x position starts at xParent, so it includes the side margin added above.
+            Rectangle f_rright = new Rectangle(xParent + widthParent - f_widthRight, yParent + f_bottomMenu + f_cHeightTop, f_widthRight, heightParent - f_bottomMenu - f_cHeightTop);
             f_right.Layout(f_rright);
 
             View f_bottom = Children[4];
