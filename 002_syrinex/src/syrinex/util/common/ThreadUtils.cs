@@ -44,9 +44,8 @@ namespace syrinex.util.common
                 // usable response once this block ends, so nothing after this method may read it.
                 using (WebResponse response = webException.Response)
                 {
-                    // The cast is direct, so a non-HTTP WebResponse throws InvalidCastException
-                    // out of this method; only a null response reaches the check below as null.
-                    HttpWebResponse httpResponse = (HttpWebResponse)response;
+                    // A null response or a non-HTTP WebResponse reaches the check below as null.
+                    HttpWebResponse httpResponse = response as HttpWebResponse;
                     if (httpResponse != null)
                     {
                         firstHeaderValue = httpResponse.GetResponseHeader(global::ServiceConstants.ConfigFileName);
