@@ -194,8 +194,8 @@ namespace syrinex.platform.wpf
                 }
             }
 
-            // The tray icon must exist before anything calls SetNotificationIconMenuText,
-            // Reactivate or ShowCustomBalloon, which all dereference tbi.
+            // The tray icon must exist before anything calls SetNotificationIconMenuText
+            // or ShowCustomBalloon, which both dereference tbi.
             Device.InvokeOnMainThreadAsync(SetupTaskbarIcon).Wait();
             Device.InvokeOnMainThreadAsync(SetJumpListItems).Wait();
 
@@ -546,7 +546,7 @@ namespace syrinex.platform.wpf
         }
 
         /// <summary>
-        /// Records "no" so a later autostart opens visible. Requires the tray icon to exist.
+        /// Records "no" so a later autostart opens visible. Closes the tray balloon once the icon exists.
         /// </summary>
         internal void Reactivate()
         {
@@ -556,7 +556,7 @@ namespace syrinex.platform.wpf
             if ( this.WindowState == WindowState.Minimized )
                 this.WindowState = WindowState.Normal;
             this.Activate();
-            this.tbi!.CloseBalloon();
+            this.tbi?.CloseBalloon();
         }
 
         /// <summary>
