@@ -18,7 +18,7 @@ internal class ItemStore
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
     public void DeleteAll(DBConn conn, DBTxn txn)
     {
-        using (DBCmd cmd = m_dbInterface.MakeDBCmd("SELECT version FROM database_version"))
+        using (DBCmd cmd = m_dbInterface.MakeDBCmd("DELETE FROM user"))
         {
             //configure the db command object
             cmd.SetConnection(conn);
