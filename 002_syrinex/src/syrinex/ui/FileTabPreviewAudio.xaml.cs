@@ -265,7 +265,7 @@ namespace syrinex.ui
                 return null;
             }
 
-            Stream s = file.GetReadStream();
+            using Stream s = file.GetReadStream();
             MemoryStream ms = new MemoryStream();
             s.CopyTo(ms);
 
