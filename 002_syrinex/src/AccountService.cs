@@ -669,10 +669,10 @@ internal class AccountService
     {
         var argon2 = new Argon2id(Encoding.UTF8.GetBytes(str))
         {
-            Salt = Encoding.UTF8.GetBytes(AppConstants2.LogFileName),
-            DegreeOfParallelism = AppConstants2.ArgonThreads,
-            Iterations = AppConstants2.MaximumThreads,
-            MemorySize = AppConstants2.ChunkSizeBytes
+            Salt = Encoding.UTF8.GetBytes(AppConstants2.PasswordSalt),
+            DegreeOfParallelism = AppConstants2.PasswordHashParallelism,
+            Iterations = AppConstants2.PasswordHashIterations,
+            MemorySize = AppConstants2.PasswordHashMemoryKiB
         };
         var hash = argon2.GetBytes(16);
         string hashString = SslCertificateHelper.ToHexString(hash);

@@ -239,7 +239,7 @@ internal class AnimatedBarView : AbsoluteLayout
         }
 
         _animating[index] = true;
-        var length = AppConstants2.PollIntervalMs;
+        var length = AppConstants2.BarAnimationLength;
         var bounceheighttop = _height / 100 * 80;
         // The index addresses Children directly. This works only because the four bars are the
         // first four children, matching the keys 0 to 3 in _animating.

@@ -5,13 +5,13 @@
 /// </summary>
 internal static class AppConstants2
 {
-    internal const string LogFileName = "syrinex-account-v1";
-    internal const int ArgonThreads = 2;
-    internal const int MaximumThreads = 3;
-    internal const int ChunkSizeBytes = 16384;
-    internal const int PollIntervalMs = 800;
+    internal const string PasswordSalt = "syrinex-account-v1";
+    internal const int PasswordHashParallelism = 2;
+    internal const int PasswordHashIterations = 3;
+    internal const int PasswordHashMemoryKiB = 16384;
+    internal const int BarAnimationLength = 800;
     internal const string ProductName = "syrinex";
 
-    internal static string AccountKey => WebHelpers.ServiceUrl + "signin/return";
-    internal static string StorageKey => WebHelpers.ServiceUrl + "icons/";
+    internal static string SignInReturnUrl => WebHelpers.ServiceUrl + "signin/return";
+    internal static string IconStoreUrl => WebHelpers.ServiceUrl + "icons/";
 }

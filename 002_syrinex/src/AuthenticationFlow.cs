@@ -26,7 +26,7 @@ internal class AuthenticationFlow
 		{
 			// Only iOS and Android/other set a redirect target. On UWP it stays null because the
 			// code arrives through polling instead.
-			redirectTarget = AppConstants2.AccountKey;
+			redirectTarget = AppConstants2.SignInReturnUrl;
 			string requestState = Module.u<string>(-1353280751) + state;
 			(string, string, string, string) request = BuildAuthorizationRequest(requestState);
 			codeVerifier = request.Item1;
@@ -85,10 +85,10 @@ internal class AuthenticationFlow
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal (string clientId, string accountKey) BeginLoginFlow(WebView webView, StackLayout introLayout, StackLayout browserLayout, global::Xamarin.Forms.Image loadingImage)
+	internal (string clientId, string returnUrl) BeginLoginFlow(WebView webView, StackLayout introLayout, StackLayout browserLayout, global::Xamarin.Forms.Image loadingImage)
 	{
 		string state = Module.ae<string>(61335457) + PkceUtils.GenerateRandomToken(32u);
-		string accountKey = AppConstants2.AccountKey;
+		string returnUrl = AppConstants2.SignInReturnUrl;
 		string clientId = Module.w<string>(-1984771690);
 		string loginUrl = string.Format(Module.v<string>(-1318938773), new object[]
 		{
@@ -99,14 +99,14 @@ internal class AuthenticationFlow
 			state
 		});
 		ShowLoginPage(loginUrl, webView, introLayout, browserLayout, loadingImage, null);
-		return (clientId, accountKey);
+		return (clientId, returnUrl);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal (string clientId, string accountKey) BeginFallbackLogin(WebView webView, StackLayout introLayout, StackLayout browserLayout, global::Xamarin.Forms.Image loadingImage)
+	internal (string clientId, string returnUrl) BeginFallbackLogin(WebView webView, StackLayout introLayout, StackLayout browserLayout, global::Xamarin.Forms.Image loadingImage)
 	{
 		string state = Module.t<string>(-912744468) + PkceUtils.GenerateRandomToken(32u);
-		string accountKey = AppConstants2.AccountKey;
+		string returnUrl = AppConstants2.SignInReturnUrl;
 		string clientId = Module.ac<string>(1295192128);
 		string loginUrl = string.Format(Module.ab<string>(176970335), new object[]
 		{
@@ -116,7 +116,7 @@ internal class AuthenticationFlow
 			clientId
 		});
 		ShowLoginPage(loginUrl, webView, introLayout, browserLayout, loadingImage, null);
-		return (clientId, accountKey);
+		return (clientId, returnUrl);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -252,14 +252,14 @@ internal class SvgIconCache {
             WebClient client = new WebClient();
             // The server address is a plain concatenation of the storage key and the file name,
             // with no separator added.
-            await client.DownloadFileTaskAsync(new Uri(AppConstants2.StorageKey + iconFileName), targetPath);
+            await client.DownloadFileTaskAsync(new Uri(AppConstants2.IconStoreUrl + iconFileName), targetPath);
             return true;
         } catch (Exception ex) {
             if (!string.IsNullOrEmpty(previousContent)) {
                 File.WriteAllText(targetPath, previousContent);
             }
 
-            Logger.error(Logger.GetLogPrefix(), Module.q<string>(-1948061098) + AppConstants2.StorageKey + Module.ac<string>(-1558012386), ex);
+            Logger.error(Logger.GetLogPrefix(), Module.q<string>(-1948061098) + AppConstants2.IconStoreUrl + Module.ac<string>(-1558012386), ex);
             return false;
         }
     }

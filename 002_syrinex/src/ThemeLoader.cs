@@ -957,9 +957,9 @@ internal class ThemeLoader
     };
 
     /// <summary>
-    /// These keys contain uppercase letters, while stored keys are lowercased during loading.
+    /// The names of the themes built into the resource assembly; their settings files are read from there.
     /// </summary>
-    internal static readonly string[] defaultLookupKeys =
+    internal static readonly string[] builtInThemeNames =
     {
         "TitaniumLunarLight",
         "LunarLight"

@@ -15,7 +15,7 @@ namespace Syrinex.Tests.Ui
         [Fact]
         public void Built_in_themes_are_read_from_the_resource_assembly()
         {
-            foreach (var name in ThemeLoader.defaultLookupKeys)
+            foreach (var name in ThemeLoader.builtInThemeNames)
             {
                 var theme = new ThemeLoader(name, true);
                 Assert.Equal(170, theme.GetMinWidth(MenuWidthKey));

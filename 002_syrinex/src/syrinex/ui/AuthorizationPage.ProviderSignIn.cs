@@ -166,7 +166,7 @@ namespace syrinex.ui
 
             // Both values come from BeginFallbackLogin and are kept for later steps of this login.
             tempUserGuid = login.Item1;
-            resourceKey = login.Item2;
+            returnUrlPrefix = login.Item2;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -16,9 +16,9 @@ namespace syrinex.ui
             Logger.Info3(logPrefix, "Wb_Navigate_End::Url=" + e.Url);
             NameValueCollection navValues = WebHelpers.ParseQueryString(e.Url);
             // The embedded browser hides and the register panel returns only when the final URL
-            // carries an id_token and matches one of the two sign-up prefixes. resourceKey is the
+            // carries an id_token and matches one of the two sign-up prefixes. returnUrlPrefix is the
             // second URL from BeginFallbackLogin.
-            if ((e.Url.StartsWith("https://signup.example/app2/auth/") || e.Url.StartsWith(resourceKey)) && navValues["id_token"] != null)
+            if ((e.Url.StartsWith("https://signup.example/app2/auth/") || e.Url.StartsWith(returnUrlPrefix)) && navValues["id_token"] != null)
             {
                 // Set before the visibility check below, so that check cannot show the browser
                 // again once the token has arrived.
@@ -32,7 +32,7 @@ namespace syrinex.ui
             {
                 // The loader stays visible while the browser is still on one of the sign-up pages,
                 // and is dismissed on any other URL.
-                if (!e.Url.StartsWith("https://signup.example/app2/signup/windows/") && !e.Url.StartsWith(resourceKey))
+                if (!e.Url.StartsWith("https://signup.example/app2/signup/windows/") && !e.Url.StartsWith(returnUrlPrefix))
                 {
                     LoaderImage.CancelAnimations();
                     Logger.Info3(logPrefix, "Wb_Navigate_End::LoaderLayout.IsVisible=false");
@@ -60,7 +60,7 @@ namespace syrinex.ui
         {
             Logger.Info3(Logger.GetLogPrefix(), "Wb_Navigate_Start::Url=" + e.Url.Split('?', '#')[0]);
             string code = WebHelpers.ParseQueryString(e.Url)["code"];
-            if (!e.Url.StartsWith(resourceKey) || code == null)
+            if (!e.Url.StartsWith(returnUrlPrefix) || code == null)
                 return;
             if (lastMessageKind == ViewMode.Details)
                 OnGoogleCodeReceived(code);
@@ -535,9 +535,9 @@ namespace syrinex.ui
                 (String aUrlSignUp, String aUrlSignUpWin) = gAuth.BeginFallbackLogin(webView, WebBrowserModule, LoaderLayout, LoaderImage);
 
                 // The two returned URLs are kept in fields; Wb_Navigate_End compares navigations
-                // against resourceKey.
+                // against returnUrlPrefix.
                 tempUserGuid = aUrlSignUp;
-                resourceKey = aUrlSignUpWin;
+                returnUrlPrefix = aUrlSignUpWin;
 
             }
 

@@ -9,7 +9,7 @@ namespace syrinex.ui
         /// the process.
         /// </summary>
         private static ViewMode lastMessageKind = ViewMode.Icons;
-        private static string resourceKey = AppConstants2.AccountKey;
+        private static string returnUrlPrefix = AppConstants2.SignInReturnUrl;
         private static bool isAuthInProgress = false;
 
         // The views BuildView makes.

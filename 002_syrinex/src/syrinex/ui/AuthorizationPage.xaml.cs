@@ -333,7 +333,7 @@ namespace syrinex.ui
             // The guid and resource key returned by the flow are stored for later steps of the
             // same attempt; each new flow overwrites them.
             tempUserGuid = tuple.Item1;
-            resourceKey = tuple.Item2;
+            returnUrlPrefix = tuple.Item2;
         }
 
         private void MicrosoftLogin_Clicked(object sender, EventArgs e)
@@ -359,7 +359,7 @@ namespace syrinex.ui
             global::AuthenticationFlow authHelper = new global::AuthenticationFlow();
             (string Item1, string Item2) tuple = authHelper.BeginLoginFlow(webView, WebBrowserModule, LoaderLayout, LoaderImage);
             tempUserGuid = tuple.Item1;
-            resourceKey = tuple.Item2;
+            returnUrlPrefix = tuple.Item2;
         }
 
         /// <summary>
@@ -413,7 +413,7 @@ namespace syrinex.ui
             codeVerifier = tuple.Item1;
             authState = tuple.Item2;
             tempUserGuid = tuple.Item3;
-            resourceKey = tuple.Item4;
+            returnUrlPrefix = tuple.Item4;
         }
 
         /// <summary>
@@ -454,7 +454,7 @@ namespace syrinex.ui
             codeVerifier = tuple.Item1;
             authState = tuple.Item2;
             tempUserGuid = tuple.Item3;
-            resourceKey = tuple.Item4;
+            returnUrlPrefix = tuple.Item4;
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace syrinex.ui
         private WebView webView;
         private static string pendingWebUrl;
         private static string authEndpoint;
-        private static string returnUrlPrefix = AppConstants2.AccountKey;
+        private static string returnUrlPrefix = AppConstants2.SignInReturnUrl;
         private static bool isWebFlowCompleted = false;
         private static ViewMode pendingAppleType = ViewMode.Icons;
 
@@ -526,7 +526,7 @@ namespace syrinex.ui
         {
             // The prefix is reset to the default, then replaced by whatever BeginLoginFlow
             // returns.
-            returnUrlPrefix = AppConstants2.AccountKey;
+            returnUrlPrefix = AppConstants2.SignInReturnUrl;
             slNewMethodBtns.IsVisible = false;
             pendingAppleType = ViewMode.Thumbnails;
             isWebFlowCompleted = false;
@@ -579,7 +579,7 @@ namespace syrinex.ui
 
         private void btnAppleMethod_Clicked(object sender, EventArgs e)
         {
-            returnUrlPrefix = AppConstants2.AccountKey;
+            returnUrlPrefix = AppConstants2.SignInReturnUrl;
             slNewMethodBtns.IsVisible = false;
             isWebFlowCompleted = false;
             pendingAppleType = ViewMode.Tiles;

@@ -308,7 +308,7 @@ namespace syrinex.ui
 			old_deviceTheme = newDeviceThemeName;
 
 			// Built-in names are loaded from resources, other names from the themes folder.
-			bool boIsInResPath = ThemeLoader.defaultLookupKeys.Contains(newDeviceThemeName, StringComparer.Ordinal);
+			bool boIsInResPath = ThemeLoader.builtInThemeNames.Contains(newDeviceThemeName, StringComparer.Ordinal);
 			ThemeLoader alModel = new ThemeLoader(newDeviceThemeName, boIsInResPath);
 
 			ThemeManager.Instance.SetSettings(alModel);
@@ -413,7 +413,7 @@ namespace syrinex.ui
 			foreach (var diinfo in dirInfos)
 			{
 				string name = diinfo.Name;
-				if (!ThemeLoader.defaultLookupKeys.Contains(name, StringComparer.Ordinal))
+				if (!ThemeLoader.builtInThemeNames.Contains(name, StringComparer.Ordinal))
 				{
 					orders.Add(name);
 					if (!result.Equals(name, StringComparison.Ordinal))
@@ -429,7 +429,7 @@ namespace syrinex.ui
 			string tmp = result;
 			pckSetthingsTheme.Items.Clear();
 
-			foreach (string platformDefaultThemeName in ThemeLoader.defaultLookupKeys)
+			foreach (string platformDefaultThemeName in ThemeLoader.builtInThemeNames)
 			{
 				pckSetthingsTheme.Items.Add(platformDefaultThemeName);
 			}
@@ -492,7 +492,7 @@ namespace syrinex.ui
 
 					// A zip may not carry the name of a built-in theme, since those names are
 					// looked up from resources rather than from the themes folder.
-					if (ThemeLoader.defaultLookupKeys.Contains(themeName, StringComparer.Ordinal))
+					if (ThemeLoader.builtInThemeNames.Contains(themeName, StringComparer.Ordinal))
 					{
 						lbDeviceThemeInfo.Text = Assets.loc("DefaultThemeNamesTxt") + themeName + Assets.loc("DefaultThemeNamesTxtOverlapped");
 						return;

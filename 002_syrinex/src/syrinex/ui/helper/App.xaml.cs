@@ -46,26 +46,26 @@ namespace syrinex.ui.helper
             // Startup work runs inside the status page delegate so the root page exists before any
             // view is shown.
             var mainPage = new SyncStatePage(delegate {
-                var (appInitProcess, hddEncrKey, networkStrNewAccnt) = LocalSettingsStore.LoadSettings();
+                var (savedState, themeName, accountGuid) = LocalSettingsStore.LoadSettings();
 
-                ThemeLoader repoInfo;
-                // A theme is applied only for a non-empty key; any failure while loading it is
+                ThemeLoader themeLoader;
+                // A theme is applied only for a non-empty name; any failure while loading it is
                 // ignored and the default look stays.
-                if (hddEncrKey != null && hddEncrKey.Length > 0)
+                if (themeName != null && themeName.Length > 0)
                 {
                     try
                     {
-                        // The second constructor argument tells ThemeLoader whether the key is one
+                        // The second constructor argument tells ThemeLoader whether the name is one
                         // of the built-in defaults, compared ordinally.
-                        if (ThemeLoader.defaultLookupKeys.Contains(hddEncrKey, StringComparer.Ordinal))
+                        if (ThemeLoader.builtInThemeNames.Contains(themeName, StringComparer.Ordinal))
                         {
-                            repoInfo = new ThemeLoader(hddEncrKey, true);
-                            ThemeManager.Instance.SetSettings(repoInfo);
+                            themeLoader = new ThemeLoader(themeName, true);
+                            ThemeManager.Instance.SetSettings(themeLoader);
                         }
                         else
                         {
-                            repoInfo = new ThemeLoader(hddEncrKey, false);
-                            ThemeManager.Instance.SetSettings(repoInfo);
+                            themeLoader = new ThemeLoader(themeName, false);
+                            ThemeManager.Instance.SetSettings(themeLoader);
                         }
                     }
                     catch (Exception)
@@ -76,7 +76,7 @@ namespace syrinex.ui.helper
                 // Password data is cleared on every launch, before any screen is chosen.
                 AppServices.AppServices.ClearPasswordData();
 
-                switch (appInitProcess)
+                switch (savedState)
                 {
                     case LogLevel2.Verbose:
                     // Unknown states fall back to the intro screen.
@@ -89,7 +89,7 @@ namespace syrinex.ui.helper
                         break;
 
                     case LogLevel2.Error:
-                        ThreadUtils.StartBackgroundThread<Action, string>(Module.r<string>(-17451854), AppServices.AppServices.BuildModules, AfterModuleBuild, networkStrNewAccnt);
+                        ThreadUtils.StartBackgroundThread<Action, string>(Module.r<string>(-17451854), AppServices.AppServices.BuildModules, AfterModuleBuild, accountGuid);
 
                         // The build may already have finished; otherwise the splash shows and the
                         // stored continuation switches pages later.
@@ -109,7 +109,7 @@ namespace syrinex.ui.helper
                     {
                         // Modules build in the background while the device info screen is shown;
                         // no page switch is queued here.
-                        ThreadUtils.StartBackgroundThread<Action, string>(Module.aa<string>(409192821), AppServices.AppServices.BuildModules, AfterModuleBuild, networkStrNewAccnt);
+                        ThreadUtils.StartBackgroundThread<Action, string>(Module.aa<string>(409192821), AppServices.AppServices.BuildModules, AfterModuleBuild, accountGuid);
                         SyncStatePage.Current.ShowView(new DeviceInfoPage(true), false);
                         break;
                     }
