@@ -42,7 +42,7 @@ namespace syrinex.ui.helper
                 SetValue(UrlProperty, value);
                 // Setting Url also shows it as the visible main text while no MainString is set.
                 if (MainString == null)
-                    _mainLabel.Text = (string)value;
+                    _mainLabel.Text = value;
             }
         }
         public string MainString
@@ -51,7 +51,7 @@ namespace syrinex.ui.helper
             set {
 
                 SetValue(MainStringProperty, value);
-                _mainLabel.Text = (string)value;
+                _mainLabel.Text = value;
             }
         }
         public string AdditionalString
@@ -59,7 +59,7 @@ namespace syrinex.ui.helper
             get { return (string)GetValue(AdditionalStringProperty); }
             set {
                 SetValue(AdditionalStringProperty, value);
-                _additionalLabel.Text = (string)value;
+                _additionalLabel.Text = value;
             }
         }
         public Color MainTextColor
