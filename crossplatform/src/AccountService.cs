@@ -675,8 +675,6 @@ internal class AccountService
             MemorySize = AppConstants2.PasswordHashMemoryKiB
         };
         var hash = argon2.GetBytes(16);
-        string hashString = SslCertificateHelper.ToHexString(hash);
-
-        return hashString;
+        return SslCertificateHelper.ToHexString(hash);
     }
 }

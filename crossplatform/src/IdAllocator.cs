@@ -294,8 +294,7 @@ class IdAllocator
         // Names were collected leaf-first, so they are reversed here.
         pathList.Reverse();
         var path = pathList.ToArray();
-        var ret = (parentId, path);
-        return ret;
+        return (parentId, path);
     }
 
     /// <summary>
@@ -314,8 +313,7 @@ class IdAllocator
             {
                 if (reader.Read())
                 {
-                    var rcd = reader.GetInt64(0);
-                    return rcd;
+                    return reader.GetInt64(0);
                 }
             }
         }
@@ -343,8 +341,7 @@ class IdAllocator
             {
                 if (reader.Read())
                 {
-                    var rcd = reader.GetInt64(0);
-                    return rcd;
+                    return reader.GetInt64(0);
                 }
             }
         }

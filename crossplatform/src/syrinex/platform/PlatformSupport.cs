@@ -123,8 +123,7 @@ namespace syrinex.platform
             return PickFileCoreAsync();
 
             async Task<string> PickFileCoreAsync() {
-                var result = await platform_support_methods.OpenFileDialogAsync();
-                return result;
+                return await platform_support_methods.OpenFileDialogAsync();
             } 
         }
 
@@ -145,8 +144,7 @@ namespace syrinex.platform
 
             async Task<(string descriptor, string label_or_error)> AddRepositoryCoreAsync()
             {
-                var result = await platform_support_methods.AddRepository(folder_initial_uri_or_descriptor);
-                return result;
+                return await platform_support_methods.AddRepository(folder_initial_uri_or_descriptor);
             }
         }
 

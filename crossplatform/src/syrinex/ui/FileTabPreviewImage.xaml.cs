@@ -69,8 +69,7 @@ namespace syrinex.ui {
             using var inputStream = file.GetReadStream();
             var ms = new MemoryStream();
             inputStream.CopyTo(ms);
-            var imgBytes = ms.ToArray();
-            return imgBytes;
+            return ms.ToArray();
         }
     }
 }
