@@ -212,14 +212,14 @@ internal class HistoryLoader {
       // Moves on when this node's set contains neither the other set nor is contained in it, and
       // also when both contain each other. The only case that goes on is the one where the other
       // set does not contain this node's set.
-      if (!(node_j.Contains(node_j_loop) || !node_j_loop.Contains(node_j))) {
+      if (!(node_j.IsCoveredBy(node_j_loop) || !node_j_loop.IsCoveredBy(node_j))) {
         continue;
       }
 
       IStorageQuota e_;
       // This node strictly contains the other set. The descriptor type then depends on which of
       // the two transfers carry NameFlag.
-      if (node_j.Contains(node_j_loop) && !node_j_loop.Contains(node_j)) {
+      if (node_j.IsCoveredBy(node_j_loop) && !node_j_loop.IsCoveredBy(node_j)) {
         if (node_h_loop_is_name && node_h_is_name) {
           var nodes_sig = new IndexedDescriptor{
             Length = node_id,

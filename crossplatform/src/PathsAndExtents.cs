@@ -187,7 +187,7 @@ internal class ExtentSet
     /// the indices must match one-to-one and the sum must be strictly larger, so an identical set
     /// does not count. A set that has fewer entries than this one never contains it.
     /// </summary>
-    internal bool Contains(ExtentSet other)
+    internal bool IsCoveredBy(ExtentSet other)
     {
         if (other._extents.Length < _extents.Length)
         {

@@ -183,9 +183,9 @@ internal class SyncStateResolver {
             // Skips candidates that strictly contain less than the current best, i.e. where the
             // candidate is covered by it but does not cover it.
             if (((closest == null) 
-                        || (closest.Contains(other) || (other.Contains(closest) != true)))) {
+                        || (closest.IsCoveredBy(other) || (other.IsCoveredBy(closest) != true)))) {
                 if (((closest == null) 
-                            || (closest.Contains(other) && (other.Contains(closest) != true)))) {
+                            || (closest.IsCoveredBy(other) && (other.IsCoveredBy(closest) != true)))) {
                     closest = other;
                     context.closestId = candidate.id;
                 }
