@@ -48,8 +48,13 @@ internal class DirectoryWatcher
             return;
         }
 
-        // The entry may already be gone when the event arrives; GetAttributes then throws on the
-        // watcher's thread.
+        // The entry may already be gone when the event arrives; it is dropped before GetAttributes
+        // could throw on the watcher's thread.
+        if (!File.Exists(args.FullPath) && !Directory.Exists(args.FullPath))
+        {
+            return;
+        }
+
         var attributes = File.GetAttributes(args.FullPath);
         if (attributes.HasFlag(FileAttributes.Directory))
         {
@@ -77,7 +82,12 @@ internal class DirectoryWatcher
         }
 
         // Attributes are read at the new path, because the old path no longer exists after a
-        // rename.
+        // rename; an entry already gone from the new path too is dropped.
+        if (!File.Exists(args.FullPath) && !Directory.Exists(args.FullPath))
+        {
+            return;
+        }
+
         var attributes = File.GetAttributes(args.FullPath);
         if (attributes.HasFlag(FileAttributes.Directory))
         {

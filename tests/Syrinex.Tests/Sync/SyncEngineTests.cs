@@ -71,6 +71,12 @@ namespace Syrinex.Tests.Sync
             // A deleted entry is gone from the disk: the store's knowledge of the file decides its kind.
             File.Delete(Path.Combine(root, "renamed.txt"));
             Assert.Equal("DeleteFolder -3 renamed.txt", store.Next("DeleteFolder"));
+
+            // An entry already gone when its created or renamed event is handled is dropped, not read.
+            var watcher = new DirectoryWatcher(-3, new DirectoryInfo(root), store);
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(DirectoryWatcher).GetMethod("OnCreated", flags).Invoke(watcher, new object[] { null, new FileSystemEventArgs(WatcherChangeTypes.Created, root, "gone.txt") });
+            typeof(DirectoryWatcher).GetMethod("OnRenamed", flags).Invoke(watcher, new object[] { null, new RenamedEventArgs(WatcherChangeTypes.Renamed, root, "gone2.txt", "gone.txt") });
         }
 
         [Fact]
