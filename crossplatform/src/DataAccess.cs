@@ -462,23 +462,28 @@ internal class LinkDataAccess
                 
                 "count"
                 
-                , obj.Id);
+                , obj.Position);
             dbcmd.AddLongParam(
                 
                 "ts_claim"
                 
-                , obj.Kind);
+                , 0);
             dbcmd.AddLongParam(
                 
                 "poll_id"
                 
-                , obj.Index);
+                , obj.Kind);
             dbcmd.AddLongParam(
                 
                 "question_id"
                 ,
-                         obj.Position
+                         obj.Id
                        );
+            dbcmd.AddLongParam(
+                
+                "option_index"
+                
+                , obj.Index);
             
             updated =
             dbcmd.ExecuteNonQuery() != 0;
@@ -514,23 +519,28 @@ internal class LinkDataAccess
                     
                     "poll_id"
                     
-                    , obj.Id);
-                dbcmd.AddLongParam(
-                    
-                    "ts_claim"
-                    
                     , obj.Kind);
-                dbcmd.AddLongParam(
-                    
-                    "count"
-                    
-                    , obj.Index);
                 dbcmd.AddLongParam(
                     
                     "question_id"
                     ,
-                             obj.Position
+                             obj.Id
                            );
+                dbcmd.AddLongParam(
+                    
+                    "option_index"
+                    
+                    , obj.Index);
+                dbcmd.AddLongParam(
+                    
+                    "count"
+                    
+                    , obj.Position);
+                dbcmd.AddLongParam(
+                    
+                    "ts_claim"
+                    
+                    , 0);
                 
                 dbcmd.ExecuteNonQuery();
             }
@@ -789,6 +799,16 @@ internal class RecordDataAccess
 
             dbcmd.AddLongParam(
                 
+                "pair_id"
+                
+                , obj.Revision);
+            dbcmd.AddStringParam(
+                
+                "vote"
+                
+                , obj.Name);
+            dbcmd.AddLongParam(
+                
                 "question_id"
                 
                 , obj.Id);
@@ -802,24 +822,14 @@ internal class RecordDataAccess
                 "vote_index"
                 
                 , obj.Modified);
-            dbcmd.AddLongParam(
-                
-                "pair_id"
-                
-                , obj.Revision);
-            dbcmd.AddStringParam(
-                
-                "vote"
-                
-                , obj.Name);
             
             updated =
             dbcmd.ExecuteNonQuery() != 0;
         }
         if (!updated)
         {
-            // A new pair_id is drawn only when the update touched no row, so an existing row keeps
-            // the pair_id it was given when it was first inserted.
+            // A new pair_id is drawn only when the update touched no row; an update writes the
+            // record's Revision there instead.
             long newId;
             // The counter advances even if the INSERT OR IGNORE below adds nothing, so pair_id
             // values can have gaps.
@@ -863,11 +873,6 @@ internal class RecordDataAccess
                     "vote_index"
                     
                     , obj.Modified);
-                dbcmd.AddLongParam(
-                    
-                    "revision"
-                    
-                    , obj.Revision);
                 dbcmd.AddStringParam(
                     
                     "vote"

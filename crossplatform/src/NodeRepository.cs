@@ -105,7 +105,7 @@ internal class NodeRepository
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void UpdateNode(DBConn conn, DBTxn txn, long childId, FileNode node)
     {
-        using (DBCmd cmd = _db.MakeDBCmd("UPDATE edentries SET childnodeid = ?, name = ?, modifiedays = ?, kind = ? WHERE id = ?"))
+        using (DBCmd cmd = _db.MakeDBCmd("UPDATE edentries SET childnodeid = ?, ednodeid = ?, name = ?, modifiedays = ?, kind = ? WHERE id = ?"))
         {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
@@ -113,8 +113,8 @@ internal class NodeRepository
             cmd.AddLongParam("pid", node.ParentId);
             cmd.AddStringParam("name", node.Name);
             cmd.AddLongParam("mdays", node.ModifiedAt);
-            cmd.AddLongParam("mid", node.Revision);
             cmd.AddLongParam("kind", (int)node.Kind);
+            cmd.AddLongParam("mid", node.Id);
             cmd.ExecuteNonQuery();
         }
     }

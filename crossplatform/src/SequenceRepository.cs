@@ -43,7 +43,7 @@ internal class SequenceRepository
     [MethodImpl(MethodImplOptions.NoInlining)]
     public UserGroup FindAccount(DBConn conn, DBTxn txn, String name)
     {
-        using (DBCmd cmd = _db.MakeDBCmd("SELECT id, createdays, defaultgroup FROM edsharegroups WHERE name = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddStringParam("name", name); using (var reader = cmd.ExecuteReader()) { UserGroup group = null; if (reader.Read()) { group = new UserGroup(); group.Id = reader.GetInt64(0); group.Token = reader.GetString(1); group.ExpiresAt = reader.GetInt64(2); group.IsActive = reader.GetInt64(3) == 1; } return group; } }
+        using (DBCmd cmd = _db.MakeDBCmd("SELECT id, name, createdays, defaultgroup FROM edsharegroups WHERE name = ?")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); cmd.AddStringParam("name", name); using (var reader = cmd.ExecuteReader()) { UserGroup group = null; if (reader.Read()) { group = new UserGroup(); group.Id = reader.GetInt64(0); group.Token = reader.GetString(1); group.ExpiresAt = reader.GetInt64(2); group.IsActive = reader.GetInt64(3) == 1; } return group; } }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
     public List<UserGroup> ListAccounts(DBConn conn, DBTxn txn)

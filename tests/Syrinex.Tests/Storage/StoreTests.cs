@@ -99,8 +99,11 @@ namespace Syrinex.Tests.Storage
                 var child = nodes.ListPaths(conn, txn, -3, new[] { "root" }).Single();
                 Assert.Equal(new[] { "root", "docs" }, child.Tags);
                 Assert.Equal(555L, child.Id);
+                nodes.UpdateNode(conn, txn, 556, new FileNode { Id = rowId, ParentId = -4, Name = "papers", ModifiedAt = 7, Kind = VfsKind.DEFAULT });
+                node = nodes.GetNode(conn, txn, rowId);
+                Assert.Equal(("papers", -4L, 556L), (node.Name, node.ParentId, node.ModifiedAt));
                 nodes.DeleteNode(conn, txn, rowId);
-                Assert.Equal(-2L, nodes.FindNodeId(conn, txn, "docs", -3));
+                Assert.Equal(-2L, nodes.FindNodeId(conn, txn, "papers", -4));
 
                 // A second save of the same entry and slot updates the row instead of adding one.
                 mounts.SaveMount(conn, txn, 5, 2, 10);
@@ -114,6 +117,8 @@ namespace Syrinex.Tests.Storage
                 groups.InsertAccount(conn, txn, new UserGroup { Token = "me@example.org", ExpiresAt = 3, IsActive = true });
                 var group = groups.ListAccounts(conn, txn).Single();
                 Assert.Equal((1L, "me@example.org", 3L, true), (group.Id, group.Token, group.ExpiresAt, group.IsActive));
+                group = groups.FindAccount(conn, txn, "me@example.org");
+                Assert.Equal((1L, "me@example.org", 3L, true), (group.Id, group.Token, group.ExpiresAt, group.IsActive));
                 groups.SetEnabled(conn, txn, false, 1);
                 Assert.False(groups.ListAccounts(conn, txn).Single().IsActive);
                 groups.DeleteAccount(conn, txn, 1);
@@ -122,6 +127,22 @@ namespace Syrinex.Tests.Storage
                 counts.SaveLinkCode(conn, txn, 7, 3);
                 counts.SaveLinkCode(conn, txn, 7, 4);
                 Assert.Equal((4L, 0L), (counts.FindLinkCode(conn, txn, 7), counts.FindLinkCode(conn, txn, 8)));
+
+                // A second save of a link or a value with the same key updates its row; the key is the one the loads read.
+                var links = new LinkDataAccess(db);
+                var values = new RecordDataAccess(db, 1);
+                links.RunLinkCleanupCommand(conn, txn);
+                values.ResetStorage(conn, txn);
+                links.SaveLink(conn, txn, new IndexedRecord { Id = 7, Kind = 2, Index = 3, Position = 10 });
+                links.SaveLink(conn, txn, new IndexedRecord { Id = 7, Kind = 2, Index = 3, Position = 11 });
+                links.SaveLink(conn, txn, new IndexedRecord { Id = 7, Kind = 2, Index = 4, Position = 1 });
+                Assert.Equal(new[] { 3, 4 }, links.LoadLinkTargets(conn, txn, 7, 2).OrderBy(i => i));
+                links.UpdateLinkWeight(conn, txn, 7, 2, 3);
+                Assert.Equal(new[] { 4 }, links.LoadLinkTargets(conn, txn, 7, 2));
+                values.SaveRecord(conn, txn, new TimestampedRecord { Id = 7, Kind = 2, Modified = 1, Revision = 5, Name = "yes" });
+                values.SaveRecord(conn, txn, new TimestampedRecord { Id = 7, Kind = 2, Modified = 1, Revision = 6, Name = "no" });
+                var value = values.LoadRecordsByOwner(conn, txn, 7, 2).Single();
+                Assert.Equal((1L, 6, "no"), (value.Modified, value.Revision, value.Name));
             });
         }
     }
