@@ -10,7 +10,8 @@ internal class RegistrationLayout : Layout<View>
             propertyChanged: (b, o, n) => ((RegistrationLayout)b).isRegistering = (bool)n);
 
     public static readonly BindableProperty TypeScreenProperty =
-        BindableProperty.Create(nameof(TypeScreen), typeof(int), typeof(RegistrationLayout), null, BindingMode.OneWay);
+        BindableProperty.Create(nameof(TypeScreen), typeof(int), typeof(RegistrationLayout), null, BindingMode.OneWay,
+            propertyChanged: (b, o, n) => ((RegistrationLayout)b).typeScreen = (int)n);
 
     private bool isRegistering;
     private int typeScreen;
@@ -204,7 +205,7 @@ internal class RegistrationLayout : Layout<View>
             double halfWidth = width / 2d - margin * 2d;
             double narrowWidth = width / 2d - margin * 4d;
 
-            titleHeight = MeasureHeight(title, width - margin * 2d, height);
+            titleHeight = MeasureHeight(title, halfWidth, height);
             remaining = height - titleHeight;
             firstEntryHeight = MeasureHeight(firstEntry, halfWidth, remaining);
             remaining -= firstEntryHeight;

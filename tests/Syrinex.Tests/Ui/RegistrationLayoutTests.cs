@@ -1,3 +1,4 @@
+using System;
 using Xamarin.Forms;
 using Xunit;
 
@@ -5,18 +6,32 @@ namespace Syrinex.Tests.Ui
 {
     public class RegistrationLayoutTests
     {
+        /// <summary>A title whose text takes 600 wide: it wraps to one more 20-high line for each 600 less.</summary>
+        private sealed class WrappingTitle : Label
+        {
+            protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint) =>
+                new SizeRequest(new Size(widthConstraint, 20 * Math.Ceiling(600 / widthConstraint)));
+        }
+
+        // As the authorization page builds its registration panel: title, e-mail, password, repeat password,
+        // options, form frame, choice label, three provider cards, bottom frame.
+        private static View[] NewPanel(RegistrationLayout panel, Label title)
+        {
+            var views = new View[] { title, new Entry(), new Entry(), new Entry(), new StackLayout(),
+                new Frame(), new Label { Text = "or" }, new Frame(), new Frame(), new Frame(), new Frame() };
+            foreach (var v in views) panel.Children.Add(v);
+            return views;
+        }
+
         [Fact]
         public void Panel_marked_as_registration_through_its_property_lays_out_the_registration_form()
         {
-            // As the authorization page builds its registration panel: title, e-mail, password, repeat password,
-            // options, form frame, choice label, three provider cards, bottom frame; the flag set by SetValue.
+            // The flag set by SetValue, as the page does.
             var entries = HeadlessUi.Run(() =>
             {
                 var panel = new RegistrationLayout();
                 panel.SetValue(RegistrationLayout.IsRegistrationProperty, true);
-                var views = new View[] { new Label { Text = "Register" }, new Entry(), new Entry(), new Entry(), new StackLayout(),
-                    new Frame(), new Label { Text = "or" }, new Frame(), new Frame(), new Frame(), new Frame() };
-                foreach (var v in views) panel.Children.Add(v);
+                var views = NewPanel(panel, new Label { Text = "Register" });
                 HeadlessUi.LayOut(panel, 1000, 800);
                 return new[] { views[1].Bounds, views[2].Bounds, views[3].Bounds };
             });
@@ -28,6 +43,29 @@ namespace Syrinex.Tests.Ui
                 Assert.Equal(400, bounds.Width);
             }
             Assert.True(entries[0].Bottom <= entries[1].Y && entries[1].Bottom <= entries[2].Y);
+        }
+
+        [Fact]
+        public void A_screen_type_set_through_its_property_and_a_landscape_overflow_lay_out_as_they_ask()
+        {
+            HeadlessUi.Run(() =>
+            {
+                // Type 4 (the form alone), set by SetValue: the provider cards are not placed.
+                var form = new RegistrationLayout();
+                form.SetValue(RegistrationLayout.IsRegistrationProperty, true);
+                form.SetValue(RegistrationLayout.TypeScreenProperty, 4);
+                var formViews = NewPanel(form, new Label { Text = "Register" });
+                HeadlessUi.LayOut(form, 1000, 800);
+                Assert.True(formViews[7].Bounds.Width < 0);
+
+                // Too tall for a wide, low screen: two columns, the title measured at the half width it is placed in.
+                var wide = new RegistrationLayout();
+                wide.SetValue(RegistrationLayout.IsRegistrationProperty, true);
+                var title = new WrappingTitle();
+                NewPanel(wide, title);
+                HeadlessUi.LayOut(wide, 1000, 150);
+                Assert.Equal((470d, 40d), (title.Bounds.Width, title.Bounds.Height));
+            });
         }
     }
 }
