@@ -30,6 +30,11 @@ namespace Syrinex.Tests.Pages
                     Assert.Equal(new[] { "new notice", "disk" }, messages.Select(Header));
                     Assert.Equal(new[] { "The", "disk", "is", "full.", "Free", "some", "space." },
                         Words(messages[1]).Select(w => w.Text.TrimEnd('\u00A0')));
+                    // The words of a line flow side by side, each as wide as its text.
+                    HeadlessUi.LayOut(page, 1000, 700);
+                    var (first, second) = (Words(messages[1]).ElementAt(0), Words(messages[1]).ElementAt(1));
+                    Assert.True(first.Y == second.Y && first.Bounds.Right == second.X, first.Bounds + " " + second.Bounds);
+                    Assert.Equal(first.Measure(double.PositiveInfinity, double.PositiveInfinity).Request.Width, first.Width);
 
                     // The close image hides the frame and marks its kind; the due date of the next notice goes to the
                     // preferences, which are not built here (hidden SQL): the page's own catch takes that.
@@ -41,6 +46,8 @@ namespace Syrinex.Tests.Pages
                     shell.AddView(new ContentView());
                     shell.Back();
                     Assert.Equal(new[] { "disk" }, PageKit.Named<StackLayout>(page, "slMessagesContent").Children.Cast<MessageFrame>().Select(Header));
+                    // Leaving stopped the polling; coming back starts it again.
+                    Assert.False(page.isStopRequested);
                     ((IInitializable)page).IsInitialized();
                 });
             }
@@ -69,6 +76,7 @@ namespace Syrinex.Tests.Pages
                         new QueryFilter { Limit = 0, MaxSize = 250, MinSize = 1000, SearchText = "half.bin", CreatedBefore = now },
                         new QueryFilter { Limit = 0, SearchText = "later.doc" },
                         new QueryFilter { Limit = 1, IncludeDeleted = true, PageIndex = 7, SearchText = "held.pdf", CreatedBefore = now },
+                        new QueryFilter { Limit = 1, MaxSize = 1, MinSize = 2, PageIndex = 8, SearchText = "lost.txt", CreatedBefore = now },
                     };
                     PageKit.Call(page, "ApplyStatusToUi", transfers, new Dictionary<int, string> { [7] = "/docs" });
 
@@ -76,6 +84,8 @@ namespace Syrinex.Tests.Pages
                     Assert.Equal(new[] { "half.bin", "25%" }, RowTexts(page, "slDownloadProg").Single().Take(2));
                     Assert.Equal("later.doc", ((Label)PageKit.Named<StackLayout>(page, "slFutureDownload").Children[1]).Text);
                     Assert.Equal(new[] { "held.pdf", "Folder: /docs" }, RowTexts(page, "slPausedUpload").Single().Take(2));
+                    // An upload whose folder is not known shows without one.
+                    Assert.Equal(new[] { "lost.txt", "50%", "Folder: " }, RowTexts(page, "slUploadProg").Single().Take(3));
                     Assert.False(PageKit.Named<Label>(page, "lbDownComplNone").IsVisible);
                     Assert.True(PageKit.Named<Label>(page, "lbUplComplNone").IsVisible);
                     Assert.False(PageKit.Named<Frame>(page, "frmShowMoreDwn").IsVisible);

@@ -62,6 +62,8 @@ namespace syrinex.ui
         public void StartMonitoring()
         {
             SyncStatePage.Current.ShowMessage("StatusPage");
+            // A stop asked when the page was last left is taken back, so polling starts again.
+            isStopRequested = false;
             ThreadUtils.StartBackgroundThread( "OnStatusPageAppearing", OnStatsThread);
             UpdateForm();
         }
@@ -176,7 +178,7 @@ namespace syrinex.ui
                     {
                         // Each word is its own no-wrap label, so the FlexLayout wrap acts as word
                         // wrap across plain text and links.
-                        var flXMLViewCurrLine = new FlexLayout { Wrap = FlexWrap.Wrap,Direction=FlexDirection.Column,  ClassId = "flXMLViewCurrLine", Margin = 0, Padding = 0 };
+                        var flXMLViewCurrLine = new FlexLayout { Wrap = FlexWrap.Wrap,Direction=FlexDirection.Row,  ClassId = "flXMLViewCurrLine", Margin = 0, Padding = 0 };
                         var listCurrentLine = HighlightSplitter.SplitHighlights(currentLine);
                         bool isAdditional = false;
                         char[] additionalChar = new char[] { '(', ')' };
@@ -494,9 +496,8 @@ namespace syrinex.ui
                 }
                 else
                 {
-                    // The indexer throws if no path is known for PageIndex, and that stops the
-                    // whole UI update with m_busy still set.
-                    string folder = pathsByVersion[transfer.PageIndex];
+                    // No path known for PageIndex leaves the folder empty.
+                    pathsByVersion.TryGetValue(transfer.PageIndex, out string folder);
                     string dateText = FormatDate(transfer.CreatedBefore);
                     string folderText = "Folder: " + folder;
                     if (transfer.SortDescending)
