@@ -180,11 +180,13 @@ namespace syrinex.ui
             // page.
             SyncStatePage.Current.ShowMessage(device.Path);
 
-            // main and slIcon are fields reused across refreshes, so their old children are
-            // cleared before the new ones are added.
+            // main, slIcon and deviceContent are fields reused across refreshes, so their old
+            // children are cleared before the new ones are added.
             main.Children.Clear();
 
             slIcon.Children.Clear();
+
+            deviceContent.Children.Clear();
 
             //Device name
             var deviceName = new Label()
@@ -364,16 +366,16 @@ namespace syrinex.ui
             slcommlost.Children.Add(fr2);
             slcommlost.Children.Add(lb2);
 
-            // deviceContent is kept across refreshes without being cleared, so every RefreshStatus
-            // adds two more rows to it.
             deviceContent.Children.Add(slkeepalive);
             deviceContent.Children.Add(slcommlost);
 
             // Placed at column 1, row 1 to start with; OnSizeAllocated moves it as the width
-            // changes.
+            // changes, and at once for the size already allocated, which it no longer skips.
             main.Children.Add(deviceContent);
             Grid.SetColumn(deviceContent, 1);
             Grid.SetRow(deviceContent, 1);
+            this.lastWidth = -1;
+            OnSizeAllocated(Width, Height);
 
             slDeviceStatus.Children.Add(main);
             
@@ -483,8 +485,7 @@ namespace syrinex.ui
                     this.lastHeight = height;
 
                     // Below 380 wide, deviceContent drops to row 2 under the icon and spans both
-                    // columns. The else branch resets only column and row, so a span of 2 set here
-                    // stays after widening again.
+                    // columns; wider, it takes one column again.
                     if (width < 380)
                     {
 
@@ -497,6 +498,7 @@ namespace syrinex.ui
                     {
 
                         Grid.SetColumn(deviceContent, 1);
+                        Grid.SetColumnSpan(deviceContent, 1);
 
                         // main holds three children (icon, switch grid, deviceContent) when the
                         // switch is shown, and two when it is hidden for the Title device; without
