@@ -40,7 +40,7 @@ class RemoteRepositoryClient
         {
             // Every failure is logged and then handled here, so callers never see an exception.
             Logger.Info2(logPrefix, Module.ad<string>(734608523), e);
-            var receivedServerTimesRetriever = new ClientDevicesResponse();
+            var receivedServerTimesRetriever = new LinkProblemResponse();
             if (e is System.Net.WebException e2)
             {
                 // A failed name lookup is reported as an internet problem instead of returning
@@ -83,9 +83,9 @@ class RemoteRepositoryClient
                 }
             }
 
-            // Apart from name resolution failures, every failure returns null, so callers must
-            // check for null.
-            return null;
+            // Apart from name resolution failures and refusals with an error code, which carry
+            // their message, every failure returns null, so callers must check for null.
+            return receivedServerTimesRetriever.Error == null ? null : receivedServerTimesRetriever;
         }
     }
 }

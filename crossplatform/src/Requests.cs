@@ -419,6 +419,7 @@ internal class LinkProblemResponse
 {
     public string link { get; set; }
     public bool isInternetProblem { get; set; }
+    public string Error { get; set; }
 }
 
 internal class RepoFileInfo

@@ -81,17 +81,17 @@ namespace syrinex.ui
 					
 				if (data != null)
 				{
-					// A connection error is reported only when no link came back and the response
-					// flags an internet problem. An empty link without that flag still takes the
-					// success path and shows an empty editor.
-					if (String.IsNullOrEmpty(data.link) && data.isInternetProblem)
+					// An error is reported only when no link came back and the response flags an
+					// internet problem or carries the service's refusal. An empty link without either
+					// still takes the success path and shows an empty editor.
+					if (String.IsNullOrEmpty(data.link) && (data.isInternetProblem || data.Error != null))
 					{
 						this.RefreshingInfo.IsVisible = false;
 						this.lbShareError.IsVisible = true;
 						this.btnGetLink.IsEnabled = true;
-						// The general error text is replaced by the connection message. It is set
-						// back to the general message only by SetShareTarget.
-						this.lbShareError.Text = Module.r<string>(-1422755751);
+						// The general error text is replaced by the refusal's or the connection
+						// message. It is set back to the general message only by SetShareTarget.
+						this.lbShareError.Text = data.Error ?? Module.r<string>(-1422755751);
 						return;
 					}
 					this.edtLink.Text = data.link;
