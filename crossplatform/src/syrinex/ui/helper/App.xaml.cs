@@ -27,13 +27,14 @@ namespace syrinex.ui.helper
         /// </summary>
         public static void AfterModuleBuild()
         {
-            // Set before reading the continuation, so the UI side either sees completion or has
-            // stored its continuation in time.
+            // Set before taking the continuation; the UI side stores its continuation before it
+            // checks completion again, so one of the two sides takes it, and only once.
             s_BuildCompleted = true;
 
-            if (s_ActionKeys != null)
+            var continuation = System.Threading.Interlocked.Exchange(ref s_ActionKeys, null);
+            if (continuation != null)
             {
-                s_ActionKeys();
+                continuation();
             }
         }
 
@@ -99,8 +100,13 @@ namespace syrinex.ui.helper
                         }
                         else
                         {
-                            s_ActionKeys = SwitchToMainPage;
+                            System.Threading.Interlocked.Exchange(ref s_ActionKeys, SwitchToMainPage);
                             SyncStatePage.Current.ShowView(new SplashPage(), false);
+                            // The build may have finished before the continuation was stored.
+                            if (s_BuildCompleted)
+                            {
+                                System.Threading.Interlocked.Exchange(ref s_ActionKeys, null)?.Invoke();
+                            }
                         }
 
                         break;
