@@ -23,7 +23,7 @@ namespace syrinex.ui.helper
 
         /// <summary>
         /// Runs on the build thread; if the continuation is already set, the main page switch
-        /// happens from there.
+        /// is posted from there to the main thread.
         /// </summary>
         public static void AfterModuleBuild()
         {
@@ -34,7 +34,7 @@ namespace syrinex.ui.helper
             var continuation = System.Threading.Interlocked.Exchange(ref s_ActionKeys, null);
             if (continuation != null)
             {
-                continuation();
+                Device.BeginInvokeOnMainThread(continuation);
             }
         }
 
