@@ -217,9 +217,9 @@ internal class RegistrationLayout : Layout<View>
             remaining -= optionsHeight;
             formHeight = MeasureHeight(formFrame, halfWidth, remaining);
 
-            choiceLabelHeight = MeasureHeight(choiceLabel, halfWidth, height);
+            choiceLabelHeight = MeasureHeight(choiceLabel, narrowWidth, height);
             remaining = height - choiceLabelHeight;
-            firstChoiceHeight = MeasureHeight(firstChoice, halfWidth, remaining);
+            firstChoiceHeight = MeasureHeight(firstChoice, narrowWidth, remaining);
             remaining -= firstChoiceHeight;
             secondChoiceHeight = MeasureHeight(secondChoice, narrowWidth, remaining);
             remaining -= secondChoiceHeight;

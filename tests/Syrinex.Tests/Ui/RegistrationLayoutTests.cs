@@ -6,19 +6,21 @@ namespace Syrinex.Tests.Ui
 {
     public class RegistrationLayoutTests
     {
-        /// <summary>A title whose text takes 600 wide: it wraps to one more 20-high line for each 600 less.</summary>
+        /// <summary>A title whose text takes 600 wide (or the width given): it wraps to 20-high lines of the width it is measured at.</summary>
         private sealed class WrappingTitle : Label
         {
+            private readonly double textWidth;
+            public WrappingTitle(double textWidth = 600) { this.textWidth = textWidth; }
             protected override SizeRequest OnMeasure(double widthConstraint, double heightConstraint) =>
-                new SizeRequest(new Size(widthConstraint, 20 * Math.Ceiling(600 / widthConstraint)));
+                new SizeRequest(new Size(widthConstraint, 20 * Math.Ceiling(textWidth / widthConstraint)));
         }
 
         // As the authorization page builds its registration panel: title, e-mail, password, repeat password,
         // options, form frame, choice label, three provider cards, bottom frame.
-        private static View[] NewPanel(RegistrationLayout panel, Label title)
+        private static View[] NewPanel(RegistrationLayout panel, Label title, Label choice = null)
         {
             var views = new View[] { title, new Entry(), new Entry(), new Entry(), new StackLayout(),
-                new Frame(), new Label { Text = "or" }, new Frame(), new Frame(), new Frame(), new Frame() };
+                new Frame(), choice ?? new Label { Text = "or" }, new Frame(), new Frame(), new Frame(), new Frame() };
             foreach (var v in views) panel.Children.Add(v);
             return views;
         }
@@ -58,13 +60,16 @@ namespace Syrinex.Tests.Ui
                 HeadlessUi.LayOut(form, 1000, 800);
                 Assert.True(formViews[7].Bounds.Width < 0);
 
-                // Too tall for a wide, low screen: two columns, the title measured at the half width it is placed in.
+                // Too tall for a wide, low screen: two columns, the title and the choice label measured at the
+                // widths they are placed in (half, and the narrower right column: 900 wraps to three lines there).
                 var wide = new RegistrationLayout();
                 wide.SetValue(RegistrationLayout.IsRegistrationProperty, true);
                 var title = new WrappingTitle();
-                NewPanel(wide, title);
+                var choice = new WrappingTitle(900);
+                NewPanel(wide, title, choice);
                 HeadlessUi.LayOut(wide, 1000, 150);
                 Assert.Equal((470d, 40d), (title.Bounds.Width, title.Bounds.Height));
+                Assert.Equal((440d, 60d), (choice.Bounds.Width, choice.Bounds.Height));
             });
         }
     }
