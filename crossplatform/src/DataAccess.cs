@@ -61,22 +61,22 @@ internal class EntryDataAccess
                 
                 "op_opid"
                 
-                , obj.Id);
+                , obj.Kind);
             dbcmd.AddLongParam(
                 
                 "op_sig"
                 
-                , obj.Kind);
+                , obj.Size);
             dbcmd.AddLongParam(
                 
                 "poll_id"
                 
-                , obj.Size);
+                , obj.Status);
             dbcmd.AddLongParam(
                 
                 "question_id"
                 
-                , obj.Status);
+                , obj.Id);
             
             updated =
             dbcmd.ExecuteNonQuery() != 0;
@@ -1015,7 +1015,7 @@ internal class RecordDataAccess
                 db.MakeDBCmd(
                     
                     
-                    "SELECT question_id, pair_id, vote_index"+
+                    "SELECT question_id, vote_index, pair_id"+
                     " FROM question_option_value"+
                     " WHERE option_index = ?"+
                     " AND vote = ?;"

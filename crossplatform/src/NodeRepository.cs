@@ -159,7 +159,7 @@ internal class NodeRepository
     [MethodImpl(MethodImplOptions.NoInlining)]
     public long GetMaxNodeId(DBConn conn, DBTxn txn)
     {
-        using (DBCmd cmd = _db.MakeDBCmd("SELECT MAX(childnodeid) FROM edentries")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); return Convert.ToInt64(cmd.ExecuteScalar()); }
+        using (DBCmd cmd = _db.MakeDBCmd("SELECT IFNULL(MAX(childnodeid), 0) FROM edentries")) { cmd.SetConnection(conn); cmd.SetTransaction(txn); return Convert.ToInt64(cmd.ExecuteScalar()); }
     }
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void MoveNode(DBConn conn, DBTxn txn, long id, long modified)

@@ -170,9 +170,9 @@ class VfsNodeStore
     [MethodImpl(MethodImplOptions.NoInlining)]
     public long GetMaxId(DBConn conn, DBTxn txn)
     {
-        const string lastIdSql =
-@"select last_insert_rowid()";
-        using (var cmd = _dbInterface.MakeDBCmd(lastIdSql))
+        const string maxIdSql =
+@"select ifnull(max(""id""), 0) from ""afsvfs""";
+        using (var cmd = _dbInterface.MakeDBCmd(maxIdSql))
         {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
@@ -361,6 +361,8 @@ public void ReparentNode(DBConn conn, DBTxn txn, long nodeId, long newParentId)
         {
             cmd.SetConnection(conn);
             cmd.SetTransaction(txn);
+            // The same rows that ExecuteRawCommand removes: an empty handle.
+            cmd.AddStringParam("handle", "");
             using (var rdr = cmd.ExecuteReader())
             {
                 while (rdr.Read())

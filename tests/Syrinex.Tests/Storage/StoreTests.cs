@@ -20,12 +20,16 @@ namespace Syrinex.Tests.Storage
                 links.CreateSchema(conn, txn);
                 files.InsertNode(conn, txn, new FileEntry { Id = 1, RowVersion = 3, Name = "a.txt", ModifiedAt = 10, Revision = 2, Code = "h1", Position = 5, Kind = VfsKind.DEFAULT });
                 files.InsertNode(conn, txn, new FileEntry { Id = 10, RowVersion = 1, Name = "docs", ModifiedAt = -1, Revision = 0, Code = "", Position = 0, Kind = VfsKind.DEFAULT });
+                files.InsertNode(conn, txn, new FileEntry { Id = 11, RowVersion = 1, Name = "pending", ModifiedAt = -1, Revision = 0, Code = "", Position = 0, Kind = VfsKind.ANDROID_PHOTO });
                 links.SetValue(conn, txn, "/mnt", "h-1");
                 links.SetValue(conn, txn, "/mnt", "h-2");
             });
 
             StorageDb.Run(path, (conn, txn) =>
             {
+                // The largest id, read in a later transaction; the rows without a handle of kind 3.
+                Assert.Equal(11L, files.GetMaxId(conn, txn));
+                Assert.Equal(new[] { "pending" }, files.FindAllNodes(conn, txn).Select(e => e.Name));
                 var found = files.FindNodeById(conn, txn, 1);
                 Assert.Equal(("a.txt", 3L, 10L, 2, "h1", 5L, VfsKind.DEFAULT),
                     (found.Name, found.RowVersion, found.ModifiedAt, found.Revision, found.Code, found.Position, found.Kind));
@@ -88,6 +92,7 @@ namespace Syrinex.Tests.Storage
             StorageDb.Run(path, (conn, txn) =>
             {
                 nodes.Purge(conn, txn);
+                Assert.Equal(0L, nodes.GetMaxNodeId(conn, txn));
                 mounts.Purge(conn, txn);
                 groups.Purge(conn, txn);
                 counts.ExecuteStatement(conn, txn);
@@ -143,6 +148,13 @@ namespace Syrinex.Tests.Storage
                 values.SaveRecord(conn, txn, new TimestampedRecord { Id = 7, Kind = 2, Modified = 1, Revision = 6, Name = "no" });
                 var value = values.LoadRecordsByOwner(conn, txn, 7, 2).Single();
                 Assert.Equal((1L, 6, "no"), (value.Modified, value.Revision, value.Name));
+                value = values.LoadRecordsByKindAndName(conn, txn, 2, "no").Single();
+                Assert.Equal((1L, 6), (value.Modified, value.Revision));
+                var entries = new EntryDataAccess(db);
+                entries.RunMaintenanceCommand(conn, txn);
+                entries.SaveEntry(conn, txn, new CompactRecord { Id = 7, Kind = 2, Size = 100, Status = 0 });
+                entries.SaveEntry(conn, txn, new CompactRecord { Id = 7, Kind = 2, Size = 200, Status = 0 });
+                Assert.Equal(200L, entries.LoadEntriesByIds(conn, txn, new[] { 7L }).Single().Size);
             });
         }
     }
